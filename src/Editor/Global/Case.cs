@@ -1,0 +1,59 @@
+using UnityEngine;
+using UnityEngine.UI.ProceduralImage;
+using UnityEngine.UI;
+using System;
+using PELVOTIX.Navigation;
+namespace PELVOTIX.Editor.Global
+{
+    public abstract class Case : MonoBehaviour
+    {
+        public Guid id;
+        public System.Guid backgroundImageId = Guid.Empty;
+        protected RectTransform rect;
+        public abstract RectTransform ContentRect();
+        public RectTransform Rect { get { return this.rect; } }
+
+        [Header("Editor settings :")]
+        [SerializeField] protected ProceduralImage border;
+        [SerializeField] protected Image background;
+        protected ProceduralImage outline;
+        protected Image selectionBackground;
+
+        protected virtual void Awake(){
+            this.rect = GetComponent<RectTransform>();
+            this.outline = GetComponentInChildren<ProceduralImage>();
+            this.selectionBackground = GetComponent<Image>();
+        }
+
+        public void SetBackgroundColor(Color c){
+            background.color = c;
+        }
+        public void SetBackgroundImage(Guid imageId){
+            // The sprite uses this case's rect size, not the texture size, with a centred pivot.
+            background.sprite = Sprite.Create(AssetManager.instance.GetLocalAssetTexture(imageId), Rect.rect,new Vector2(0.5f, 0.5f));;
+            background.color = Color.white;
+        }
+
+
+        public enum CaseType{
+            WAFFLE,STRIP,INFINITE
+        }
+
+        /// <summary>
+        /// A zero width hides the border and removes the one unit content inset; any other width
+        /// insets the content by one on each side.
+        /// </summary>
+        public void SetBorderWidth(int w){
+            Vector2 v = (w==0) ? Vector2.zero : Vector2.one;
+            ContentRect().offsetMax = -v;
+            ContentRect().offsetMin =  v;
+
+            border.gameObject.SetActive(w != 0);
+            border.BorderWidth = w;
+        }
+        public void SetBorderColor(Color c){ border.color = c; }
+        public Color GetBorderColor(){ return border.color; }
+
+        public abstract CaseType GetCaseType();
+    }
+}
