@@ -3,7 +3,6 @@ using PELVOTIX.Navigation;
 using SFB;
 using System;
 using System.IO;
-using UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

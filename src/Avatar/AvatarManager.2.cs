@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using LightBuzz.Archiver;
+using PELVOTIX.Utilities;
 using UnityEngine;
 
 namespace PELVOTIX.Avatar

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using PELVOTIX.Editor.Avatar;
 using PELVOTIX.Serialization;
 using Unity.VectorGraphics;
 using UnityEngine;

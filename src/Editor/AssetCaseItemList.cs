@@ -1,8 +1,5 @@
-using PELVOTIX.Editor.AssetThemes;
 using PELVOTIX.Editor.Disposition;
-using BD.Networking;
 using PELVOTIX.Navigation;
-using PELVOTIX.Propreties;
 using PELVOTIX.Utilities;
 using TMPro;
 using UnityEngine;

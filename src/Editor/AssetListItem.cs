@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PELVOTIX.AssetsTypes;
 using PELVOTIX.Drawings;
-using PELVOTIX.Editor.AssetThemes;
 using PELVOTIX.Navigation;
 using PELVOTIX.Serialization;
 using PELVOTIX.Utilities;

@@ -42,7 +42,7 @@ namespace PELVOTIX.Editor
         {
 
 
-            Vector3 previewPosition = transform.position;
+            Vector3 previewPosition = this.transform.position;
 
             #region Case2023
 

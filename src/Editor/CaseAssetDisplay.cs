@@ -4,11 +4,9 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Guirao.UltimateTextDamage;
 using UnityEngine.Networking;
-using PELVOTIX.Editor.AssetThemes;
 using PELVOTIX.Editor.Global;
 using PELVOTIX.Editor.Interfaces;
 using PELVOTIX.Navigation;
-using BD.Networking;
 using PELVOTIX.UI;
 using PELVOTIX.Utilities;
 

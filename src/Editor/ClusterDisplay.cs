@@ -6,7 +6,6 @@ using PELVOTIX.Navigation;
 using PELVOTIX.Serialization;
 using PELVOTIX.UI;
 using PELVOTIX.Utilities;
-using Networking;
 using SimpleFileBrowser;
 using TMPro;
 using UnityEngine;

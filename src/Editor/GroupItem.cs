@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using PELVOTIX.Drawings.MobileDevice;
 using PELVOTIX.Serialization;
 using PELVOTIX.Utilities;
 using PELVOTIX.Editor.Disposition;
@@ -8,7 +7,6 @@ using PELVOTIX.Editor.Interfaces;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
-using policy;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
 using Microsoft.Win32;

@@ -226,7 +226,7 @@ namespace PELVOTIX.Navigation
             {
                 // Returns null when no portrait exists, and callers fall back to a default
                 // texture.
-                return FileImportManager.instance.Convert(System.IO.File.ReadAllBytes(Path.Combine(this.characterPath, CharacterId.ToString("N") + ".png")), isSVG: false, copyResources: true);              
+                return FileImportManager.instance.Convert(System.IO.File.ReadAllBytes(Path.Combine(this.characterPath, CharacterId.ToString("N") + ".png")), constraint: false, bilinear: true);              
             }
             return null;
         }

@@ -193,7 +193,7 @@ namespace PELVOTIX.Navigation
         public void UpdateProjectInfos()
         {
             //FOR NAVBAR DISPLAY
-            if (StateManager.Instance.GetCurrentTab() == StateManager.NavBarTabState.AVAILABLE_PROJECTS)
+            if (StateManager.Instance.GetCurrentTab() == StateManager.NavBarTabState.OPEN_PROJECT)
             {
                 // The project list tab always shows the section title, even when a project is
                 // open.

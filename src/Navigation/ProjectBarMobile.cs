@@ -132,7 +132,7 @@ namespace PELVOTIX.Navigation
         public void UpdateProjectInfos()
         {
             //FOR NAVBAR DISPLAY
-            if (StateManager.Instance.GetCurrentTab() == StateManager.NavBarTabState.AVAILABLE_PROJECTS)
+            if (StateManager.Instance.GetCurrentTab() == StateManager.NavBarTabState.OPEN_PROJECT)
             {
                 projectTitle.text = GameManager.Instance.GetTextForKey("EP_my_projects");
             }

@@ -41,5 +41,23 @@ namespace PELVOTIX.Serialization {
             // The default Guid (all zeros) is taken to mean the asset is in no group.
             return groupId != default;
         }
+
+        TransformData IItemData.GetTransformData()
+        {
+            return transform;
+        }
+
+        bool IItemData.IsLocked()
+        {
+            return false;
+        }
+
+        void IItemData.Lock()
+        {
+        }
+
+        void IItemData.Unlock()
+        {
+        }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.Collections.Generic;
-using PELVOTIX.ApiServices;
 
 namespace PELVOTIX.Serialization {
 
@@ -13,7 +12,7 @@ namespace PELVOTIX.Serialization {
 
         public bool onlineCluster;
 
-        public OnlineCorpus onlineData;
+        public ApiServices.OnlineCorpus onlineData;
 
         [XmlArray("Assets"), XmlArrayItem("Asset")]
         public List<ClusterAssetData> assets;

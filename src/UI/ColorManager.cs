@@ -10,7 +10,7 @@ namespace PELVOTIX.UI {
         private static ColorManager instance;
         public static ColorManager Instance { get { return instance; } }
 
-        public enum ColorType { MAIN, ALTERNATIVE, GREY, SHADOW, TRANSPARENT, GREEN }
+        public enum ColorType { MAIN, ALTERNATIVE, GREY, SHADOW, TRANSPARENT, GREEN, WHITE }
 
         [SerializeField]
         Color main, alternative, grey, shadow, transparent, green;
@@ -28,6 +28,7 @@ namespace PELVOTIX.UI {
                 case ColorType.MAIN: return main;
                 case ColorType.TRANSPARENT: return transparent;
                 case ColorType.GREEN: return green;
+                case ColorType.WHITE: return Color.white;
                 // Values outside the enum fall back to the main color.
                 default: return main;
             }

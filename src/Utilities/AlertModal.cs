@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-using static InputManager;
-using static ModalManager;
+using static PELVOTIX.InputManager;
+using static PELVOTIX.Utilities.ModalManager;
 
 namespace PELVOTIX.Utilities
 {

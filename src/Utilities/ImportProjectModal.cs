@@ -1,8 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using static ModalManager;
-using static InputManager;
+using static PELVOTIX.Utilities.ModalManager;
+using static PELVOTIX.InputManager;
 
 namespace PELVOTIX.Utilities
 {

@@ -720,7 +720,7 @@ namespace PELVOTIX.Editor.Disposition
             List<Guid> order = currentPage.graph.GetOrderedCase();
             // With no current case, navigation starts from index 0. A current case not found in
             // the order (index -1) falls to the else branch and jumps to the first case.
-            int nextCase = EditorManager.Instance.GetCurrentCase() == null ? 0 : order.IndexOf(EditorManager.Instance.GetCurrentCase().id);
+            int nextCase = EditorManager.Instance.GetCurrentCase() == null ? 0 : order.IndexOf(((WCase)EditorManager.Instance.GetCurrentCase()).id);
             if (nextCase >= 0)
             {
                 // Clamped at the first case, so going back from the first one stays on it.
@@ -738,7 +738,7 @@ namespace PELVOTIX.Editor.Disposition
         public void NextCase()
         {
             List<Guid> order = currentPage.graph.GetOrderedCase();
-            int nextCase = EditorManager.Instance.GetCurrentCase() == null ? 0 : order.IndexOf(EditorManager.Instance.GetCurrentCase().id);
+            int nextCase = EditorManager.Instance.GetCurrentCase() == null ? 0 : order.IndexOf(((WCase)EditorManager.Instance.GetCurrentCase()).id);
             if (nextCase >= 0)
             {
                 // Clamped at the last case, so going forward from the last one stays on it.
@@ -759,7 +759,7 @@ namespace PELVOTIX.Editor.Disposition
             if (GameManager.IsMobileVersion)
             {
                 List<Guid> order = currentPage.graph.GetOrderedCase();
-                int currentIndice = EditorManager.Instance.GetCurrentCase() == null ? 0 : order.IndexOf(EditorManager.Instance.GetCurrentCase().id);
+                int currentIndice = EditorManager.Instance.GetCurrentCase() == null ? 0 : order.IndexOf(((WCase)EditorManager.Instance.GetCurrentCase()).id);
                 // The index is shown 1-based. For example, the third of five cases reads "3/5".
                 navigationLabel.text = GameManager.Instance.GetTextForKey("SB_cases") + "\n" + (currentIndice + 1) + "/" + order.Count;
             }

@@ -9,7 +9,6 @@ using PELVOTIX.Editor.Graph;
 using System.Collections.Generic;
 using PELVOTIX.Utilities;
 using PELVOTIX.Editor.Global;
-using PELVOTIX.Editor.Pages;
 using PELVOTIX.Navigation;
 
 namespace PELVOTIX.Editor.Disposition {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using PELVOTIX.Utilities;
-using PELVOTIX.Editor.Maths;
 using PELVOTIX.Navigation;
 using System.Linq;
 using PELVOTIX.Editor.Disposition;

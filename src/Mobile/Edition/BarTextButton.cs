@@ -37,8 +37,8 @@ namespace PELVOTIX.Mobile.Edition {
         {
             if (Bar.Instance != null)
             {
-                Bar.Instance.SetState(isFocus ? Bar.BarState.Default :
-                    Bar.BarState.Text);
+                Bar.Instance.SetState(isFocus ? Bar.BarState.FOLD :
+                    Bar.BarState.TEXT);
             }
         }
     }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using PELVOTIX.Avatar;
 using PELVOTIX.Drawings;
-using PELVOTIX.Drawings.Grid;
-using PELVOTIX.Editor.Bubbles;
 using PELVOTIX.Editor.Disposition;
 using PELVOTIX.Navigation;
 using PELVOTIX.Serialization;
@@ -172,7 +170,7 @@ namespace PELVOTIX.Utilities.Export
         {
             List<Texture2D> textures = new List<Texture2D>();
 
-            pageRenderer.Hydrate(page, forAnimation: false);
+            pageRenderer.Hydrate(page, keepOldReference: false);
 
             RectTransform panelRect = pageRenderer.GetComponent<RectTransform>();
 
@@ -287,7 +285,7 @@ namespace PELVOTIX.Utilities.Export
 
         public Texture2D ExportCaseByID(PageData page, Guid caseId)
         {
-            pageRenderer.Hydrate(page, forAnimation: false);
+            pageRenderer.Hydrate(page, keepOldReference: false);
 
             RectTransform panelRect = pageRenderer.GetComponent<RectTransform>();
 
@@ -423,7 +421,7 @@ namespace PELVOTIX.Utilities.Export
             if (quality == Quality.THUMBNAIL)
                 GetComponent<PostProcessEffect>().Current = PostProcessEffect.Effect.NONE;
 
-            pageRenderer.Hydrate(page, forAnimation: false);
+            pageRenderer.Hydrate(page, keepOldReference: false);
 
             RectTransform panelRect = pageRenderer.GetComponent<RectTransform>();
 
@@ -531,7 +529,7 @@ namespace PELVOTIX.Utilities.Export
 
         public void ExportCaseByCase(PageData page)
         {
-            pageRenderer.Hydrate(page, forAnimation: false);
+            pageRenderer.Hydrate(page, keepOldReference: false);
 
             RectTransform panelRect = pageRenderer.GetComponent<RectTransform>();
 
@@ -604,7 +602,7 @@ namespace PELVOTIX.Utilities.Export
         public void ExportAnimatedPage(PageData page, Quality quality, Action callback, string path = null, bool isFilePath = false)
         {
             // Initial render case is needed to avoid overlapping when fit to page
-            pageRenderer.Hydrate(page, forAnimation: false);
+            pageRenderer.Hydrate(page, keepOldReference: false);
 
             RectTransform panelRect = pageRenderer.GetComponent<RectTransform>();
             var widthRatio = 1920f / page.width;

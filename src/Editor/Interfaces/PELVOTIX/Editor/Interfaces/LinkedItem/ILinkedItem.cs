@@ -1,4 +1,4 @@
-namespace PELVOTIX.Editor.Interfaces.PELVOTIX.Editor.Interfaces.LinkedItem
+namespace PELVOTIX.Editor.Interfaces.LinkedItem
 {
     /// <summary>
     /// Handler signature for change notifications; the changed linked item is passed to

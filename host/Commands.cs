@@ -1,0 +1,137 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+
+namespace Host
+{
+    /// <summary>
+    /// Turns typed commands into what a user (or an inspector-wired event) would do, then lets
+    /// the player loop run. No job logic lives here.
+    /// </summary>
+    public class Commands
+    {
+        const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        public void Execute(string line)
+        {
+            var parts = line.Split(' ', 2);
+            var rest = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0])
+            {
+                case "wait": StandIn.Player.Run(float.Parse(rest, CultureInfo.InvariantCulture)); return;
+                case "print": Console.Write(Print(Find(rest), "")); return;
+                case "call": Call(rest); break;
+                case "quit": Application.Quit(); break;
+                default: throw new ArgumentException("unknown command " + parts[0]);
+            }
+            StandIn.Player.Run(0.1f);
+        }
+
+        /// <summary>A live object by name or by path (a/b/c); an active one first.</summary>
+        public static GameObject Find(string name)
+        {
+            var path = name.Split('/');
+            var all = StandIn.Player.Objects.Where(o => o != null && o.name == path[path.Length - 1] && Matches(o.transform.parent, path, path.Length - 2));
+            var found = all.OrderBy(o => o.activeInHierarchy ? 0 : 1).FirstOrDefault();
+            return found ?? throw new ArgumentException("no object " + name);
+        }
+
+        static bool Matches(Transform parent, string[] path, int i)
+        {
+            if (i < 0) return true;
+            return parent != null && parent.name == path[i] && Matches(parent.parent, path, i - 1);
+        }
+
+        /// <summary>call &lt;object&gt; &lt;Component.Method&gt; [args]: what an inspector-wired event does.</summary>
+        void Call(string rest)
+        {
+            var p = rest.Split(' ', 3);
+            var go = Find(p[0]);
+            var names = p[1].Split('.');
+            var component = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == names[0])
+                ?? throw new ArgumentException(p[0] + " has no " + names[0]);
+            var args = p.Length > 2 ? p[2].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
+            var method = component.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == names[1] && m.GetParameters().Length == args.Length)
+                ?? throw new ArgumentException(names[0] + " has no " + names[1] + " taking " + args.Length);
+            var values = method.GetParameters().Select((q, i) => Convert(args[i], q.ParameterType)).ToArray();
+            var result = method.Invoke(component, values);
+            if (result is IEnumerator routine) ((MonoBehaviour)component).StartCoroutine(routine);
+            Console.WriteLine("called " + p[1] + (result != null ? " -> " + result : ""));
+        }
+
+        static object Convert(string value, Type type)
+        {
+            if (type.IsEnum) return Enum.Parse(type, value, true);
+            if (type == typeof(string)) return value;
+            if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+            {
+                var go = Find(value);
+                return type == typeof(GameObject) ? go : go.GetComponent(type);
+            }
+            return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The subtree: active state, rect, each component's public and serialized values.</summary>
+        public static string Print(GameObject go, string indent)
+        {
+            var sb = new StringBuilder();
+            sb.Append(indent).Append(go.name).Append(go.activeSelf ? "" : " (inactive)");
+            if (go.transform is RectTransform rt)
+            {
+                var c = new Vector3[4];
+                rt.GetWorldCorners(c);
+                sb.Append(Invariant($" rect=({c[0].x:0.#},{c[0].y:0.#},{c[2].x - c[0].x:0.#},{c[2].y - c[0].y:0.#})"));
+            }
+            sb.AppendLine();
+            foreach (var component in go.GetComponents<Component>())
+            {
+                if (component is Transform) continue;
+                sb.Append(indent).Append("  [").Append(component.GetType().Name).Append(']');
+                foreach (var (name, value) in Values(component))
+                    sb.Append(' ').Append(name).Append('=').Append(value);
+                sb.AppendLine();
+            }
+            foreach (Transform child in go.transform)
+                sb.Append(Print(child.gameObject, indent + "  "));
+            return sb.ToString();
+        }
+
+        static System.Collections.Generic.IEnumerable<(string, string)> Values(Component component)
+        {
+            var unityType = component.GetType().Assembly == typeof(Component).Assembly;
+            for (var t = component.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(Members | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsStatic || f.Name.Contains('<') || !(unityType || f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    var v = Show(f.GetValue(component));
+                    if (v != null) yield return (f.Name, v);
+                }
+            }
+        }
+
+        static string Show(object v)
+        {
+            switch (v)
+            {
+                case null: return "null";
+                case string s: return "\"" + s.Replace("\n", "\\n") + "\"";
+                case UnityEngine.Object o: return o == null ? "null" : (o is Texture t ? Invariant($"{o.GetType().Name}({t.width}x{t.height})") : o.GetType().Name + "(" + o.name + ")");
+                case Delegate _: return null;
+                case IEnumerable e when !(v is string):
+                    var items = e.Cast<object>().Take(20).Select(Show).ToList();
+                    return "[" + string.Join(",", items) + "]";
+                case IFormattable f: return f.ToString(null, CultureInfo.InvariantCulture);
+                default:
+                    var text = v.ToString();
+                    return text == v.GetType().FullName ? null : text;
+            }
+        }
+
+        static string Invariant(FormattableString s) => s.ToString(CultureInfo.InvariantCulture);
+    }
+}
