@@ -25,6 +25,11 @@ namespace Host
                 case "wait": StandIn.Player.Run(float.Parse(rest, CultureInfo.InvariantCulture)); return;
                 case "print": Console.Write(Print(Find(rest), "")); return;
                 case "call": Call(rest); break;
+                case "click": Click(rest); break;
+                case "type": Type(rest); break;
+                case "key": Key(rest); return;
+                case "drag": Drag(rest); break;
+                case "dialog": StandIn.Dialogs.Answers.Enqueue(rest); return;
                 case "quit": Application.Quit(); break;
                 default: throw new ArgumentException("unknown command " + parts[0]);
             }
@@ -36,7 +41,7 @@ namespace Host
         {
             var path = name.Split('/');
             var all = StandIn.Player.Objects.Where(o => o != null && o.name == path[path.Length - 1] && Matches(o.transform.parent, path, path.Length - 2));
-            var found = all.OrderBy(o => o.activeInHierarchy ? 0 : 1).FirstOrDefault();
+            var found = all.OrderBy(o => StandIn.Player.IsPrefab(o) ? 2 : o.activeInHierarchy ? 0 : 1).FirstOrDefault();
             return found ?? throw new ArgumentException("no object " + name);
         }
 
@@ -61,6 +66,54 @@ namespace Host
             var result = method.Invoke(component, values);
             if (result is IEnumerator routine) ((MonoBehaviour)component).StartCoroutine(routine);
             Console.WriteLine("called " + p[1] + (result != null ? " -> " + result : ""));
+        }
+
+        /// <summary>click &lt;object&gt; (its pointer handlers) or click &lt;x&gt; &lt;y&gt; (whatever is under that screen point).</summary>
+        void Click(string rest)
+        {
+            var p = rest.Split(' ');
+            var hit = p.Length == 2 && float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                ? StandIn.Pointer.Click(new Vector2(x, float.Parse(p[1], CultureInfo.InvariantCulture)))
+                : StandIn.Pointer.Click(Find(rest));
+            Console.WriteLine("clicked " + (hit != null ? hit.name : "nothing"));
+        }
+
+        /// <summary>type &lt;object&gt; &lt;text&gt;: an input field edit, then end of edit.</summary>
+        void Type(string rest)
+        {
+            var p = rest.Split(' ', 2);
+            var field = Find(p[0]).GetComponent<StandIn.TextEntry>() ?? throw new ArgumentException(p[0] + " has no input field");
+            field.ActivateInputField();
+            field.text = p.Length > 1 ? p[1] : "";
+            field.DeactivateInputField();
+            Console.WriteLine("typed into " + p[0]);
+        }
+
+        /// <summary>key &lt;keys&gt;: keys held together, e.g. ctrl+z, delete, leftarrow.</summary>
+        static void Key(string rest)
+        {
+            var keys = rest.Split('+').Select(k => k.Trim().ToLowerInvariant() switch
+            {
+                "ctrl" => KeyCode.LeftControl, "shift" => KeyCode.LeftShift, "alt" => KeyCode.LeftAlt, "cmd" => KeyCode.LeftCommand,
+                "del" => KeyCode.Delete, "enter" => KeyCode.Return, "esc" => KeyCode.Escape,
+                var name => (KeyCode)Enum.Parse(typeof(KeyCode), name, true),
+            }).ToList();
+            foreach (var k in keys) StandIn.HostInput.Key(k, true);
+            StandIn.Player.Step(1f / 60f);
+            StandIn.Player.Step(1f / 60f);
+            foreach (var k in keys) StandIn.HostInput.Key(k, false);
+            StandIn.Player.Run(0.1f);
+            Console.WriteLine("pressed " + rest);
+        }
+
+        /// <summary>drag &lt;object&gt; &lt;x1&gt; &lt;y1&gt; &lt;x2&gt; &lt;y2&gt;: positions relative to the object's centre ("-" for screen positions).</summary>
+        void Drag(string rest)
+        {
+            var p = rest.Split(' ');
+            var origin = p[0] == "-" ? Vector2.zero : StandIn.Pointer.Center(Find(p[0]));
+            float F(int i) => float.Parse(p[i], CultureInfo.InvariantCulture);
+            StandIn.Pointer.Drag(origin + new Vector2(F(1), F(2)), origin + new Vector2(F(3), F(4)), 10, () => StandIn.Player.Step(1f / 60f));
+            Console.WriteLine("dragged " + p[0]);
         }
 
         static object Convert(string value, Type type)

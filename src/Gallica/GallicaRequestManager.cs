@@ -120,6 +120,8 @@ namespace PELVOTIX.Gallica
         public static GallicaRequestManager Instance { get; private set; }
 
         [SerializeField] private int requestSize = 10;
+        [SerializeField] private string catalogueUrl = "http://catalogue.bnf.fr/api/SRU";
+        [SerializeField] private string iiifUrl = "https://gallica.bnf.fr/iiif/";
         
         
         private void Awake()
@@ -150,7 +152,7 @@ namespace PELVOTIX.Gallica
             // SRU startRecord is 1-based; with 10 records per page, page 3 starts at record 21.
             int startRecord = Instance.requestSize * (page - 1) + 1;
 
-            string url = "http://catalogue.bnf.fr/api/SRU?version=1.2&operation=searchRetrieve&query=bib.anywhere%20all%20" + request + "%20and%20bib.doctype%20all%20%22i%22%20and%20bib.digitized%20all%20%22freeAccess%22&recordSchema=unimarcxchange&maximumRecords=" + Instance.requestSize.ToString() + "&startRecord=" + startRecord.ToString();
+            string url = Instance.catalogueUrl + "?version=1.2&operation=searchRetrieve&query=bib.anywhere%20all%20" + request + "%20and%20bib.doctype%20all%20%22i%22%20and%20bib.digitized%20all%20%22freeAccess%22&recordSchema=unimarcxchange&maximumRecords=" + Instance.requestSize.ToString() + "&startRecord=" + startRecord.ToString();
 
             Instance.StartCoroutine(ReceiveData(url, callback, page));
         }
@@ -297,7 +299,7 @@ namespace PELVOTIX.Gallica
             int width = 0;
             string infoUrlSuffix = ark + "/f1/info.json";
             
-            string gallicaUrlSuffix = "https://gallica.bnf.fr/iiif/";
+            string gallicaUrlSuffix = Instance.iiifUrl;
            
             string infoUrl =  gallicaUrlSuffix + infoUrlSuffix;
             UnityEngine.Networking.UnityWebRequest infoRequest = UnityEngine.Networking.UnityWebRequest.Get(infoUrl);

@@ -44,6 +44,8 @@ namespace PELVOTIX.Navigation
         private int maxLocalAsset = -1;
         [SerializeField]
         private List<string> coreClusters;
+        [SerializeField]
+        private string iiifUrl = "https://gallica.bnf.fr/iiif/";
 
         ProjectManager pm;
         UserManager um;
@@ -512,7 +514,7 @@ namespace PELVOTIX.Navigation
                     // This first tries a resized IIIF rendering of the first page. If that request
                     // fails, it falls back to the "medres" path under the ark URL. If both fail,
                     // the texture passed in is kept.
-                    string uri = "https://gallica.bnf.fr/iiif/" + AssetArk + "/f1/full/" + width + "," + height + "/0/native.jpg";
+                    string uri = iiifUrl + AssetArk + "/f1/full/" + width + "," + height + "/0/native.jpg";
                     UnityWebRequest imageRequest = UnityWebRequestTexture.GetTexture(uri);
                     yield return imageRequest.SendWebRequest();
                     if (imageRequest.isNetworkError || imageRequest.isHttpError)

@@ -156,6 +156,8 @@ namespace StandIn
             HierarchyChanged(go, was);
         }
 
+        public static bool IsPrefab(GameObject go) => go.transform.root.gameObject.prefab;
+
         public static void RaiseLowMemory() => Application.RaiseLowMemory();
 
         public static void RegisterResource(string path, Object asset) => resources[path] = asset;
