@@ -84,6 +84,8 @@ namespace UnityEngine.Networking
             }
         }
 
+        internal bool WaitDone() => task != null && task.Wait(10000);
+
         public void Dispose()
         {
         }
@@ -98,7 +100,9 @@ namespace UnityEngine.Networking
             this.request = request;
         }
 
-        public override bool isDone => request.isDone;
+        // The player loop's frames run faster than real time, while a local server answers within a
+        // frame in Unity: the first check waits for the answer (up to 10 s).
+        public override bool isDone => request.WaitDone();
     }
 
     public static class UnityWebRequestTexture
