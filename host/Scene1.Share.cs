@@ -11,7 +11,7 @@ namespace Host
         /// <summary>
         /// J6/J7: the question dialog (share online or export to a file), the dialog showing a
         /// share code, the download-by-code dialog with its error text, and the project list's
-        /// import entry (ImportProject).
+        /// import entry (ImportProject), the editor toolbar's backup button.
         /// </summary>
         static void Build1_Share(Settings settings)
         {
@@ -44,6 +44,11 @@ namespace Host
             Set(import, "download", ShareButton("Download", import.transform, import.downloadProject));
             ShareButton("Close", import.transform, import.close);
             Set(modals, "importProjectModal", import);
+
+            var toolbar = Get<PELVOTIX.Editor.ToolbarManager>();
+            var backup = Wiring.Add("BackupButton", toolbar.transform, typeof(Button), typeof(PELVOTIX.Editor.ToolbarDefaultButton));
+            Set(backup.GetComponent<PELVOTIX.Editor.ToolbarDefaultButton>(), "action", PELVOTIX.Editor.ToolbarManager.DefaultAction.BACKUP);
+            backup.GetComponent<Button>().onClick.AddListener(backup.GetComponent<PELVOTIX.Editor.ToolbarDefaultButton>().OnClick);
 
             var importEntry = Wiring.Add("ImportProject", null, typeof(ImportProject), typeof(Button));
             importEntry.GetComponent<Button>().onClick.AddListener(importEntry.GetComponent<ImportProject>().ImportModal);
