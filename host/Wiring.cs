@@ -20,6 +20,8 @@ namespace Host
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Assembly Project = typeof(PELVOTIX.GameManager).Assembly;
         static readonly HashSet<Component> filled = new HashSet<Component>();
+        /// <summary>Serialized references that the scene leaves empty on purpose (component, field name).</summary>
+        public static readonly HashSet<(Component, string)> LeftEmpty = new HashSet<(Component, string)>();
         public static Transform Canvas { get; private set; }
 
         /// <summary>The screen-sized root canvas (screen space = world space) and the EventSystem.</summary>
@@ -76,7 +78,7 @@ namespace Host
             {
                 foreach (var f in t.GetFields(Fields))
                 {
-                    if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || LeftEmpty.Contains((c, f.Name))) continue;
                     var value = f.GetValue(c);
                     if (value is UnityEngine.Object o ? o != null : value != null) continue;
                     var made = Make(f.FieldType, f.Name, c, depth);

@@ -117,8 +117,9 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
+        // The object it is called on is always searched; its children only when active (or includeInactive).
         IEnumerable<Component> InChildren(Type type, bool includeInactive) =>
-            Tree().Where(g => includeInactive || g.Active(true)).SelectMany(g => g.components).Where(c => !c.destroyed && type.IsInstanceOfType(c));
+            Tree().Where(g => includeInactive || g == this || g.Active(true)).SelectMany(g => g.components).Where(c => !c.destroyed && type.IsInstanceOfType(c));
 
         IEnumerable<Component> InParent(Type type, bool includeInactive)
         {
