@@ -83,6 +83,8 @@ namespace PELVOTIX.Navigation {
 			{
 				SaveUserIcon();
 				UserSelector.Instance.SelectUser(temporaryUser);
+				// The list now holds this object, so the next name typed goes to a new one.
+				temporaryUser = new UserData();
 			}
 			else {
 				Debug.Log("user creation failed");
