@@ -36,11 +36,12 @@ namespace Host
             StandIn.Player.Run(0.1f);
         }
 
-        /// <summary>A live object by name or by path (a/b/c); an active one first.</summary>
+        /// <summary>A live object by name or by path (a/b/c); an active one first. A part may end with
+        /// [label]: an object of that name showing that text (itself or a child), e.g. UserItem(Clone)[ClasseA].</summary>
         public static GameObject Find(string name)
         {
             var path = name.Split('/');
-            var all = StandIn.Player.Objects.Where(o => o != null && o.name == path[path.Length - 1] && Matches(o.transform.parent, path, path.Length - 2));
+            var all = StandIn.Player.Objects.Where(o => o != null && Is(o, path[path.Length - 1]) && Matches(o.transform.parent, path, path.Length - 2));
             var found = all.OrderBy(o => StandIn.Player.IsPrefab(o) ? 2 : o.activeInHierarchy ? 0 : 1).FirstOrDefault();
             return found ?? throw new ArgumentException("no object " + name);
         }
@@ -48,7 +49,16 @@ namespace Host
         static bool Matches(Transform parent, string[] path, int i)
         {
             if (i < 0) return true;
-            return parent != null && parent.name == path[i] && Matches(parent.parent, path, i - 1);
+            return parent != null && Is(parent.gameObject, path[i]) && Matches(parent.parent, path, i - 1);
+        }
+
+        static bool Is(GameObject o, string part)
+        {
+            int open = part.IndexOf('[');
+            if (open <= 0 || !part.EndsWith("]")) return o.name == part;
+            var label = part.Substring(open + 1, part.Length - open - 2);
+            return o.name == part.Substring(0, open) && o.GetComponentsInChildren<Component>(true)
+                .Any(c => (c as UnityEngine.UI.Text)?.text == label || (c as TMPro.TMP_Text)?.text == label);
         }
 
         /// <summary>call &lt;object&gt; &lt;Component.Method&gt; [args]: what an inspector-wired event does.</summary>
