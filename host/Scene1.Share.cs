@@ -1,4 +1,3 @@
-using System.Reflection;
 using PELVOTIX.Utilities;
 using UnityEngine;
 using UnityEngine.Events;
@@ -9,29 +8,12 @@ namespace Host
     public static partial class Scenes
     {
         /// <summary>
-        /// J6/J7: the question dialog (share online or export to a file), the dialog showing a
-        /// share code, the download-by-code dialog with its error text, and the project list's
-        /// import entry (ImportProject), the editor toolbar's backup button.
+        /// J6/J7: the dialog showing a share code, the download-by-code dialog with its error text,
+        /// the project list's import entry (ImportProject) and the editor toolbar's backup button.
         /// </summary>
         static void Build1_Share(Settings settings)
         {
-            var loading = Get<LoadingManager>();
-            if (loading.GetComponent<CanvasGroup>() == null) loading.gameObject.AddComponent<CanvasGroup>();
-            if (loading.GetComponentInChildren<LocalizedText>() == null) Wiring.Add("Message", loading.transform, typeof(Text), typeof(LocalizedText));
-
             var modals = Get<ModalManager>();
-            if (Field(modals, "questionModal") == null)
-            {
-                var question = Wiring.Prefab("QuestionModal", typeof(QuestionModal)).GetComponent<QuestionModal>();
-                Set(question, "title", Wiring.Add<Text>("Title", question.transform));
-                Set(question, "description", Wiring.Add<Text>("Description", question.transform));
-                Set(question, "Button1", ShareButton("Button1", question.transform, question.callBack1));
-                Set(question, "Button2", ShareButton("Button2", question.transform, question.callBack2));
-                Set(question, "textBtn1", ((Button)Field(question, "Button1")).GetComponentInChildren<Text>());
-                Set(question, "textBtn2", ((Button)Field(question, "Button2")).GetComponentInChildren<Text>());
-                Set(modals, "questionModal", question);
-            }
-
             var export = Wiring.Prefab("ExportProjectModal", typeof(ExportProjectModal)).GetComponent<ExportProjectModal>();
             Set(export, "code", CodeField(export.transform));
             ShareButton("Copy", export.transform, export.copyCode);
@@ -56,7 +38,7 @@ namespace Host
 
         static Button ShareButton(string name, Transform parent, UnityAction onClick)
         {
-            var button = Wiring.Add<Button>(name, parent);
+            var button = Wiring.Add(name, parent, typeof(Image), typeof(Button)).GetComponent<Button>();
             Wiring.Add<Text>("Text", button.transform);
             button.onClick.AddListener(onClick);
             return button;
@@ -68,8 +50,5 @@ namespace Host
             field.textComponent = Wiring.Add<Text>("Text", field.transform);
             return field;
         }
-
-        static object Field(object target, string name) =>
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target) is var v && !(v is Object o && o == null) ? v : null;
     }
 }

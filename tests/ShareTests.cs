@@ -12,43 +12,57 @@ namespace Tests
     /// <summary>J6 project files and J7 online share, through the host's scenes and the local server.</summary>
     public class ShareTests
     {
-        const string NewUser = "call UserCreator UserCreator.UpdateUserName {0}\ncall UserCreator UserCreator.UpdateCGU true\ncall UserCreator UserCreator.CreateUser\ncall UserManager UserManager.SwitchUserByName {0}\nwait 1\n";
-        const string NewProject = "call ProjectManager ProjectManager.NewProject Histoire BD_STRIP\ncall ProjectManager ProjectManager.NewShortProject\n";
+        const string User = "type UserCreator/InputName {0}\nclick UserCreator/CGU\nclick UserCreator/CreateButton\nwait 1\n";
+        const string NewUser = "click UserDropdown/Button\nclick ChangeProfileButton\nwait 1\nclick NewUserButton\n" + User;
+        const string Project = "click NewProjectButton\ntype ProjectNameInput Histoire\nclick CreateProjectButton\nclick ShortButton\nwait 1\nclick COMIC_STRIP\nwait 1\nclick FormatModal_COMIC_STRIP(Clone)/ChooseButton\nwait 1\n";
+        const string ClasseA = "click UserItem(Clone)[ClasseA]\nwait 1\n";
+        const string Export = "click ProjectItem(Clone)[Histoire]/ExportButton\nclick QuestionModal(Clone)/{0}\nwait 2\n";
         const string Import = "click ImportProject\n";
+        const string Download = Import + "click QuestionModal(Clone)/Button1\ntype ImportProjectModal(Clone)/Code {0}\nclick ImportProjectModal(Clone)/Download\nwait 2\n";
 
         static string Projects(string home, string user) => Path.Combine(home, "PELVOTIXProjects", "Users", user, "Projects");
 
-        [Fact]
-        public void ExportedFileIsImportedByAnotherUserTwiceUnderTwoIds()
+        /// <summary>ClasseA's project Histoire, made in a run of its own.</summary>
+        static string Home()
         {
             var home = HostRun.NewHome();
-            var file = Path.Combine(home, "histoire.pelvotix");
-            HostRun.Run(home, string.Format(NewUser, "ClasseA") + NewProject + $"dialog {file}\nclick BackupButton\nwait 2\n");
-            Assert.True(File.Exists(file));
-            var a = Directory.GetDirectories(Projects(home, "ClasseA")).Single();
+            HostRun.Run(home, string.Format(User, "ClasseA") + Project);
+            return home;
+        }
 
-            HostRun.Run(home, string.Format(NewUser, "ClasseB") + $"{Import}dialog {file}\nclick QuestionModal(Clone)/Button2\nwait 1\n{Import}dialog {file}\nclick QuestionModal(Clone)/Button2\nwait 1\n");
-            var b = Directory.GetDirectories(Projects(home, "ClasseB")).Select(Path.GetFileName).OrderBy(d => d != Path.GetFileName(a)).ToList();
+        [Fact]
+        public void ExportedFileIsImportedByAnotherUserAndAgainUnderANewId()
+        {
+            var home = Home();
+            var file = Path.Combine(home, "histoire.pelvotix");
+            var open = $"{Import}dialog {file}\nclick QuestionModal(Clone)/Button2\nwait 1\n";
+            var backup = Path.Combine(home, "backup.pelvotix");
+            var output = HostRun.Run(home, ClasseA + $"dialog {file}\n" + string.Format(Export, "Button2") + string.Format(NewUser, "ClasseB") + open + open + "print Grid\n"
+                + $"click ProjectItem(Clone)[Histoire]/OpenButton\nwait 2\ndialog {backup}\nclick BackupButton\nwait 2\n");
+            Assert.True(File.Exists(backup));
+            var a = Path.GetFileName(Directory.GetDirectories(Projects(home, "ClasseA")).Single());
+            var b = Directory.GetDirectories(Projects(home, "ClasseB")).Select(Path.GetFileName).OrderBy(d => d != a).ToList();
             Assert.Equal(2, b.Count);
-            Assert.Equal(Path.GetFileName(a), b[0]);
+            Assert.Equal(a, b[0]);
             Assert.Contains("<id>" + b[1] + "</id>", File.ReadAllText(Path.Combine(Projects(home, "ClasseB"), b[1], "project.xml")));
             Assert.True(File.Exists(Path.Combine(Projects(home, "ClasseB"), b[0], "Script.xml")));
+            Assert.Equal(2, Regex.Matches(output.Split("> print Grid")[1], "m_text=\"Histoire\"").Count);
         }
 
         [Fact]
         public void SharedProjectIsDownloadedByItsCodeAndAWrongCodeShowsTheError()
         {
             using var server = new LocalServer();
-            var home = HostRun.NewHome();
+            var home = Home();
             var api = new[] { "--api", server.Url };
-            var shared = HostRun.Run(home, string.Format(NewUser, "ClasseA") + NewProject + "call ProjectManager ProjectManager.UpdateAvailableProjects\nclick ProjectItem(Clone)/ExportButton\nclick QuestionModal(Clone)/Button1\nwait 2\nprint ExportProjectModal(Clone)/Code\n", api);
+            var shared = HostRun.Run(home, ClasseA + string.Format(Export, "Button1") + "print ExportProjectModal(Clone)/Code\n" + string.Format(NewUser, "ClasseB"), api);
             var code = Regex.Match(shared, "m_Text=\"([A-Z0-9]{6})\"").Groups[1].Value;
             Assert.NotEmpty(code);
 
-            var download = "click QuestionModal(Clone)/Button1\ntype ImportProjectModal(Clone)/Code {0}\nclick ImportProjectModal(Clone)/Download\nwait 2\n";
-            var got = HostRun.Run(home, string.Format(NewUser, "ClasseB") + Import + string.Format(download, "ZZZZ99") + "print ImportProjectModal(Clone)/ErrorMessage\n"
-                + Import + string.Format(download, code), api);
+            var got = HostRun.Run(home, "click UserItem(Clone)[ClasseB]\nwait 1\n" + string.Format(Download, "ZZZZ99") + "print ImportProjectModal(Clone)/ErrorMessage\n"
+                + string.Format(Download, code) + "print Grid\n", api);
             Assert.Contains("No project was found for this code.", got);
+            Assert.Contains("m_text=\"Histoire\"", got.Split("> print Grid")[1]);
             Assert.True(File.Exists(Path.Combine(Directory.GetDirectories(Projects(home, "ClasseB")).Single(), "Script.xml")));
         }
     }
