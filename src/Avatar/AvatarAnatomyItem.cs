@@ -96,7 +96,7 @@ namespace PELVOTIX.Avatar
           
             indexClusterSVG = assetData.id;
             // The scene info is the asset's cached one, so colour changes here also alter that
-            // shared asset data.
+            // shared asset data; a part taken without colours gets its own colours back.
             sceneInfo = assetData.GetSceneInfo();
             groupColorShapeList = assetData.GetGroupOfEditableColorShapeList();
 
@@ -109,7 +109,10 @@ namespace PELVOTIX.Avatar
                 ChangeColor(newListColor);
             }
             else
+            {
                 colorListFinal = new(groupColorShapeList.Keys);
+                ChangeColor(colorListFinal);
+            }
 
             skinShapes = assetData.GetSkinShapes();
             ChangeColorSkin(skinColor);
