@@ -19,37 +19,21 @@ namespace Host
         static readonly string[] PaletteColors = { "Red #C03030", "Blue #3050C0", "Green #30A050", "Yellow #E0B040", "Brown #6B3E26", "Purple #8040A0" };
         static readonly string[] SkinColors = { "Tan #D08B5B", "Light #F2C8A0", "Brown #8D5524", "Dark #5C3A21" };
 
-        /// <summary>The project list's avatar item (ProjectsDisplay.AvatarItemPrefab and AvatarShortItemPrefab).</summary>
-        public static GameObject AvatarProjectItemPrefab;
+        static GameObject avatarModal;
 
         static void Build1_Avatar(Settings settings)
         {
-            // The loading overlay that every avatar step goes through: a CanvasGroup and its message.
-            var loading = Get<LoadingManager>().gameObject;
-            if (loading.GetComponent<CanvasGroup>() == null) loading.AddComponent<CanvasGroup>();
-            if (loading.GetComponentInChildren<LocalizedText>(true) == null) Wiring.Add("LoadingMessage", loading.transform, typeof(Text), typeof(LocalizedText));
-
             var palette = Palette<AvatarColorPallet>("ColorPalette", null, PaletteColors);
             palette.transform.SetParent(null, false);
             StandIn.Player.MakePrefab(palette.gameObject);
             Set(Get<AvatarManager>(), "colorPallets", new System.Collections.Generic.List<AvatarColorPallet> { palette });
-            var modal = AvatarModal();
+            var modal = avatarModal = AvatarModal();
 
             // New avatar: a name and a create button (CreateAvatarCharacterButton with its ShowAvatarModal).
             var create = Wiring.Add("CreateAvatar", null, typeof(CreateAvatarCharacterButton));
             Set(create.GetComponent<CreateAvatarCharacterButton>(), "field", Wiring.Add<InputField>("AvatarNameField", create.transform));
             Set(create.GetComponent<CreateAvatarCharacterButton>(), "createButton", Wiring.Add<Button>("CreateAvatarButton", create.transform));
             AvatarModalOn(create, modal);
-
-            // The project list's avatar item: edit, delete, export.
-            var item = AvatarProjectItemPrefab = Wiring.Prefab("AvatarProjectItem", typeof(Image), typeof(AvatarProjectItem));
-            var projectItem = item.GetComponent<AvatarProjectItem>();
-            AvatarModalOn(item, modal);
-            Set(projectItem, "AvatarName", Wiring.Add<TMPro.TextMeshProUGUI>("AvatarName", item.transform));
-            Set(projectItem, "AvatarIcon", Wiring.Add<Image>("AvatarIcon", item.transform));
-            Wiring.Add<Button>("EditAvatar", item.transform).onClick.AddListener(projectItem.EditAvatarProject);
-            Wiring.Add<Button>("DeleteAvatar", item.transform).onClick.AddListener(projectItem.Delete);
-            Wiring.Add<Button>("ExportAvatar", item.transform).onClick.AddListener(projectItem.Export);
 
             // The avatar characters panel: each avatar with its poses, sent to the project images or deleted.
             var panel = Wiring.Add("AvatarCharacters", null, typeof(CanvasGroup), typeof(AvatarCharactersDisplay));
@@ -81,6 +65,36 @@ namespace Host
             pose.GetComponentInChildren<CanvasGroup>().alpha = 0;
             Set(characterItem, "PosePrefab", pose.GetComponent<AvatarCharacterIconButton>());
             Set(display, "AvatarItemPrefab", character);
+        }
+
+        /// <summary>
+        /// After Build1_Users (name order), on its panels: the avatar creation card goes to the project
+        /// list's avatar tab, its avatar items get the
+        /// avatar editor and their buttons (edit, delete, export); the user creation and edition
+        /// panels get the avatar editor for the profile picture.
+        /// </summary>
+        static void Build1_UsersAvatar(Settings settings)
+        {
+            var display = Get<ProjectsDisplay>();
+            Commands.Find("CreateAvatar").transform.SetParent(Commands.Find("AvatarsPanel").transform, false);
+            foreach (var field in new[] { "AvatarItemPrefab", "AvatarShortItemPrefab" })
+            {
+                var item = (GameObject)typeof(ProjectsDisplay).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(display);
+                var projectItem = item.GetComponent<AvatarProjectItem>();
+                AvatarModalOn(item, avatarModal);
+                Set(projectItem, "AvatarIcon", Wiring.Add<Image>("AvatarIcon", item.transform));
+                Wiring.Add<Button>("EditAvatar", item.transform).onClick.AddListener(projectItem.EditAvatarProject);
+                Wiring.Add<Button>("DeleteAvatar", item.transform).onClick.AddListener(projectItem.Delete);
+                Wiring.Add<Button>("ExportAvatar", item.transform).onClick.AddListener(projectItem.Export);
+            }
+            foreach (var panel in new Component[] { Get<UserCreator>(), Get<UserEditor>() })
+            {
+                AvatarModalOn(panel.gameObject, avatarModal);
+                var show = panel.GetComponent<ShowAvatarModal>();
+                Set(show, "userImagePicker", panel.GetComponentInChildren<UserImagePicker>());
+                Set(show, panel is UserCreator ? "userCreator" : "userEditor", panel);
+                Wiring.Add<Button>("AvatarButton", panel.transform).onClick.AddListener(panel is UserCreator ? show.CreattHeadAvatarProfil : show.EditHeadAvatarProfil);
+            }
         }
 
         /// <summary>
@@ -144,7 +158,7 @@ namespace Host
         {
             var show = go.GetComponent<ShowAvatarModal>() ?? go.AddComponent<ShowAvatarModal>();
             Set(show, "AvatarModalPrefab", modal);
-            Wiring.Leave(show);
+            foreach (var field in new[] { "userEditor", "userCreator", "userImagePicker" }) Wiring.LeftEmpty.Add((show, field));
         }
 
         /// <summary>A palette of colour buttons ("Name #hex": a ProceduralImage of that colour with an outline).</summary>

@@ -71,9 +71,6 @@ namespace Host
                     if (c != null && c.GetType().Assembly == Project) Fill(c, 0);
         }
 
-        /// <summary>Leaves the component's unset references empty (optional ones the scene left empty).</summary>
-        public static void Leave(Component c) => filled.Add(c);
-
         public static void Fill(Component c, int depth)
         {
             if (!filled.Add(c)) return;
