@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using PELVOTIX.Avatar;
 using PELVOTIX.Navigation;
 using PELVOTIX.Utilities;
@@ -12,7 +10,7 @@ namespace Host
     /// <summary>
     /// Scene 1's avatar objects (J17): AvatarManager's colour palette, the avatar editor modal prefab
     /// shared by every ShowAvatarModal, the "create an avatar" card, the avatar characters panel (poses
-    /// as project images), and the avatar item of the project list.
+    /// as project images), the project list's avatar items and the profile picture's avatar editor.
     /// </summary>
     public static partial class Scenes
     {
@@ -69,9 +67,8 @@ namespace Host
 
         /// <summary>
         /// After Build1_Users (name order), on its panels: the avatar creation card goes to the project
-        /// list's avatar tab, its avatar items get the
-        /// avatar editor and their buttons (edit, delete, export); the user creation and edition
-        /// panels get the avatar editor for the profile picture.
+        /// list's avatar tab, its avatar items get the avatar editor and their buttons (edit, delete,
+        /// export); the user creation and edition panels get the avatar editor for the profile picture.
         /// </summary>
         static void Build1_UsersAvatar(Settings settings)
         {
@@ -132,6 +129,8 @@ namespace Host
                 OptionButton<AvatarOptionBouton>(mode, poses.transform, Color.white);
             poses.transform.Find("HeadMode").GetComponent<Button>().onClick.AddListener(editor.SwitchHeadEditor);
             poses.transform.Find("SittingMode").GetComponent<Button>().onClick.AddListener(editor.SwitchPoseEditor);
+            // ChestMode and StandingMode call AvatarEditor.SwitchBodyActif with the part's name (a string
+            // argument, which prefab listeners here cannot hold): `call AvatarEditor AvatarEditor.SwitchBodyActif Chest`.
             // The part menus already in the modal, taken in body part order (head parts, then body parts).
             foreach (var (content, parts) in new[] { ("HeadElementContent", new[] { "Head", "Face", "Accessory", "FacialHair" }), ("BodyElementContent", new[] { "Chest", "SittingPose", "StandingPose" }) })
             {
