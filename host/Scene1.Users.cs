@@ -99,6 +99,17 @@ namespace Host
             UI("Message", loading.transform, typeof(Text), typeof(LocalizedText));
 
             BuildModals();
+            // Closing a project unfocuses the editor, which locks the properties panel's groups:
+            // each needs its header button and content group (unless the editor's area built them).
+            var properties = Get<PELVOTIX.Editor.PropertiesPanel>();
+            foreach (var field in new[] { "CaseItemList", "CaseBorderProperties", "CaseColor", "CaseMargin" })
+            {
+                if (typeof(PELVOTIX.Editor.PropertiesPanel).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(properties) is SideBarDropdown d && d != null) continue;
+                var dropdown = UI(field, properties.transform, typeof(SideBarDropdown)).GetComponent<SideBarDropdown>();
+                Set(dropdown, "header", Btn("Header", dropdown.transform, dropdown.OnClick).transform);
+                Set(dropdown, "content", Panel<RectTransform>("Content", dropdown.transform));
+                Set(properties, field, dropdown);
+            }
             BuildNavBar(state);
             BuildProjectList(state);
             BuildProjectSteps(state, projects);
@@ -287,6 +298,9 @@ namespace Host
                 var pi = p.GetComponent<ProjectItem>();
                 Set(pi, "projectTitle", p.GetComponentInChildren<TextMeshProUGUI>());
                 Set(pi, "editPanel", UI("EditPanel", p.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>());
+                var selected = UI("Selected", p.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+                selected.alpha = 0;
+                Set(pi, "selected", selected);
                 Btn("OpenButton", p.transform, pi.OnClick);
                 Btn("EditButton", p.transform, pi.Edit);
                 Btn("DeleteButton", p.transform, pi.Delete);
