@@ -150,6 +150,9 @@ namespace Host
             Btn("SaveCurrentButton", Mask(Panel<UserElement>("InApp", editor.transform), UserStep.EditionInApp).transform, editor.SaveCurrentUser);
             Btn("DeleteButton", editor.transform, editor.AskDelete);
             Btn("BackButton", editor.transform, selector.EnterSelectionMode);
+
+            // The overlays are drawn above everything else.
+            foreach (var overlay in new Component[] { Get<ToastManager>(), Get<ModalManager>(), Get<LoadingManager>() }) overlay.transform.SetAsLastSibling();
         }
 
         /// <summary>The user's picture: an image that a click replaces with an image file from the dialog.</summary>
@@ -415,10 +418,11 @@ namespace Host
             if (format == Format.INFINITE_SCROLLER)
             {
                 var size = go.AddComponent<CasesSizeModal>();
+                Set(size, "sizeDisplay", UI("SizeDisplay", go.transform, typeof(Text)).GetComponent<Text>());
                 var slider = UI("SizeSlider", go.transform, typeof(Slider)).GetComponent<Slider>();
+                UI("Background", slider.transform, typeof(Image));
                 slider.minValue = 400; slider.maxValue = 1200; slider.wholeNumbers = true; slider.value = 800;
                 Set(size, "sizeSelector", slider);
-                Set(size, "sizeDisplay", UI("SizeDisplay", go.transform, typeof(Text)).GetComponent<Text>());
                 choose.onClick.AddListener(size.SendSize);
             }
             else
