@@ -261,7 +261,8 @@ namespace Host
             Btn("EditProfileButton", menu.transform, dropdown.ProfileEdit);
             Switch<FullScreenButton>("FullScreenButton", menu.transform, _ => { });
             var tips = menu.AddComponent<ToolTipToggle>();
-            Set(Switch<ToolTipToggleButton>("ToolTipButton", menu.transform, tips.ToggleToolTip), "label", UI("Label", menu.transform, typeof(Text)).GetComponent<Text>());
+            var tipsButton = Switch<ToolTipToggleButton>("ToolTipButton", menu.transform, tips.ToggleToolTip);
+            Set(tipsButton, "label", UI("Label", tipsButton.transform, typeof(Text)).GetComponent<Text>());
             var pedago = UI("PedagoLink", menu.transform, typeof(PedagoLink)).GetComponent<PedagoLink>();
             Btn("Button", pedago.transform, pedago.CallLink);
             var mail = UI("MailTo", menu.transform, typeof(MailTo)).GetComponent<MailTo>();
