@@ -76,6 +76,7 @@ namespace Tests
             var home = HostRun.NewHome();
             var output = HostRun.Run(home, U(User, "ClasseA") + U(Project, "Court", "Short") + Home + U(Project, "Long", "Long") + U(Format, "BD_STRIP")
                 + "click Footer/Next/Button\nwait 1\n" + Home + "print Grid\nclick ProjectTypeDisplay/List\nprint List\nclick ProjectTypeDisplay/Grid\nclick ImportedFilter\nprint Grid\nclick ImportedFilter\n"
+                + "click ProjectTypeFilter/Avatar\nprint ComicsPanel\nclick ProjectTypeFilter/History\n"
                 + "type SearchInput lon\nprint Grid\ntype SearchInput \nclick ProjectItem(Clone)[Court]/OpenButton\nwait 2\ntype TitleInput Court2\n" + Home
                 + "dialog " + Picture() + "\nclick ProjectItem(Clone)[Court2]/EditButton\nclick ProjectItem(Clone)[Court2]/EditPanel/ThumbnailButton\nwait 1\n");
             string Printed(string what, int n = 1) => output.Split("> print " + what)[n].Split("\n> ")[0];
@@ -83,6 +84,7 @@ namespace Tests
             Assert.Contains("m_text=\"Long\"", Printed("Grid"));
             Assert.Contains("ProjectShortItem(Clone) rect", Printed("List"));
             Assert.DoesNotContain("ProjectItem(Clone) rect", Printed("Grid", 2));
+            Assert.Contains("[CanvasGroup] alpha=0 interactable=False", Printed("ComicsPanel"));
             bool Shown(string print, string name) { var l = print.Split('\n'); return !l[System.Array.FindIndex(l, x => x.Contains("m_text=\"" + name + "\"")) - 1].Contains("(inactive)"); }
             Assert.True(Shown(Printed("Grid", 3), "Long") && !Shown(Printed("Grid", 3), "Court"));
             var court = Projects(home).Single(p => p.Contains("<projectType>SHORT<"));
