@@ -99,6 +99,17 @@ namespace Host
             UI("Message", loading.transform, typeof(Text), typeof(LocalizedText));
 
             BuildModals();
+            // Closing a project unfocuses the editor, which locks the properties panel's groups:
+            // each needs its header button and content group (unless the editor's area built them).
+            var properties = Get<PELVOTIX.Editor.PropertiesPanel>();
+            foreach (var field in new[] { "CaseItemList", "CaseBorderProperties", "CaseColor", "CaseMargin" })
+            {
+                if (typeof(PELVOTIX.Editor.PropertiesPanel).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(properties) is SideBarDropdown d && d != null) continue;
+                var dropdown = UI(field, properties.transform, typeof(SideBarDropdown)).GetComponent<SideBarDropdown>();
+                Set(dropdown, "header", Btn("Header", dropdown.transform, dropdown.OnClick).transform);
+                Set(dropdown, "content", Panel<RectTransform>("Content", dropdown.transform));
+                Set(properties, field, dropdown);
+            }
             BuildNavBar(state);
             BuildProjectList(state);
             BuildProjectSteps(state, projects);
@@ -139,6 +150,9 @@ namespace Host
             Btn("SaveCurrentButton", Mask(Panel<UserElement>("InApp", editor.transform), UserStep.EditionInApp).transform, editor.SaveCurrentUser);
             Btn("DeleteButton", editor.transform, editor.AskDelete);
             Btn("BackButton", editor.transform, selector.EnterSelectionMode);
+
+            // The overlays are drawn above everything else.
+            foreach (var overlay in new Component[] { Get<ToastManager>(), Get<ModalManager>(), Get<LoadingManager>() }) overlay.transform.SetAsLastSibling();
         }
 
         /// <summary>The user's picture: an image that a click replaces with an image file from the dialog.</summary>
@@ -247,7 +261,8 @@ namespace Host
             Btn("EditProfileButton", menu.transform, dropdown.ProfileEdit);
             Switch<FullScreenButton>("FullScreenButton", menu.transform, _ => { });
             var tips = menu.AddComponent<ToolTipToggle>();
-            Set(Switch<ToolTipToggleButton>("ToolTipButton", menu.transform, tips.ToggleToolTip), "label", UI("Label", menu.transform, typeof(Text)).GetComponent<Text>());
+            var tipsButton = Switch<ToolTipToggleButton>("ToolTipButton", menu.transform, tips.ToggleToolTip);
+            Set(tipsButton, "label", UI("Label", tipsButton.transform, typeof(Text)).GetComponent<Text>());
             var pedago = UI("PedagoLink", menu.transform, typeof(PedagoLink)).GetComponent<PedagoLink>();
             Btn("Button", pedago.transform, pedago.CallLink);
             var mail = UI("MailTo", menu.transform, typeof(MailTo)).GetComponent<MailTo>();
@@ -287,6 +302,9 @@ namespace Host
                 var pi = p.GetComponent<ProjectItem>();
                 Set(pi, "projectTitle", p.GetComponentInChildren<TextMeshProUGUI>());
                 Set(pi, "editPanel", UI("EditPanel", p.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>());
+                var selected = UI("Selected", p.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+                selected.alpha = 0;
+                Set(pi, "selected", selected);
                 Btn("OpenButton", p.transform, pi.OnClick);
                 Btn("EditButton", p.transform, pi.Edit);
                 Btn("DeleteButton", p.transform, pi.Delete);
@@ -401,10 +419,11 @@ namespace Host
             if (format == Format.INFINITE_SCROLLER)
             {
                 var size = go.AddComponent<CasesSizeModal>();
+                Set(size, "sizeDisplay", UI("SizeDisplay", go.transform, typeof(Text)).GetComponent<Text>());
                 var slider = UI("SizeSlider", go.transform, typeof(Slider)).GetComponent<Slider>();
+                UI("Background", slider.transform, typeof(Image));
                 slider.minValue = 400; slider.maxValue = 1200; slider.wholeNumbers = true; slider.value = 800;
                 Set(size, "sizeSelector", slider);
-                Set(size, "sizeDisplay", UI("SizeDisplay", go.transform, typeof(Text)).GetComponent<Text>());
                 choose.onClick.AddListener(size.SendSize);
             }
             else
