@@ -12,21 +12,20 @@ namespace Tests
     /// <summary>J6 project files and J7 online share, through the host's scenes and the local server.</summary>
     public class ShareTests
     {
-        const string User = "type UserCreator/InputName {0}\nclick UserCreator/CGU\nclick UserCreator/CreateButton\nwait 1\n";
-        const string NewUser = "click UserDropdown/Button\nclick ChangeProfileButton\nwait 1\nclick NewUserButton\n" + User;
-        const string Project = "click NewProjectButton\ntype ProjectNameInput Histoire\nclick CreateProjectButton\nclick ShortButton\nwait 1\nclick COMIC_STRIP\nwait 1\nclick FormatModal_COMIC_STRIP(Clone)/ChooseButton\nwait 1\n";
+        const string NewUser = "click UserDropdown/Button\nclick ChangeProfileButton\nwait 1\nclick NewUserButton\n" + UsersTests.User;
+        const string Avatar = "click ProjectsTab\nclick ProjectTypeFilter/Avatar\ntype AvatarNameField Bob\nclick CreateAvatarButton\nwait 2\nclick HeadMenu/Assets/Asset2\nclick SaveAvatar\nwait 3\n";
         const string ClasseA = "click UserItem(Clone)[ClasseA]\nwait 1\n";
-        const string Export = "click ProjectItem(Clone)[Histoire]/ExportButton\nclick QuestionModal(Clone)/{0}\nwait 2\n";
+        const string Export = "click {0}\nclick QuestionModal(Clone)/{1}\nwait 2\n";
         const string Import = "click ImportProject\n";
         const string Download = Import + "click QuestionModal(Clone)/Button1\ntype ImportProjectModal(Clone)/Code {0}\nclick ImportProjectModal(Clone)/Download\nwait 2\n";
 
         static string Projects(string home, string user) => Path.Combine(home, "PELVOTIXProjects", "Users", user, "Projects");
 
-        /// <summary>ClasseA's project Histoire, made in a run of its own.</summary>
-        static string Home()
+        /// <summary>ClasseA's comic project Histoire (and more), made in a run of its own.</summary>
+        static string Home(string more = "")
         {
             var home = HostRun.NewHome();
-            HostRun.Run(home, string.Format(User, "ClasseA") + Project);
+            HostRun.Run(home, string.Format(UsersTests.User, "ClasseA") + string.Format(UsersTests.Project, "Histoire", "Short") + string.Format(UsersTests.Format, "COMIC_STRIP") + more);
             return home;
         }
 
@@ -35,10 +34,10 @@ namespace Tests
         {
             var home = Home();
             var file = Path.Combine(home, "histoire.pelvotix");
-            var open = $"{Import}dialog {file}\nclick QuestionModal(Clone)/Button2\nwait 1\n";
             var backup = Path.Combine(home, "backup.pelvotix");
-            var output = HostRun.Run(home, ClasseA + $"dialog {file}\n" + string.Format(Export, "Button2") + string.Format(NewUser, "ClasseB") + open + open + "print Grid\n"
-                + $"click ProjectItem(Clone)[Histoire]/OpenButton\nwait 2\ndialog {backup}\nclick BackupButton\nwait 2\n");
+            var open = $"{Import}dialog {file}\nclick QuestionModal(Clone)/Button2\nwait 1\n";
+            var output = HostRun.Run(home, ClasseA + $"dialog {file}\n" + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button2") + string.Format(NewUser, "ClasseB")
+                + open + open + $"print Grid\nclick ProjectItem(Clone)[Histoire]/OpenButton\nwait 2\ndialog {backup}\nclick BackupButton\nwait 2\n");
             Assert.True(File.Exists(backup));
             var a = Path.GetFileName(Directory.GetDirectories(Projects(home, "ClasseA")).Single());
             var b = Directory.GetDirectories(Projects(home, "ClasseB")).Select(Path.GetFileName).OrderBy(d => d != a).ToList();
@@ -50,20 +49,24 @@ namespace Tests
         }
 
         [Fact]
-        public void SharedProjectIsDownloadedByItsCodeAndAWrongCodeShowsTheError()
+        public void SharedProjectsAreDownloadedByTheirCodesAndAWrongCodeShowsTheError()
         {
             using var server = new LocalServer();
-            var home = Home();
+            var home = Home(Avatar);
             var api = new[] { "--api", server.Url };
-            var shared = HostRun.Run(home, ClasseA + string.Format(Export, "Button1") + "print ExportProjectModal(Clone)/Code\n" + string.Format(NewUser, "ClasseB"), api);
-            var code = Regex.Match(shared, "m_Text=\"([A-Z0-9]{6})\"").Groups[1].Value;
-            Assert.NotEmpty(code);
+            var shared = HostRun.Run(home, ClasseA + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button1") + "print ExportProjectModal(Clone)/Code\n"
+                + string.Format(Export, "AvatarItem(Clone)[Bob]/ExportAvatar", "Button1") + "print ExportProjectModal(Clone)/Code\n" + string.Format(NewUser, "ClasseB"), api);
+            var codes = Regex.Matches(shared, "m_Text=\"([A-Z0-9]{6})\"").Select(m => m.Groups[1].Value).Distinct().ToList();
+            Assert.Equal(2, codes.Count);
 
             var got = HostRun.Run(home, "click UserItem(Clone)[ClasseB]\nwait 1\n" + string.Format(Download, "ZZZZ99") + "print ImportProjectModal(Clone)/ErrorMessage\n"
-                + string.Format(Download, code) + "print Grid\n", api);
-            Assert.Contains("No project was found for this code.", got);
+                + string.Format(Download, codes[0]) + string.Format(Download, codes[1]) + "print Grid\nclick ProjectTypeFilter/Avatar\nprint AvatarsPanel\n", api);
+            Assert.Contains("No project was found for this code.", got.Split("> print ImportProjectModal")[1]);
             Assert.Contains("m_text=\"Histoire\"", got.Split("> print Grid")[1]);
-            Assert.True(File.Exists(Path.Combine(Directory.GetDirectories(Projects(home, "ClasseB")).Single(), "Script.xml")));
+            Assert.Contains("m_text=\"Bob\"", got.Split("> print AvatarsPanel")[1]);
+            var projects = Directory.GetDirectories(Projects(home, "ClasseB"));
+            Assert.Single(projects, p => File.Exists(Path.Combine(p, "Script.xml")));
+            Assert.Single(projects, p => File.Exists(Path.Combine(p, "avatarProject.xml")));
         }
     }
 
