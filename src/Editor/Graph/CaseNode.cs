@@ -127,13 +127,13 @@ namespace PELVOTIX.Editor.Graph
         }
 
         /// <summary>
-        /// Moves the top edge (HORIZONTAL) or the left edge (otherwise) to V1's coordinate. With
+        /// Moves the top edge (VERTICAL) or the left edge (otherwise) to V1's coordinate. With
         /// keepRatio the new coordinate is V2 + (V1 - V2) * rRatio. For example, V2.y = 0, V1.y =
         /// 10 and rRatio = 0.5 give 5. The opposite edge then uses lRatio.
         /// </summary>
         public override void UpdateLeft(Vertice V1, Vertice V2, Handle.HandleType type, bool keepRatio = false)
         {
-            if (type == Handle.HandleType.HORIZONTAL)
+            if (type == Handle.HandleType.VERTICAL)
             {
                 var pos = face.Up.V1.Position;
                 var curPos = face.Up.V2.Position;
@@ -181,7 +181,7 @@ namespace PELVOTIX.Editor.Graph
         /// </summary>
         public override void UpdateRight(Vertice V1, Vertice V2, Handle.HandleType type, bool keepRatio = false)
         {
-            if (type == Handle.HandleType.HORIZONTAL)
+            if (type == Handle.HandleType.VERTICAL)
             {
                 var pos = face.Bottom.V1.Position;
                 var curPos = face.Bottom.V2.Position;
