@@ -55,6 +55,8 @@ namespace StandIn
             PointerEventData d = Data;
             d.delta = screenPos - d.position;
             d.position = screenPos;
+            // The mouse axes follow the move at once, as a drag handler reads them.
+            HostInput.SetMouseNow(screenPos, (int)d.button, pressed);
             SetInput(screenPos, d.button, pressed);
             GameObject over = Raycast(d);
             EnterExit(d, over);
