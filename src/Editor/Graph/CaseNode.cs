@@ -342,14 +342,14 @@ namespace PELVOTIX.Editor.Graph
         }
 
         /// <summary>
-        /// Moves only the bottom edge (HORIZONTAL) or the right edge to the offset bottom-right
+        /// Moves only the bottom edge (VERTICAL) or the right edge to the offset bottom-right
         /// corner. The top edge is levelled first if its ends drifted apart.
         /// </summary>
         public override void Offset(Vector3 offset, Handle.HandleType type)
         {
             Vector3 prev1, prev2;
             Vector3 newBottom = GetBottomRight().Position + offset;
-            if (type == Handle.HandleType.HORIZONTAL)
+            if (type == Handle.HandleType.VERTICAL)
             {
                 var top1 = face.up.V1.Position;
                 var top2 = face.up.V2.Position;
