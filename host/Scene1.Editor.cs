@@ -127,8 +127,9 @@ namespace Host
             projectList.gameObject.AddComponent<GridLayoutGroup>().cellSize = new Vector2(220, 260);
             var viewItem = Wiring.Prefab("PageProjectViewItem", typeof(Image), typeof(Button), typeof(PageProjectViewItem)).GetComponent<PageProjectViewItem>();
             viewItem.GetComponent<Button>().onClick.AddListener(viewItem.OnClick);
-            Button<Button>("DeletePage", viewItem.transform, new Vector2(5, -5), _ => viewItem.Delete);
+            Set(viewItem, "thumbnail", Part(typeof(Image), "Thumbnail", viewItem.transform));
             Set(viewItem, "label", Part(typeof(Text), "Label", viewItem.transform));
+            Button<Button>("DeletePage", viewItem.transform, new Vector2(5, -5), _ => viewItem.Delete);
             Set(projectList, "item", viewItem);
 
             // Page side bar: a thumbnail per page, in a column.
@@ -138,7 +139,9 @@ namespace Host
             sideRect.offsetMax = new Vector2(200 - 1920, -70);
             sideList.gameObject.AddComponent<VerticalLayoutGroup>().childForceExpandHeight = false;
             var sideItem = Wiring.Prefab("PageSideBarItem", typeof(Image), typeof(PageSideBarItem)).GetComponent<PageSideBarItem>();
-            ((RectTransform)sideItem.transform).sizeDelta = new Vector2(200, 120);
+            var sideItemRect = (RectTransform)sideItem.transform;
+            sideItemRect.anchorMin = sideItemRect.anchorMax = sideItemRect.pivot = new Vector2(0, 1);
+            sideItemRect.sizeDelta = new Vector2(200, 120);
             Set(sideItem, "NumText", Part(typeof(TextMeshProUGUI), "NumText", sideItem.transform));
             Set(sideList, "item", sideItem);
 
