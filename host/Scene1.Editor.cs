@@ -232,25 +232,13 @@ namespace Host
             Set(layoutMode, "exitModeButton", exitLayout.GetComponent<CanvasGroup>());
 
             // The page generator (the composing step's button): the first pages of a project.
-            var generator = Wiring.Add("PageGenerator", toolbar, typeof(PELVOTIX.Scripting.PageGenerator)).GetComponent<PELVOTIX.Scripting.PageGenerator>();
+            var composing = Area("Composing", canvas, 220, 320, 70, 0, typeof(CanvasGroup), typeof(StepElement));
+            Show(composing.GetComponent<StepElement>(), Step.COMPOSING);
+            var generator = Button<PELVOTIX.Scripting.PageGenerator>("PageGenerator", composing, Vector2.zero, g => g.OnClick);
             var next = new UnityEvent();
             next.AddListener(Get<StateManager>().NextStep);
             Set(generator, "callback", next);
             Set(generator, "alternativeCallback", new UnityEvent());
-
-            // TEMPORARY until issue 4 (users) lands in main: the loading screen and the long project flow.
-            var loading = Get<LoadingManager>();
-            if (loading.GetComponent<CanvasGroup>() == null)
-            {
-                var group = loading.gameObject.AddComponent<CanvasGroup>();
-                group.alpha = 0;
-                group.blocksRaycasts = false;
-                Wiring.Add("Message", loading.transform, typeof(Text), typeof(LocalizedText));
-            }
-            var longFlow = ScriptableObject.CreateInstance<UserFlow>();
-            longFlow.flow = new List<Step> { Step.COMPOSING, Step.EDITION_PROJECT, Step.EDITION_PAGE };
-            Set(Get<ProjectManager>(), "longFlow", longFlow);
-            Set(Get<StateManager>(), "currentProjectFlow", longFlow);
 
             // Export renderer: a camera over a viewport holding a page of its own.
             var export = Get<ExportManager>();
