@@ -84,10 +84,12 @@ namespace Host
         {
             var p = rest.Split(' ');
             var hit = p.Length == 2 && float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
-                ? StandIn.Pointer.Click(new Vector2(x, float.Parse(p[1], CultureInfo.InvariantCulture)))
-                : StandIn.Pointer.Click(Find(rest));
+                ? StandIn.Pointer.Click(new Vector2(x, float.Parse(p[1], CultureInfo.InvariantCulture)), afterDown: Frame)
+                : StandIn.Pointer.Click(Find(rest), Frame);
             Console.WriteLine("clicked " + (hit != null ? hit.name : "nothing"));
         }
+
+        static void Frame() => StandIn.Player.Step(1f / 60f);
 
         /// <summary>type &lt;object&gt; &lt;text&gt;: an input field edit, then end of edit.</summary>
         void Type(string rest)
@@ -117,13 +119,15 @@ namespace Host
             Console.WriteLine("pressed " + rest);
         }
 
-        /// <summary>drag &lt;object&gt; &lt;x1&gt; &lt;y1&gt; &lt;x2&gt; &lt;y2&gt;: positions relative to the object's centre ("-" for screen positions).</summary>
+        /// <summary>drag &lt;object&gt; &lt;x1&gt; &lt;y1&gt; &lt;x2&gt; &lt;y2&gt;: positions relative to the object's centre, which takes the press
+        /// wherever it is on screen ("-" for screen positions, the press going to what is there).</summary>
         void Drag(string rest)
         {
             var p = rest.Split(' ');
-            var origin = p[0] == "-" ? Vector2.zero : StandIn.Pointer.Center(Find(p[0]));
+            var target = p[0] == "-" ? null : Find(p[0]);
+            var origin = target == null ? Vector2.zero : StandIn.Pointer.Center(target);
             float F(int i) => float.Parse(p[i], CultureInfo.InvariantCulture);
-            StandIn.Pointer.Drag(origin + new Vector2(F(1), F(2)), origin + new Vector2(F(3), F(4)), 10, () => StandIn.Player.Step(1f / 60f));
+            StandIn.Pointer.Drag(origin + new Vector2(F(1), F(2)), origin + new Vector2(F(3), F(4)), 10, () => StandIn.Player.Step(1f / 60f), target);
             Console.WriteLine("dragged " + p[0]);
         }
 

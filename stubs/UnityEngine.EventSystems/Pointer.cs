@@ -81,7 +81,8 @@ namespace StandIn
             }
         }
 
-        public static void Down(Vector2 screenPos, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
+        // target, when given, takes the press wherever it is on screen (as Click(GameObject) does).
+        public static void Down(Vector2 screenPos, PointerEventData.InputButton button = PointerEventData.InputButton.Left, GameObject target = null)
         {
             PointerEventData d = Data;
             d.button = button;
@@ -90,7 +91,7 @@ namespace StandIn
             d.delta = Vector2.zero;
             pressed = true;
             SetInput(screenPos, button, true);
-            GameObject over = Raycast(d);
+            GameObject over = target != null ? target : Raycast(d);
             EnterExit(d, over);
             d.eligibleForClick = true;
             d.dragging = false;
@@ -131,17 +132,19 @@ namespace StandIn
             EnterExit(d, over);
         }
 
-        // A click at a screen point; returns the object that was hit.
-        public static GameObject Click(Vector2 screenPos, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
+        // A click at a screen point; returns the object that was hit. afterDown (e.g. one player-loop
+        // frame) runs while the button is held, as a real press lasts at least a frame.
+        public static GameObject Click(Vector2 screenPos, PointerEventData.InputButton button = PointerEventData.InputButton.Left, Action afterDown = null)
         {
             Down(screenPos, button);
+            afterDown?.Invoke();
             Up(screenPos);
             return Data.pointerCurrentRaycast.gameObject;
         }
 
         // Clicks an object directly: pointer down, up and click go to the first handlers up from it,
         // wherever it is on screen. Returns the object that took the click, or null.
-        public static GameObject Click(GameObject target)
+        public static GameObject Click(GameObject target, Action afterDown = null)
         {
             Vector2 pos = Center(target);
             var d = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, eligibleForClick = true, clickCount = 1 };
@@ -149,15 +152,16 @@ namespace StandIn
             SetInput(pos, d.button, true);
             DeselectIfOther(target);
             d.pointerPress = ExecuteEvents.ExecuteHierarchy(target, d, ExecuteEvents.pointerDownHandler);
+            afterDown?.Invoke();
             SetInput(pos, d.button, false);
             ExecuteEvents.Execute(d.pointerPress, d, ExecuteEvents.pointerUpHandler);
             return ExecuteEvents.ExecuteHierarchy(target, d, ExecuteEvents.pointerClickHandler);
         }
 
         // Press at from, move in steps to to, release; afterStep (e.g. one player-loop frame) runs after each event.
-        public static void Drag(Vector2 from, Vector2 to, int steps, Action afterStep = null)
+        public static void Drag(Vector2 from, Vector2 to, int steps, Action afterStep = null, GameObject target = null)
         {
-            Down(from);
+            Down(from, target: target);
             afterStep?.Invoke();
             for (int i = 1; i <= Math.Max(1, steps); i++)
             {
