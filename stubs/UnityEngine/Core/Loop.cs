@@ -172,6 +172,8 @@ namespace StandIn
 
         public static void Step(float deltaTime)
         {
+            // A frame takes some real time, so that work the code hands to threads (file writes) goes on meanwhile.
+            System.Threading.Thread.Sleep(1);
             Time.Advance(deltaTime);
             HostInput.BeginFrame();
             for (int i = 0; i < behaviours.Count; i++)
