@@ -7,7 +7,7 @@ namespace Host
     /// <summary>
     /// The program's start: plays the Unity player. Sets the Application paths, registers the
     /// scene builders, builds scene 0, then runs the player loop between typed commands.
-    /// Usage: Host [--home DIR] [--mobile] [--api URL] [--commands FILE]
+    /// Usage: Host [--home DIR] [--mobile] [--api URL] [--catalogue URL] [--commands FILE]
     /// </summary>
     public static class Program
     {
@@ -58,6 +58,7 @@ namespace Host
                 Home = Environment.GetEnvironmentVariable("PELVOTIX_HOME"),
                 ApiUrl = Environment.GetEnvironmentVariable("PELVOTIX_API") ?? "http://127.0.0.1:5080/",
                 Mobile = Environment.GetEnvironmentVariable("PELVOTIX_MOBILE") == "1",
+                CatalogueUrl = Environment.GetEnvironmentVariable("PELVOTIX_CATALOGUE"),
             };
             for (int i = 0; i < args.Length; i++)
             {
@@ -65,11 +66,13 @@ namespace Host
                 {
                     case "--home": s.Home = args[++i]; break;
                     case "--api": s.ApiUrl = args[++i]; break;
+                    case "--catalogue": s.CatalogueUrl = args[++i]; break;
                     case "--commands": s.CommandFile = args[++i]; break;
                     case "--mobile": s.Mobile = true; break;
                     default: throw new ArgumentException("unknown argument " + args[i]);
                 }
             }
+            s.CatalogueUrl ??= s.ApiUrl; // the local server serves the catalogue too
             s.Home = Path.GetFullPath(s.Home ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".pelvotix"));
             s.DataPath = FindAssets();
             return s;

@@ -11,7 +11,7 @@ namespace PELVOTIX.Gallica
 {
 
     /// <summary>
-    /// Search panel for the public image archive. It shows 12 results per page, caches loaded
+    /// Search panel for the public image archive. It shows 10 results per page, caches loaded
     /// pages, and imports the selected images as assets.
     /// </summary>
     public class GallicaDisplay : MonoBehaviour
@@ -113,8 +113,8 @@ namespace PELVOTIX.Gallica
                 return;
             }
             result = SortResults(result);
-            // Integer division: 25 records gives 2 pages, so a partial last page is dropped.
-            pagination.Initialise(result.numberOfRecords / 12);
+            // Each request asks for 10 records (GallicaRequestManager.requestSize); a partial last page counts.
+            pagination.Initialise(Mathf.CeilToInt(result.numberOfRecords / 10f));
             receiveSRU(result, page);
         }
 

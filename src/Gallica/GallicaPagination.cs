@@ -107,7 +107,7 @@ namespace PELVOTIX.Gallica
             if (SelectedButton != null)
             {
                 SelectedButton.GetComponent<Image>().color =  Color.white;
-                SelectedButton.GetComponentInChildren<Text>().color = ColorManager.Instance.GetColor(ColorManager.ColorType.GREY);
+                SelectedButton.GetComponentInChildren<Text>(true).color = ColorManager.Instance.GetColor(ColorManager.ColorType.GREY);
             }
             
             // Pages 1 and 2 keep slots 2..4 on pages 2, 3, 4, so the window does not slide until
@@ -157,7 +157,7 @@ namespace PELVOTIX.Gallica
             // The new selection is highlighted after the old one was reset to white above, so only
             // one slot stays grey.
             SelectedButton.GetComponent<Image>().color = ColorManager.Instance.GetColor(ColorManager.ColorType.GREY);
-            SelectedButton.GetComponentInChildren<Text>().color = Color.white ;
+            SelectedButton.GetComponentInChildren<Text>(true).color = Color.white ;
         }
 
         public void UpdateButtons()
