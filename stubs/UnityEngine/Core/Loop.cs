@@ -172,8 +172,12 @@ namespace StandIn
 
         public static void Step(float deltaTime)
         {
-            // A frame takes some real time, so that work the code hands to threads (file writes) goes on meanwhile.
-            System.Threading.Thread.Sleep(1);
+            // A frame takes some real time, so that work the code hands to threads (file writes) goes on
+            // meanwhile; while web requests are in flight, the frame's whole duration.
+            if (UnityEngine.Networking.UnityWebRequest.InFlight > 0)
+                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(deltaTime));
+            else
+                System.Threading.Thread.Sleep(1);
             Time.Advance(deltaTime);
             HostInput.BeginFrame();
             for (int i = 0; i < behaviours.Count; i++)
