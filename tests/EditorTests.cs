@@ -11,9 +11,9 @@ namespace Tests
     public class EditorTests
     {
         /// <summary>A user, a long comic project of the given format, its first page opened (frames selected with the arrow keys).</summary>
-        static string NewComic(string format, string choose = "") =>
+        static string NewComic(string format) =>
             "type UserCreator/InputName Alice\nclick UserCreator/CGU\nclick UserCreator/CreateButton\nwait 0.5\nclick NewProjectButton\n" +
-            "type ProjectNameInput Comic\nclick CreateProjectButton\nwait 0.5\nclick LongButton\nwait 1\nclick " + format + "\nwait 0.5\n" + choose +
+            "type ProjectNameInput Comic\nclick CreateProjectButton\nwait 0.5\nclick LongButton\nwait 1\nclick " + format + "\nwait 0.5\n" +
             "click ChooseButton\nwait 0.5\nclick Footer/Next/Button\nclick Footer/Next/Button\nclick PageGenerator\nwait 2\nclick CloseEmptyState\n";
 
         /// <summary>The output of each "print Page(Clone)": the page rect, then its frames' rects.</summary>
@@ -84,6 +84,29 @@ namespace Tests
             Assert.Equal(new[] { 6, 7 }, pages.Select(p => p.Length - 1));
             Layout(pages[0]);
             Layout(pages[1]);
+        }
+
+        [Fact]
+        public void InfiniteStripDividerDragPushesTheFollowingFramesDown()
+        {
+            var pages = Pages(HostRun.Run(HostRun.NewHome(), NewComic("INFINITE_SCROLLER") + "click ADD_CASE\nclick ADD_CASE\nwait 0.5\nprint Page(Clone)\n" +
+                "click LayoutMode\ndrag Handle(Clone) 0 0 0 -50\nclick ExitLayoutMode\nwait 0.5\nprint Page(Clone)\n"));
+            Assert.Equal(new[] { 3, 3 }, pages.Select(p => p.Length - 1));
+            Layout(pages[0]);
+            Layout(pages[1]);
+            Assert.Equal(pages[0][0][3] + 90, pages[1][0][3]);   // the strip grows by the drag (2 units a pixel, past the 10 px threshold)
+            Assert.Equal(pages[0].Skip(2).Select(f => f[3]), pages[1].Skip(2).Select(f => f[3]));
+        }
+
+        [Fact]
+        public void UndoStopsAtTheOpenedPageAndANewEditDropsTheRedo()
+        {
+            var pages = Pages(HostRun.Run(HostRun.NewHome(), NewComic("WAFFLE") + "key ctrl+z\nwait 0.5\nprint Page(Clone)\n" +
+                "key leftarrow\nwait 0.5\nclick SPLIT_H\nkey esc\nwait 0.5\nkey ctrl+z\nwait 0.5\n" +
+                "key leftarrow\nwait 0.5\nclick SPLIT_V\nkey esc\nwait 0.5\nkey ctrl+y\nwait 0.5\nprint Page(Clone)\n"));
+            Assert.Single(pages[0].Skip(1));
+            Assert.Equal(2, pages[1].Length - 1);
+            Assert.All(pages[1].Skip(1), f => Assert.True(f[2] > 600));   // stacked by the split, not side by side
         }
     }
 }
