@@ -240,11 +240,13 @@ namespace Host
             Set(generator, "callback", next);
             Set(generator, "alternativeCallback", new UnityEvent());
 
-            // Export renderer: a camera over a viewport holding a page of its own.
+            // Export renderer: a camera over a viewport (off screen) holding a page of its own.
             var export = Get<ExportManager>();
             if (export.GetComponentInChildren<PageRenderer>() == null)
             {
-                var exportPage = Wiring.Add("Page", Wiring.Add("ExportViewport", export.transform).transform, typeof(Image), typeof(PageRenderer)).GetComponent<PageRenderer>();
+                var viewport = Wiring.Add("ExportViewport", export.transform);
+                ((RectTransform)viewport.transform).anchoredPosition = new Vector2(-10000, 0);
+                var exportPage = Wiring.Add("Page", viewport.transform, typeof(Image), typeof(PageRenderer)).GetComponent<PageRenderer>();
                 Set(exportPage, "pageBackground", exportPage.GetComponent<Image>());
             }
             if (export.GetComponent<Camera>() == null) export.gameObject.AddComponent<Camera>();
