@@ -1,9 +1,5 @@
-using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -51,9 +47,14 @@ namespace Tests
         [Fact]
         public void SharedProjectsAreDownloadedByTheirCodesAndAWrongCodeShowsTheError()
         {
-            using var server = new LocalServer();
+            using var server = HostRun.StartServer(out string url);
+            try { Share(url); } finally { server.Kill(true); }
+        }
+
+        static void Share(string url)
+        {
             var home = Home(Avatar);
-            var api = new[] { "--api", server.Url };
+            var api = new[] { "--api", url };
             var shared = HostRun.Run(home, ClasseA + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button1") + "print ExportProjectModal(Clone)/Code\n"
                 + string.Format(Export, "AvatarItem(Clone)[Bob]/ExportAvatar", "Button1") + "print ExportProjectModal(Clone)/Code\n" + string.Format(NewUser, "ClasseB"), api);
             var codes = Regex.Matches(shared, "m_Text=\"([A-Z0-9]{6})\"").Select(m => m.Groups[1].Value).Distinct().ToList();
@@ -67,34 +68,6 @@ namespace Tests
             var projects = Directory.GetDirectories(Projects(home, "ClasseB"));
             Assert.Single(projects, p => File.Exists(Path.Combine(p, "Script.xml")));
             Assert.Single(projects, p => File.Exists(Path.Combine(p, "avatarProject.xml")));
-        }
-    }
-
-    /// <summary>The local server (stubs/Server) on a free port of 127.0.0.1, stopped on Dispose.</summary>
-    sealed class LocalServer : IDisposable
-    {
-        readonly Process process;
-        public readonly string Url;
-
-        public LocalServer()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "Server"))) dir = dir.Parent;
-            var dll = Path.Combine(dir.FullName, "stubs", "Server", "bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0", "Server.dll");
-            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-            foreach (var a in new[] { dll, "--port", port.ToString(), "--store", HostRun.NewHome() }) info.ArgumentList.Add(a);
-            process = Process.Start(info);
-            Url = process.StandardOutput.ReadLine()?.Replace("listening on ", "") ?? throw new Exception("server did not start");
-        }
-
-        public void Dispose()
-        {
-            process.Kill();
-            process.Dispose();
         }
     }
 }

@@ -92,8 +92,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        internal bool WaitDone() => task != null && task.Wait(10000);
-
         public void Dispose()
         {
         }
@@ -108,9 +106,7 @@ namespace UnityEngine.Networking
             this.request = request;
         }
 
-        // The player loop's frames run faster than real time, while a local server answers within a
-        // frame in Unity: the first check waits for the answer (up to 10 s).
-        public override bool isDone => request.WaitDone();
+        public override bool isDone => request.isDone;
     }
 
     public static class UnityWebRequestTexture
