@@ -1,3 +1,4 @@
+using PELVOTIX.Editor;
 using PELVOTIX.Utilities;
 using UnityEngine;
 using UnityEngine.Events;
@@ -27,10 +28,13 @@ namespace Host
             ShareButton("Close", import.transform, import.close);
             Set(modals, "importProjectModal", import);
 
-            var toolbar = Get<PELVOTIX.Editor.ToolbarManager>();
-            var backup = Wiring.Add("BackupButton", toolbar.transform, typeof(Button), typeof(PELVOTIX.Editor.ToolbarDefaultButton));
-            Set(backup.GetComponent<PELVOTIX.Editor.ToolbarDefaultButton>(), "action", PELVOTIX.Editor.ToolbarManager.DefaultAction.BACKUP);
-            backup.GetComponent<Button>().onClick.AddListener(backup.GetComponent<PELVOTIX.Editor.ToolbarDefaultButton>().OnClick);
+            // The editor toolbar's backup: a 50x50 button at its right end.
+            var backup = (RectTransform)Wiring.Add("BACKUP", Commands.Find("Toolbar").transform, typeof(Image), typeof(Button), typeof(ToolbarDefaultButton)).transform;
+            backup.anchorMin = backup.anchorMax = backup.pivot = Vector2.one;
+            backup.sizeDelta = new Vector2(50, 50);
+            backup.anchoredPosition = new Vector2(-10, -10);
+            Set(backup.GetComponent<ToolbarDefaultButton>(), "action", ToolbarManager.DefaultAction.BACKUP);
+            backup.GetComponent<Button>().onClick.AddListener(backup.GetComponent<ToolbarDefaultButton>().OnClick);
 
             var importEntry = Wiring.Add("ImportProject", null, typeof(ImportProject), typeof(Button));
             importEntry.GetComponent<Button>().onClick.AddListener(importEntry.GetComponent<ImportProject>().ImportModal);

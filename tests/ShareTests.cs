@@ -8,32 +8,27 @@ namespace Tests
     /// <summary>J6 project files and J7 online share, through the host's scenes and the local server.</summary>
     public class ShareTests
     {
+        /// <summary>ClasseA's long comic project Histoire with its generated pages, saved, and the project list shown.</summary>
+        const string Histoire = "type UserCreator/InputName ClasseA\nclick UserCreator/CGU\nclick UserCreator/CreateButton\nwait 1\nclick NewProjectButton\ntype ProjectNameInput Histoire\n"
+            + "click CreateProjectButton\nwait 0.5\nclick LongButton\nwait 1\nclick WAFFLE\nwait 0.5\nclick ChooseButton\nwait 0.5\nclick Footer/Next/Button\nclick Footer/Next/Button\n"
+            + "click PageGenerator\nwait 2\nclick CloseEmptyState\nkey ctrl+s\nwait 1\nclick HomeButton/Button\nwait 1\n";
         const string NewUser = "click UserDropdown/Button\nclick ChangeProfileButton\nwait 1\nclick NewUserButton\n" + UsersTests.User;
-        const string Avatar = "click ProjectsTab\nclick ProjectTypeFilter/Avatar\ntype AvatarNameField Bob\nclick CreateAvatarButton\nwait 2\nclick HeadMenu/Assets/Asset2\nclick SaveAvatar\nwait 3\n";
-        const string ClasseA = "click UserItem(Clone)[ClasseA]\nwait 1\n";
+        const string Avatar = "click ProjectTypeFilter/Avatar\ntype AvatarNameField Bob\nclick CreateAvatarButton\nwait 2\nclick HeadMenu/Assets/Asset2\nclick SaveAvatar\nwait 3\n";
         const string Export = "click {0}\nclick QuestionModal(Clone)/{1}\nwait 2\n";
         const string Import = "click ImportProject\n";
         const string Download = Import + "click QuestionModal(Clone)/Button1\ntype ImportProjectModal(Clone)/Code {0}\nclick ImportProjectModal(Clone)/Download\nwait 2\n";
 
         static string Projects(string home, string user) => Path.Combine(home, "PELVOTIXProjects", "Users", user, "Projects");
 
-        /// <summary>ClasseA's comic project Histoire (and more), made in a run of its own.</summary>
-        static string Home(string more = "")
-        {
-            var home = HostRun.NewHome();
-            HostRun.Run(home, string.Format(UsersTests.User, "ClasseA") + string.Format(UsersTests.Project, "Histoire", "Short") + string.Format(UsersTests.Format, "COMIC_STRIP") + more);
-            return home;
-        }
-
         [Fact]
         public void ExportedFileIsImportedByAnotherUserAndAgainUnderANewId()
         {
-            var home = Home();
+            var home = HostRun.NewHome();
             var file = Path.Combine(home, "histoire.pelvotix");
             var backup = Path.Combine(home, "backup.pelvotix");
             var open = $"{Import}dialog {file}\nclick QuestionModal(Clone)/Button2\nwait 1\n";
-            var output = HostRun.Run(home, ClasseA + $"dialog {file}\n" + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button2") + string.Format(NewUser, "ClasseB")
-                + open + open + $"print Grid\nclick ProjectItem(Clone)[Histoire]/OpenButton\nwait 2\ndialog {backup}\nclick BackupButton\nwait 2\n");
+            var output = HostRun.Run(home, Histoire + $"dialog {file}\n" + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button2") + string.Format(NewUser, "ClasseB")
+                + open + open + "print Grid\nclick ProjectItem(Clone)[Histoire]/OpenButton\nwait 2\nprint PageProjectViewItem(Clone)\n" + $"dialog {backup}\nclick BACKUP\nwait 2\n");
             Assert.True(File.Exists(backup));
             var a = Path.GetFileName(Directory.GetDirectories(Projects(home, "ClasseA")).Single());
             var b = Directory.GetDirectories(Projects(home, "ClasseB")).Select(Path.GetFileName).OrderBy(d => d != a).ToList();
@@ -41,22 +36,23 @@ namespace Tests
             Assert.Equal(a, b[0]);
             Assert.Contains("<id>" + b[1] + "</id>", File.ReadAllText(Path.Combine(Projects(home, "ClasseB"), b[1], "project.xml")));
             Assert.True(File.Exists(Path.Combine(Projects(home, "ClasseB"), b[0], "Script.xml")));
+            Assert.Single(Directory.GetFiles(Path.Combine(Projects(home, "ClasseB"), b[1], "Pages"), "*.pelvotix"));
             Assert.Equal(2, Regex.Matches(output.Split("> print Grid")[1], "m_text=\"Histoire\"").Count);
+            Assert.Contains("\"Page 1\"", output.Split("> print PageProjectViewItem")[1]);
         }
 
         [Fact]
         public void SharedProjectsAreDownloadedByTheirCodesAndAWrongCodeShowsTheError()
         {
             using var server = HostRun.StartServer(out string url);
-            try { Share(url); } finally { server.Kill(true); }
+            try { Share(new[] { "--api", url }); } finally { server.Kill(true); }
         }
 
-        static void Share(string url)
+        static void Share(string[] api)
         {
-            var home = Home(Avatar);
-            var api = new[] { "--api", url };
-            var shared = HostRun.Run(home, ClasseA + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button1") + "print ExportProjectModal(Clone)/Code\n"
-                + string.Format(Export, "AvatarItem(Clone)[Bob]/ExportAvatar", "Button1") + "print ExportProjectModal(Clone)/Code\n" + string.Format(NewUser, "ClasseB"), api);
+            var home = HostRun.NewHome();
+            var shared = HostRun.Run(home, Histoire + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button1") + "print ExportProjectModal(Clone)/Code\n"
+                + Avatar + string.Format(Export, "AvatarItem(Clone)[Bob]/ExportAvatar", "Button1") + "print ExportProjectModal(Clone)/Code\n" + string.Format(NewUser, "ClasseB"), api);
             var codes = Regex.Matches(shared, "m_Text=\"([A-Z0-9]{6})\"").Select(m => m.Groups[1].Value).Distinct().ToList();
             Assert.Equal(2, codes.Count);
 
@@ -66,7 +62,7 @@ namespace Tests
             Assert.Contains("m_text=\"Histoire\"", got.Split("> print Grid")[1]);
             Assert.Contains("m_text=\"Bob\"", got.Split("> print AvatarsPanel")[1]);
             var projects = Directory.GetDirectories(Projects(home, "ClasseB"));
-            Assert.Single(projects, p => File.Exists(Path.Combine(p, "Script.xml")));
+            Assert.Single(projects, p => File.Exists(Path.Combine(p, "Script.xml")) && Directory.GetFiles(Path.Combine(p, "Pages")).Length == 1);
             Assert.Single(projects, p => File.Exists(Path.Combine(p, "avatarProject.xml")));
         }
     }
