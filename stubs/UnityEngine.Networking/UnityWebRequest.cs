@@ -49,8 +49,12 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, "GET", null, new DownloadHandlerTexture());
         }
 
+        // Requests take real time: while one is in flight, Player.Step keeps each frame to its real length.
+        internal static int InFlight;
+
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
+            System.Threading.Interlocked.Increment(ref InFlight);
             task = Task.Run(Run);
             return new UnityWebRequestAsyncOperation(this);
         }
@@ -81,6 +85,10 @@ namespace UnityEngine.Networking
             {
                 isNetworkError = true;
                 error = e.InnerException?.Message ?? e.Message;
+            }
+            finally
+            {
+                System.Threading.Interlocked.Decrement(ref InFlight);
             }
         }
 

@@ -172,6 +172,8 @@ namespace StandIn
 
         public static void Step(float deltaTime)
         {
+            if (UnityEngine.Networking.UnityWebRequest.InFlight > 0)
+                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(deltaTime));
             Time.Advance(deltaTime);
             HostInput.BeginFrame();
             for (int i = 0; i < behaviours.Count; i++)
