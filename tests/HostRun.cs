@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 
 namespace Tests
 {
@@ -29,6 +32,25 @@ namespace Tests
             if (!p.WaitForExit(120000)) { p.Kill(true); throw new TimeoutException(output); }
             if (p.ExitCode != 0) throw new Exception("exit code " + p.ExitCode + "\n" + output + err.Result);
             return output;
+        }
+
+        /// <summary>Starts the local server (stubs/Server, built beside the tests) on a free port; its address is <paramref name="url"/>.</summary>
+        public static Process StartServer(out string url)
+        {
+            var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/', '\\'));
+            var dll = Path.Combine(bin.Parent.Parent.Parent.Parent.FullName, "stubs", "Server", "bin", bin.Parent.Name, bin.Name, "Server.dll");
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var server = Process.Start(new ProcessStartInfo("dotnet", new[] { dll, "--port", port.ToString() }) { UseShellExecute = false });
+            url = "http://127.0.0.1:" + port + "/";
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+            {
+                try { new TcpClient("127.0.0.1", port).Dispose(); return server; } catch (SocketException) { }
+            }
+            server.Kill(true);
+            throw new TimeoutException("server did not start: " + dll);
         }
     }
 }

@@ -62,5 +62,29 @@ namespace Tests
             Assert.Equal(ids, File.ReadAllText(Global(home, "Decors", "Cluster.xml")));
             Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Animaux" }, Listed(second));
         }
+
+        [Fact]
+        public void WithTheServerItsCorporaAreListedAfterTheLocalOnesAndOneIsDownloadedAndInstalled()
+        {
+            var home = HostRun.NewHome();
+            using var server = HostRun.StartServer(out var url);
+            try
+            {
+                var output = HostRun.Run(home, "wait 8\nprint Names\nclick AddImage\nclick Library\nclick Clusters/ClusterItem(Clone)/Download\nwait 5\nprint Names\nprint NoInternet\nquit\n", "--api", url);
+                var after = output.Substring(output.IndexOf("> wait 5"));
+                Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Ferme", "Jouets" }, Listed(output.Substring(0, output.Length - after.Length)));
+                Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Ferme", "Jouets" }, Listed(after));
+                // The "new" badge of an online corpus goes once it is downloaded.
+                Assert.Matches("\"Ferme\".*\n.*\n *NewBadge rect", output);
+                Assert.Matches("\"Ferme\".*\n.*\n *NewBadge \\(inactive\\)", after);
+                Assert.Matches("\"Jouets\".*\n.*\n *NewBadge rect", after);
+                Assert.Contains("NoInternet (inactive)", after);
+                Assert.Matches("<id>[0-9a-f-]{36}</id>", File.ReadAllText(Global(home, "Ferme", "Cluster.xml")));
+                Assert.True(File.Exists(Global(home, "Ferme", "Highres", "vache.png")));
+                Assert.False(File.Exists(Global(home, "Ferme.zip")));
+                Assert.False(Directory.Exists(Global(home, "Jouets")));
+            }
+            finally { server.Kill(true); }
+        }
     }
 }
