@@ -61,6 +61,14 @@ namespace Tests
             Assert.DoesNotContain("nbr of assets", second);
             Assert.Equal(ids, File.ReadAllText(Global(home, "Decors", "Cluster.xml")));
             Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Animaux" }, Listed(second));
+
+            // An older Version.xml (an upgrade) wipes the library: the built-in corpora are installed anew, imported ones go.
+            var version = Path.Combine(home, "PELVOTIXProjects", "Version.xml");
+            File.WriteAllText(version, File.ReadAllText(version).Replace("1.0.0", "0.9.0"));
+            var third = HostRun.Run(home, "wait 6\nprint Names\nquit\n", "--api", Offline);
+            Assert.Contains("Decors nbr of assets", third);
+            Assert.NotEqual(ids, File.ReadAllText(Global(home, "Decors", "Cluster.xml")));
+            Assert.Equal(Core, Listed(third));
         }
 
         [Fact]
