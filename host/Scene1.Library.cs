@@ -18,9 +18,6 @@ namespace Host
         static void Build1_Library(Settings settings)
         {
             Set(Get<AssetManager>(), "coreClusters", new List<string> { "Decors", "Personnages", "Bulles" });
-            var loading = Get<LoadingManager>().gameObject;
-            if (loading.GetComponent<CanvasGroup>() == null) loading.AddComponent<CanvasGroup>();
-            if (loading.GetComponentInChildren<LocalizedText>(true) == null) Wiring.Add("LoadingMessage", loading.transform, typeof(Text), typeof(LocalizedText));
 
             // The project's images: one item per local asset, selected, deleted or edited.
             var side = Wiring.Add("AssetSideBar", null, typeof(AssetSideBar));
