@@ -15,16 +15,25 @@ namespace Tests
 
         static string Global(string home, params string[] parts) => Path.Combine(new[] { home, "PELVOTIXProjects", "GlobalAssets" }.Concat(parts).ToArray());
 
-        /// <summary>A corpus zip made for the run: loose images (one from a built-in corpus), no Cluster.xml.</summary>
+        /// <summary>A file of a built-in corpus zip, e.g. ("Decors", "Highres/ciel.png").</summary>
+        static Stream CoreFile(string corpus, string entry)
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "Assets"))) dir = dir.Parent;
+            var bytes = new MemoryStream();
+            using (var zip = ZipFile.OpenRead(Path.Combine(dir.FullName, "Assets", "StreamingAssets", corpus + ".zip")))
+                zip.GetEntry(entry).Open().CopyTo(bytes);
+            bytes.Position = 0;
+            return bytes;
+        }
+
+        /// <summary>A corpus zip made for the run: loose images (a built-in corpus's), no Cluster.xml.</summary>
         static string LooseZip(string home, string name, params string[] images)
         {
-            var assets = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(assets.FullName, "Assets"))) assets = assets.Parent;
             var zip = Path.Combine(home, name + ".zip");
-            using var source = ZipFile.OpenRead(Path.Combine(assets.FullName, "Assets", "StreamingAssets", "Personnages.zip"));
             using var target = ZipFile.Open(zip, ZipArchiveMode.Create);
             foreach (var image in images)
-                using (Stream from = source.GetEntry("Highres/fille.png").Open(), to = target.CreateEntry(image).Open()) from.CopyTo(to);
+                using (Stream from = CoreFile("Personnages", "Highres/fille.png"), to = target.CreateEntry(image).Open()) from.CopyTo(to);
             return zip;
         }
 
@@ -93,6 +102,36 @@ namespace Tests
                 Assert.False(Directory.Exists(Global(home, "Jouets")));
             }
             finally { server.Kill(true); }
+        }
+
+        [Fact]
+        public void ProjectImagesFromDiskLibraryAndANewBlankImageAreAddedDeletedAndListedAgainAfterReopening()
+        {
+            var home = HostRun.NewHome();
+            foreach (var name in new[] { "ciel.png", "foret.jpg" })
+                using (Stream from = CoreFile("Decors", "Highres/" + name), to = File.Create(Path.Combine(home, name))) from.CopyTo(to);
+            var output = HostRun.Run(home, "wait 4\ntype UserCreator/InputName ClasseA\nclick CGU\nclick UserCreator/CreateButton\nwait 1\n"
+                + "click NewProjectButton\ntype ProjectNameInput BD1\nclick CreateProjectButton\nwait 1\nclick FreeButton\nwait 2\n"
+                + $"click AddImage\ndialog {home}/ciel.png|{home}/foret.jpg\nclick ImportImages\nwait 2\n"
+                + "click AddImage\nclick Library\ntype FilterInput plaine\nclick Images/ClusterAssetItem(Clone)\ntype FilterInput bulle\n"
+                + "click Images/ClusterAssetItem(Clone)\ntype FilterInput\nclick UseSelection\nwait 4\n"
+                + "click AddImage\nclick Draw\ntype ImageWidth 64\ntype ImageHeight 48\nclick CreateImage\nwait 1\n"
+                + "click LocalAssets/AssetSourceItem(Clone)/Delete\nwait 1\nclick HomeButton/Button\nquit\n", "--api", Offline);
+            output = HostRun.Run(home, "wait 4\nclick UserItem(Clone)[ClasseA]\nwait 1\nclick ProjectsTab\nclick ProjectItem(Clone)[BD1]/OpenButton\nwait 3\nprint LocalAssets\nquit\n", "--api", Offline);
+            var local = Directory.GetDirectories(Path.Combine(home, "PELVOTIXProjects", "Users", "ClasseA", "Projects")).Single();
+            local = Path.Combine(local, "LocalAssets");
+            Assert.True(File.Exists(Path.Combine(local, "LocalAssets.bin")));
+            var files = Directory.GetFiles(local, "*.png").Select(Path.GetFileName).OrderBy(f => f).ToArray();
+            Assert.Equal(4, files.Length);
+            var listed = Regex.Matches(output, @"AssetSourceItem\(Clone\) rect.*\n.*\n.*spriteToDisplay=Sprite\(([^)]*)\)");
+            Assert.Equal(files, listed.Select(m => m.Groups[1].Value).OrderBy(f => f));
+            // Each file is a PNG; the library image over the size limit (2400x1800 pixels) comes down to about 4 Mpixels, its ratio kept.
+            var sizes = files.Select(f => File.ReadAllBytes(Path.Combine(local, f))).Select(b => (w: b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19], h: b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23], png: b[1] == 'P')).ToList();
+            Assert.All(sizes, s => Assert.True(s.png));
+            Assert.Contains((64, 48, true), sizes);
+            var big = sizes.OrderBy(s => s.w * s.h).Last();
+            Assert.InRange(big.w * big.h, 4_150_000, 4_200_000);
+            Assert.Equal(4.0 / 3, (double)big.w / big.h, 2);
         }
     }
 }
