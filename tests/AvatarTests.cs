@@ -23,7 +23,7 @@ namespace Tests
         public void AvatarsAreCreatedEditedPosedAndUsed()
         {
             var home = HostRun.NewHome();
-            var output = HostRun.Run(home, string.Format(User, "click UserCreator/AvatarButton\nwait 2\nclick SaveAvatar\nwait 3\n")
+            var output = HostRun.Run(home, "wait 6\n" + string.Format(User, "click UserCreator/AvatarButton\nwait 2\nclick SaveAvatar\nwait 3\n")
                 + string.Format(NewAvatar, "Bob", "click HeadMenu/Colors/Colors1/Blue\n"));
             Assert.Contains("<avatarData>", File.ReadAllText(Path.Combine(home, "PELVOTIXProjects", "Users", "Ann", "Ann.xml")));
             Assert.True(File.Exists(Path.Combine(home, "PELVOTIXProjects", "AvatarAssets", "Head", "Highres", "Head_long.svg")));
