@@ -46,7 +46,7 @@ namespace Tests
             var home = HostRun.NewHome();
             var zip = LooseZip(home, "Animaux", "chat.png", "chien.png");
             var first = HostRun.Run(home, $"wait 6\nclick AddImage\nclick Library\ndialog {zip}\nclick ImportCorpus\nwait 4\nprint Names\n"
-                + "type FilterInput CHAT\nprint Clusters\nprint NoInternet\nquit\n", "--api", Offline);
+                + "type FilterInput CHAT\nprint Clusters\ntype FilterInput decors\nprint Clusters\nprint NoInternet\nquit\n", "--api", Offline);
             foreach (var name in Core)
             {
                 var xml = File.ReadAllText(Global(home, name, "Cluster.xml"));
@@ -59,10 +59,15 @@ namespace Tests
             Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Animaux" }, Listed(first));
             Assert.True(File.Exists(Global(home, "Animaux", "Highres", "chat.png")));
             Assert.True(File.Exists(Global(home, "Animaux", "Thumbnails", "chien.png")));
-            // The filter keeps the corpus holding a title that contains it (any case), and that image only.
-            var clusters = first.Substring(first.IndexOf("> print Clusters"));
-            Assert.Equal(3, Regex.Matches(clusters, @"  ClusterItem\(Clone\) \(inactive\)").Count);
-            Assert.Single(Regex.Matches(clusters, @"      ClusterAssetItem\(Clone\) rect"));
+            // The filter keeps the corpus holding a title that contains it (any case), and that image only;
+            // a corpus name (any case) keeps the whole corpus.
+            var clusters = first.Split("> print Clusters");
+            foreach (var (shown, images) in new[] { (clusters[1], 1), (clusters[2], 3) })
+            {
+                Assert.Equal(3, Regex.Matches(shown, @"  ClusterItem\(Clone\) \(inactive\)").Count);
+                Assert.Equal(images, Regex.Matches(shown, @"      ClusterAssetItem\(Clone\) rect").Count);
+            }
+            Assert.Contains("m_Text=\"Decors\"", clusters[2].Substring(clusters[2].IndexOf("  ClusterItem(Clone) rect")));
             Assert.Matches("NoInternet rect=.*\\n.*No internet connection", first);
 
             var ids = File.ReadAllText(Global(home, "Decors", "Cluster.xml"));
@@ -87,7 +92,7 @@ namespace Tests
             using var server = HostRun.StartServer(out var url);
             try
             {
-                var output = HostRun.Run(home, "wait 8\nprint Names\nclick AddImage\nclick Library\nclick Clusters/ClusterItem(Clone)/Download\nwait 5\nprint Names\nprint NoInternet\nquit\n", "--api", url);
+                var output = HostRun.Run(home, "wait 8\nprint Names\nclick AddImage\nclick Library\nclick ClusterItem(Clone)[Ferme]/Download\nwait 5\nprint Names\nprint NoInternet\nquit\n", "--api", url);
                 var after = output.Substring(output.IndexOf("> wait 5"));
                 Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Ferme", "Jouets" }, Listed(output.Substring(0, output.Length - after.Length)));
                 Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Ferme", "Jouets" }, Listed(after));
