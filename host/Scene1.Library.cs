@@ -5,6 +5,7 @@ using PELVOTIX.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Step = PELVOTIX.Navigation.StateManager.ProjectCreationStep;
 
 namespace Host
 {
@@ -19,13 +20,33 @@ namespace Host
         {
             Set(Get<AssetManager>(), "coreClusters", new List<string> { "Decors", "Personnages", "Bulles" });
 
-            // The project's images: one item per local asset, selected, deleted or edited.
-            var side = Wiring.Add("AssetSideBar", null, typeof(AssetSideBar));
+            // The editor's side bar (right column, in the edition steps): tabs Pages, Properties, Library;
+            // the Library tab shows the project's images, one item per local asset, selected, deleted or edited.
+            var column = (RectTransform)Wiring.Add("EditionSide", null, typeof(CanvasGroup), typeof(StepElement)).transform;
+            column.offsetMin = new Vector2(1620, 0);
+            column.offsetMax = new Vector2(0, -70);
+            Set(column.GetComponent<StepElement>(), "mask", new List<Step> { Step.EDITION_PROJECT, Step.EDITION_PAGE });
+            var bar = Wiring.Add<EditionSideBar>("EditionSideBar", column);
+            foreach (var state in new[] { EditionSideBar.SideBarState.Pages, EditionSideBar.SideBarState.Properties, EditionSideBar.SideBarState.Library })
+            {
+                var tab = (RectTransform)Wiring.Add(state + "Tab", bar.transform, typeof(Image), typeof(Button), typeof(EditionSideTab)).transform;
+                tab.anchorMin = tab.anchorMax = tab.pivot = new Vector2(0, 1);
+                tab.anchoredPosition = new Vector2(100 * (int)state, 0);
+                tab.sizeDelta = new Vector2(100, 40);
+                Set(tab.GetComponent<EditionSideTab>(), "SideBar", bar);
+                Set(tab.GetComponent<EditionSideTab>(), "tab", state);
+                Set(tab.GetComponent<EditionSideTab>(), "label", Wiring.Add<Text>("Label", tab));
+                tab.GetComponent<Button>().onClick.AddListener(tab.GetComponent<EditionSideTab>().OnClick);
+            }
+            var side = Wiring.Add("AssetSideBar", column, typeof(CanvasGroup), typeof(EditionSidePanel), typeof(AssetSideBar));
+            ((RectTransform)side.transform).offsetMax = new Vector2(0, -50);
+            Set(side.GetComponent<EditionSidePanel>(), "SideBar", bar);
+            Set(side.GetComponent<EditionSidePanel>(), "mask", new List<EditionSideBar.SideBarState> { EditionSideBar.SideBarState.Library });
             Set(side.GetComponent<AssetSideBar>(), "infoNewCorpusOnline", Wiring.Add("NewCorpusBadge", side.transform));
             var display = Wiring.Add<AssetDisplay>("AssetDisplay", side.transform);
             var item = Wiring.Prefab("AssetSourceItem", typeof(Image), typeof(AssetSourceItem));
             var source = item.GetComponent<AssetSourceItem>();
-            Set(source, "assetImage", Wiring.Add<Image>("Image", item.transform));
+            Set(source, "assetImage", Centered(Wiring.Add<Image>("Image", item.transform)));
             Set(source, "selectionDisplay", Wiring.Add<CanvasGroup>("Selection", item.transform));
             var preview = Wiring.Prefab("AssetPreview", typeof(Image), typeof(AssetPreview));
             Set(source, "assetPreviewPrefab", preview);
@@ -62,6 +83,13 @@ namespace Host
             Set(options, "corpus", corpus);
             Wiring.Add<Button>("Back", corpus.transform).onClick.AddListener(options.SelectMenu);
             Library(corpus.transform);
+        }
+
+        /// <summary>An image at its parent's centre, sized by its sizeDelta (a thumbnail in its cell).</summary>
+        static Image Centered(Image image)
+        {
+            image.rectTransform.anchorMin = image.rectTransform.anchorMax = new Vector2(0.5f, 0.5f);
+            return image;
         }
 
         /// <summary>The new blank image's modal: its name, width and height, and the button that creates it.</summary>
@@ -122,7 +150,7 @@ namespace Host
                 Set(clusterItem, field, button);
             }
             var asset = Wiring.Prefab("ClusterAssetItem", typeof(Image), typeof(ClusterAssetItem));
-            Set(asset.GetComponent<ClusterAssetItem>(), "assetImage", Wiring.Add<Image>("Image", asset.transform));
+            Set(asset.GetComponent<ClusterAssetItem>(), "assetImage", Centered(Wiring.Add<Image>("Image", asset.transform)));
             var highlight = Wiring.Add<CanvasGroup>("Highlight", asset.transform);
             highlight.alpha = 0;
             Set(asset.GetComponent<ClusterAssetItem>(), "highlight", highlight);

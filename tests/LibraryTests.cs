@@ -37,6 +37,10 @@ namespace Tests
             return zip;
         }
 
+        /// <summary>A user, a comic project open in the editor, its image list and the new-image modal's library.</summary>
+        static readonly string OpenLibrary = string.Format(UsersTests.User, "ClasseA") + string.Format(UsersTests.Project, "BD1", "Free")
+            + "click Footer/Next/Button\nwait 1\nclick LibraryTab\nclick AddImage\n";
+
         /// <summary>The corpus names of the library, in their listed order.</summary>
         static string[] Listed(string output) => Regex.Matches(output, "Label rect.*\\n.*m_Text=\"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();
 
@@ -45,7 +49,7 @@ namespace Tests
         {
             var home = HostRun.NewHome();
             var zip = LooseZip(home, "Animaux", "chat.png", "chien.png");
-            var first = HostRun.Run(home, $"wait 6\nclick AddImage\nclick Library\ndialog {zip}\nclick ImportCorpus\nwait 4\nprint Names\n"
+            var first = HostRun.Run(home, $"wait 6\n{OpenLibrary}click Library\ndialog {zip}\nclick ImportCorpus\nwait 4\nprint Names\n"
                 + "type FilterInput CHAT\nprint Clusters\ntype FilterInput decors\nprint Clusters\nprint NoInternet\nquit\n", "--api", Offline);
             foreach (var name in Core)
             {
@@ -92,7 +96,7 @@ namespace Tests
             using var server = HostRun.StartServer(out var url);
             try
             {
-                var output = HostRun.Run(home, "wait 8\nprint Names\nclick AddImage\nclick Library\nclick ClusterItem(Clone)[Ferme]/Download\nwait 5\nprint Names\nprint NoInternet\nquit\n", "--api", url);
+                var output = HostRun.Run(home, "wait 8\nprint Names\n" + OpenLibrary + "click Library\nclick ClusterItem(Clone)[Ferme]/Download\nwait 5\nprint Names\nprint NoInternet\nquit\n", "--api", url);
                 var after = output.Substring(output.IndexOf("> wait 5"));
                 Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Ferme", "Jouets" }, Listed(output.Substring(0, output.Length - after.Length)));
                 Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Ferme", "Jouets" }, Listed(after));
@@ -115,9 +119,7 @@ namespace Tests
             var home = HostRun.NewHome();
             foreach (var name in new[] { "ciel.png", "foret.jpg" })
                 using (Stream from = CoreFile("Decors", "Highres/" + name), to = File.Create(Path.Combine(home, name))) from.CopyTo(to);
-            var output = HostRun.Run(home, "wait 4\ntype UserCreator/InputName ClasseA\nclick CGU\nclick UserCreator/CreateButton\nwait 1\n"
-                + "click NewProjectButton\ntype ProjectNameInput BD1\nclick CreateProjectButton\nwait 1\nclick FreeButton\nwait 2\n"
-                + $"click AddImage\ndialog {home}/ciel.png|{home}/foret.jpg\nclick ImportImages\nwait 2\n"
+            var output = HostRun.Run(home, $"wait 4\n{OpenLibrary}dialog {home}/ciel.png|{home}/foret.jpg\nclick ImportImages\nwait 2\n"
                 + "click AddImage\nclick Library\ntype FilterInput plaine\nclick Images/ClusterAssetItem(Clone)\ntype FilterInput bulle\n"
                 + "click Images/ClusterAssetItem(Clone)\ntype FilterInput\nclick UseSelection\nwait 4\n"
                 + "click AddImage\nclick Draw\ntype ImageWidth 64\ntype ImageHeight 48\nclick CreateImage\nwait 1\n"
