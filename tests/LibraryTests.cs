@@ -37,9 +37,13 @@ namespace Tests
             return zip;
         }
 
-        /// <summary>A user, a comic project open in the editor, its image list and the new-image modal's library.</summary>
-        static readonly string OpenLibrary = string.Format(UsersTests.User, "ClasseA") + string.Format(UsersTests.Project, "BD1", "Free")
-            + "click Footer/Next/Button\nwait 1\nclick LibraryTab\nclick AddImage\n";
+        /// <summary>A user, a comic project open in the page editor ({0}: a short one, or a long one with pages generated from its
+        /// script), its image list and the new-image modal.</summary>
+        const string Open = "type UserCreator/InputName ClasseA\nclick UserCreator/CGU\nclick UserCreator/CreateButton\nwait 1\nclick NewProjectButton\n"
+            + "type ProjectNameInput BD1\nclick CreateProjectButton\nwait 1\n{0}wait 1\nclick LibraryTab\nclick AddImage\n";
+        static readonly string OpenLibrary = string.Format(Open, "click DiscoverButton\nwait 1\n" + string.Format(UsersTests.Format, "MEME"));
+        static readonly string OpenWithPages = string.Format(Open, "click LongButton\nwait 1\n" + string.Format(UsersTests.Format, "WAFFLE")
+            + "click Footer/Next/Button\nclick Footer/Next/Button\nclick PageGenerator\nwait 2\nclick CloseEmptyState\n");
 
         /// <summary>The corpus names of the library, in their listed order.</summary>
         static string[] Listed(string output) => Regex.Matches(output, "Label rect.*\\n.*m_Text=\"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();
@@ -119,12 +123,12 @@ namespace Tests
             var home = HostRun.NewHome();
             foreach (var name in new[] { "ciel.png", "foret.jpg" })
                 using (Stream from = CoreFile("Decors", "Highres/" + name), to = File.Create(Path.Combine(home, name))) from.CopyTo(to);
-            var output = HostRun.Run(home, $"wait 4\n{OpenLibrary}dialog {home}/ciel.png|{home}/foret.jpg\nclick ImportImages\nwait 2\n"
+            var output = HostRun.Run(home, $"wait 6\n{OpenWithPages}dialog {home}/ciel.png|{home}/foret.jpg\nclick ImportImages\nwait 2\n"
                 + "click AddImage\nclick Library\ntype FilterInput plaine\nclick Images/ClusterAssetItem(Clone)\ntype FilterInput bulle\n"
                 + "click Images/ClusterAssetItem(Clone)\ntype FilterInput\nclick UseSelection\nwait 4\n"
                 + "click AddImage\nclick Draw\ntype ImageWidth 64\ntype ImageHeight 48\nclick CreateImage\nwait 1\n"
-                + "click LocalAssets/AssetSourceItem(Clone)/Delete\nwait 1\nclick HomeButton/Button\nquit\n", "--api", Offline);
-            output = HostRun.Run(home, "wait 4\nclick UserItem(Clone)[ClasseA]\nwait 1\nclick ProjectsTab\nclick ProjectItem(Clone)[BD1]/OpenButton\nwait 3\nprint LocalAssets\nquit\n", "--api", Offline);
+                + "click LocalAssets/AssetSourceItem(Clone)/Delete\nwait 1\nclick SAVE\nclick HomeButton/Button\nwait 1\n"
+                + "click ProjectItem(Clone)[BD1]/OpenButton\nwait 3\nprint LocalAssets\nquit\n", "--api", Offline);
             var local = Directory.GetDirectories(Path.Combine(home, "PELVOTIXProjects", "Users", "ClasseA", "Projects")).Single();
             local = Path.Combine(local, "LocalAssets");
             Assert.True(File.Exists(Path.Combine(local, "LocalAssets.bin")));
