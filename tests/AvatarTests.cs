@@ -9,7 +9,7 @@ namespace Tests
     /// <summary>J17: avatars, through the host's scene 1 (the avatar modal, the avatar characters panel).</summary>
     public class AvatarTests
     {
-        const string User = "type UserCreator/InputName Ann\nclick UserCreator/CGU\n{0}click UserCreator/CreateButton\nwait 1\nclick ProjectsTab\nclick ProjectTypeFilter/Avatar\n";
+        const string User = "wait 6\ntype UserCreator/InputName Ann\nclick UserCreator/CGU\n{0}click UserCreator/CreateButton\nwait 1\nclick ProjectsTab\nclick ProjectTypeFilter/Avatar\n";
         const string NewAvatar = "type AvatarNameField {0}\nclick CreateAvatarButton\nwait 2\nclick HeadMenu/Assets/Asset2\n{1}click SaveAvatar\nwait 3\n";
 
         static string Project(string home, string name) =>
@@ -23,7 +23,7 @@ namespace Tests
         public void AvatarsAreCreatedEditedPosedAndUsed()
         {
             var home = HostRun.NewHome();
-            var output = HostRun.Run(home, "wait 6\n" + string.Format(User, "click UserCreator/AvatarButton\nwait 2\nclick SaveAvatar\nwait 3\n")
+            var output = HostRun.Run(home, string.Format(User, "click UserCreator/AvatarButton\nwait 2\nclick SaveAvatar\nwait 3\n")
                 + string.Format(NewAvatar, "Bob", "click HeadMenu/Colors/Colors1/Blue\n"));
             Assert.Contains("<avatarData>", File.ReadAllText(Path.Combine(home, "PELVOTIXProjects", "Users", "Ann", "Ann.xml")));
             Assert.True(File.Exists(Path.Combine(home, "PELVOTIXProjects", "AvatarAssets", "Head", "Highres", "Head_long.svg")));
