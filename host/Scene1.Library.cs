@@ -54,6 +54,7 @@ namespace Host
             Wiring.Add<Button>("Delete", item.transform).onClick.AddListener(source.Delete);
             Wiring.Add<Button>("Edit", item.transform).onClick.AddListener(source.Edit);
             Set(display, "assetPrefab", source);
+            Wiring.LeftEmpty.Add((display, "selectedAsset")); // the selected item, set at run time
             var list = Wiring.Add("Assets", display.transform);
             Set(display, "assetDisplay", list);
             Set(display, "assetContent", list.transform);
