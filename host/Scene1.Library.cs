@@ -76,6 +76,7 @@ namespace Host
             Wiring.Add<Button>("ImportImages", menu.transform).onClick.AddListener(options.SelectImport);
             Wiring.Add<Button>("Library", menu.transform).onClick.AddListener(options.SelectCorpus);
             Wiring.Add<Button>("Catalogue", menu.transform).onClick.AddListener(options.SelectGallica);
+            Set(options, "gallicaImport", Get<PELVOTIX.Gallica.GallicaDisplay>().GetComponent<CanvasGroup>()); // the catalogue's search panel
             var draw = Wiring.Add("Draw", menu.transform, typeof(Button), typeof(ModalSpawner));
             draw.GetComponent<Button>().onClick.AddListener(options.SelectEditor);
             draw.GetComponent<Button>().onClick.AddListener(draw.GetComponent<ModalSpawner>().ShowModal);
