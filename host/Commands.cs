@@ -91,14 +91,23 @@ namespace Host
 
         static void Frame() => StandIn.Player.Step(1f / 60f);
 
-        /// <summary>type &lt;object&gt; &lt;text&gt;: an input field edit, then end of edit.</summary>
+        /// <summary>type &lt;object&gt; &lt;text&gt;: an input field edit, then end of edit ("-" for the focused field);
+        /// on a dropdown, the option of that label is picked; on a colour picker, a colour (#RRGGBB) goes into its hex field.</summary>
         void Type(string rest)
         {
             var p = rest.Split(' ', 2);
-            var field = Find(p[0]).GetComponent<StandIn.TextEntry>() ?? throw new ArgumentException(p[0] + " has no input field");
-            field.ActivateInputField();
-            field.text = p.Length > 1 ? p[1] : "";
-            field.DeactivateInputField();
+            var target = p[0] == "-" ? UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject ?? throw new ArgumentException("no focused field") : Find(p[0]);
+            if (target.GetComponent<UnityEngine.UI.Dropdown>() is UnityEngine.UI.Dropdown list)
+                list.value = list.options.FindIndex(o => o.text == p[1]);
+            else if (target.GetComponent<ColorPicker>() is ColorPicker picker)
+                picker.CurrentColor = ColorUtility.TryParseHtmlString(p[1], out Color colour) ? colour : throw new ArgumentException("not a colour: " + p[1]);
+            else
+            {
+                var field = target.GetComponent<StandIn.TextEntry>() ?? throw new ArgumentException(p[0] + " has no input field");
+                field.ActivateInputField();
+                field.text = p.Length > 1 ? p[1] : "";
+                field.DeactivateInputField();
+            }
             Console.WriteLine("typed into " + p[0]);
         }
 
@@ -119,15 +128,15 @@ namespace Host
             Console.WriteLine("pressed " + rest);
         }
 
-        /// <summary>drag &lt;object&gt; &lt;x1&gt; &lt;y1&gt; &lt;x2&gt; &lt;y2&gt;: positions relative to the object's centre, which takes the press
-        /// wherever it is on screen ("-" for screen positions, the press going to what is there).</summary>
+        /// <summary>drag &lt;object&gt; &lt;x1&gt; &lt;y1&gt; &lt;x2&gt; &lt;y2&gt; [seconds]: positions relative to the object's centre, which takes the press
+        /// wherever it is on screen ("-" for screen positions, the press going to what is there); 10 frames, or the given time.</summary>
         void Drag(string rest)
         {
             var p = rest.Split(' ');
             var target = p[0] == "-" ? null : Find(p[0]);
             var origin = target == null ? Vector2.zero : StandIn.Pointer.Center(target);
             float F(int i) => float.Parse(p[i], CultureInfo.InvariantCulture);
-            StandIn.Pointer.Drag(origin + new Vector2(F(1), F(2)), origin + new Vector2(F(3), F(4)), 10, () => StandIn.Player.Step(1f / 60f), target);
+            StandIn.Pointer.Drag(origin + new Vector2(F(1), F(2)), origin + new Vector2(F(3), F(4)), p.Length > 5 ? (int)(F(5) * 60) : 10, () => StandIn.Player.Step(1f / 60f), target);
             Console.WriteLine("dragged " + p[0]);
         }
 

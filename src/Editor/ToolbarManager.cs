@@ -234,7 +234,11 @@ namespace PELVOTIX.Editor
                     ProjectItem.ExportLocalFile(ProjectManager.Instance.activeComicProject, null);
                 break;
                 case DefaultAction.DELETE:
-                    EditorManager.Instance.GetCurrentObject()?.Delete();
+                    IDefaultItem deleted = EditorManager.Instance.GetCurrentObject();
+                    deleted?.Delete();
+                    // A case records its own deletion; an item's is recorded here, as one undo step.
+                    if (deleted is IAssetItem)
+                        ActionStack.Push();
                 break;
                 case DefaultAction.EXPORT:
                     ExportModal modal = Instantiate(exportModalPrefab);

@@ -55,11 +55,21 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) => Add(call);
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
+        // What the inspector (UnityEventTools.AddVoidPersistentListener) wires: a method without the argument.
+        public void AddVoidPersistentListener(UnityAction call) => Add(call);
+
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in Snapshot())
             {
-                ((UnityAction<T0>)d)(arg0);
+                if (d is UnityAction call)
+                {
+                    call();
+                }
+                else
+                {
+                    ((UnityAction<T0>)d)(arg0);
+                }
             }
         }
     }
