@@ -128,15 +128,18 @@ namespace Host
             Console.WriteLine("pressed " + rest);
         }
 
-        /// <summary>drag &lt;object&gt; &lt;x1&gt; &lt;y1&gt; &lt;x2&gt; &lt;y2&gt; [seconds]: positions relative to the object's centre, which takes the press
-        /// wherever it is on screen ("-" for screen positions, the press going to what is there); 10 frames, or the given time.</summary>
+        /// <summary>drag &lt;object&gt; &lt;x1&gt; &lt;y1&gt; &lt;x2&gt; &lt;y2&gt; [seconds] [shift]: positions relative to the object's centre, which takes the press
+        /// wherever it is on screen ("-" for screen positions, the press going to what is there); 10 frames, or the given time; Shift held.</summary>
         void Drag(string rest)
         {
             var p = rest.Split(' ');
             var target = p[0] == "-" ? null : Find(p[0]);
             var origin = target == null ? Vector2.zero : StandIn.Pointer.Center(target);
             float F(int i) => float.Parse(p[i], CultureInfo.InvariantCulture);
-            StandIn.Pointer.Drag(origin + new Vector2(F(1), F(2)), origin + new Vector2(F(3), F(4)), p.Length > 5 ? (int)(F(5) * 60) : 10, () => StandIn.Player.Step(1f / 60f), target);
+            bool shift = p[p.Length - 1] == "shift";
+            if (shift) StandIn.HostInput.Key(KeyCode.LeftShift, true);
+            StandIn.Pointer.Drag(origin + new Vector2(F(1), F(2)), origin + new Vector2(F(3), F(4)), p.Length > (shift ? 6 : 5) ? (int)(F(5) * 60) : 10, () => StandIn.Player.Step(1f / 60f), target);
+            if (shift) StandIn.HostInput.Key(KeyCode.LeftShift, false);
             Console.WriteLine("dragged " + p[0]);
         }
 
