@@ -9,7 +9,6 @@ using PELVOTIX.UI;
 using PELVOTIX.Utilities;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using Mode = PELVOTIX.Editor.ToolbarManager.ToolBarMode;
 
@@ -58,10 +57,13 @@ namespace Host
             Set(Get<ItemOutlineManager>(), "outlinePrefab", Outline("ItemOutline", true));
             Set(Get<ItemOutlineManager>(), "selectionPrefab", Outline("SelectionOutline", false));
 
-            var fonts = Enum.GetNames(typeof(ToolbarManager.FontProperty)).Select(n => ScriptableObject.CreateInstance<TMP_FontAsset>()).ToArray();
-            for (int i = 0; i < fonts.Length; i++) fonts[i].name = ((ToolbarManager.FontProperty)i).ToString();
             var toolbar = Get<ToolbarManager>();
-            toolbar.Fonts = fonts;
+            toolbar.Fonts = Enum.GetNames(typeof(ToolbarManager.FontProperty)).Select(n =>
+            {
+                var font = ScriptableObject.CreateInstance<TMP_FontAsset>();
+                font.name = n;
+                return font;
+            }).ToArray();
 
             // The bottom row: text mode (always), paste (frame), item actions (image or text), text styles (text).
             var row = (RectTransform)Wiring.Add("ItemToolbar", null).transform;
@@ -130,7 +132,7 @@ namespace Host
             Set(font, "dropdown", fontList);
             Set(font, "valueAnalized", false);
             Set(toolbar, "FontField", font);
-            Wiring.LeftEmpty.Add((toolbar, "FontSizeField"));
+            Wiring.LeftEmpty.Add((toolbar, "FontSizeField"));   // a second size list, which the code never reads
             var size = Tool("FontSize", styles, typeof(InputField), typeof(ToolBarNumericField)).GetComponent<ToolBarNumericField>();
             size.GetComponent<InputField>().textComponent = Wiring.Add<Text>("Text", size.transform);
             size.GetComponent<InputField>().onValueChanged.AddListener(size.ValueChanged);
@@ -156,8 +158,9 @@ namespace Host
         /// <summary>
         /// What frame content needs of the page editor's objects (built by Build1_Editor, which this
         /// method follows by name): the page view above the item toolbar, the outlines over it (their
-        /// rect is the viewport a frame zooms into), text mode's scroll view, the frame content as the target of drops, text
-        /// mode and box selection, and the list of the focused frame's items in the properties panel.
+        /// rect is the viewport a frame zooms into), text mode's scroll view, the frame content as the
+        /// target of drops, text mode and box selection, and the list of the focused frame's items in
+        /// the properties panel.
         /// </summary>
         static void Build1_EditorContent(Settings settings)
         {

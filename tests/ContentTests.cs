@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -33,7 +32,9 @@ namespace Tests
         {
             float fx = 0, fy = 0;
             bool frame = false;
-            var lines = block.Split('\n').Where(l => (frame = l.StartsWith("  WCase(Clone)") || frame && !Regex.IsMatch(l, @"^  \S"))).ToArray();
+            // (a sprite's name is that of the last list row that showed it)
+            var lines = block.Split('\n').Where(l => (frame = l.StartsWith("  WCase(Clone)") || frame && !Regex.IsMatch(l, @"^  \S")))
+                .Select(l => Regex.Replace(l, @"Sprite\(.*?\) ", "Sprite ")).ToArray();
             var rects = new float[lines.Length][];
             for (int i = 0; i < lines.Length; i++)
             {
@@ -42,10 +43,6 @@ namespace Tests
                 if (lines[i].TrimStart().StartsWith("WCase(Clone)")) (fx, fy) = (r[0], r[1]);
                 rects[i] = new[] { r[0] - fx, r[1] - fy, r[2], r[3] };
                 lines[i] = Rect.Match(lines[i]).Groups[1].Value;
-            }
-            for (int i = 0; i < lines.Length; i++)
-            {
-                lines[i] = Regex.Replace(lines[i], @"Sprite\(.*?\) ", "Sprite ");   // a sprite's name is the last list row's that showed it
             }
             return (lines, rects);
         }
