@@ -30,7 +30,13 @@ namespace Host
             Set(manager, "watermark_EN", Wiring.Blank(64, 16));
             var effect = go.GetComponent<PostProcessEffect>() ?? go.AddComponent<PostProcessEffect>();
             foreach (var m in new[] { "standard", "colorized", "sepia", "grayscale", "negative", "cartoonize" })
-                Set(effect, m, new Material(Shader.Find("PELVOTIX/" + m)) { name = m });
+            {
+                // The shaders' default values: neutral colour factors, a middle line width.
+                var material = new Material(Shader.Find("PELVOTIX/" + m)) { name = m };
+                foreach (var (property, value) in new[] { ("_Saturation", 1f), ("_Contrast", 1f), ("_Brightness", 1f), ("_Level", 0.5f) })
+                    material.SetFloat(property, value);
+                Set(effect, m, material);
+            }
             go.AddComponent<FrameRateController>().enabled = false;
             go.AddComponent<CameraCapture>().enabled = false;
             // The viewport whose size the manager sets, holding the page renderer it draws pages with.
@@ -50,54 +56,56 @@ namespace Host
                 Wiring.Add("Message", loading.transform, typeof(Text), typeof(LocalizedText));
             }
 
-            // The export dialog.
-            var modalGo = Wiring.Prefab("ExportModal", typeof(ExportModal));
+            // The export dialog (1000x700): the format page, then the effect page.
+            var modalGo = Wiring.Prefab("ExportModal", typeof(Image), typeof(ExportModal));
+            Place(modalGo, 0, 0, 1000, 700);
             var modal = modalGo.GetComponent<ExportModal>();
             var main = Wiring.Add<CanvasGroup>("MainPanel", modalGo.transform);
             var effects = Wiring.Add<CanvasGroup>("EffectPanel", modalGo.transform);
             Set(modal, "mainPanel", main);
             Set(modal, "effectPanel", effects);
-            var preview = Wiring.Add<Image>("Preview", effects.transform);
-            Set(modal, "preview", preview);
+            Set(modal, "preview", Place(Wiring.Add("Preview", effects.transform, typeof(Image)), 0, 180, 400, 300).GetComponent<Image>());
+            float x = -500;
             foreach (ExportFormat f in Enum.GetValues(typeof(ExportFormat)))
             {
-                var b = Wiring.Add("Format" + f, main.transform, typeof(Button), typeof(ExportModalFormatButton)).GetComponent<ExportModalFormatButton>();
+                var b = Place(Wiring.Add("Format" + f, main.transform, typeof(Image), typeof(Button), typeof(ExportModalFormatButton)), x += 200, 150, 180, 180).GetComponent<ExportModalFormatButton>();
                 Set(b, "format", f);
                 Set(b, "modal", modal);
-                Set(b, "image", Wiring.Add<Image>("Icon", b.transform));
+                Set(b, "image", b.GetComponent<Image>());
                 Set(b, "label", Wiring.Add<TextMeshProUGUI>("Label", b.transform));
                 b.GetComponent<Button>().onClick.AddListener(b.OnClick);
             }
-            var strip = Wiring.Add("Effects", effects.transform);
+            var strip = Place(Wiring.Add("Effects", effects.transform), 0, -30, 900, 80);
+            x = -525;
             foreach (Effect e in Enum.GetValues(typeof(Effect)))
             {
-                var b = Wiring.Add("Effect" + e, strip.transform, typeof(Button), typeof(ExportModalEffectButton)).GetComponent<ExportModalEffectButton>();
+                var b = Place(Wiring.Add("Effect" + e, strip.transform, typeof(Image), typeof(Button), typeof(ExportModalEffectButton)), x += 150, 0, 140, 80).GetComponent<ExportModalEffectButton>();
                 Set(b, "effect", e);
                 Set(b, "modal", modal);
                 Set(b, "Selected", Wiring.Add("Selected", b.transform));
                 Set(b, "label", Wiring.Add<TextMeshProUGUI>("Label", b.transform));
-                Set(b, "preview", Wiring.Add<Image>("Preview", b.transform));
+                Set(b, "preview", b.GetComponent<Image>());
                 b.GetComponent<Button>().onClick.AddListener(b.OnClick);
             }
-            var sliders = Wiring.Add("Sliders", effects.transform);
-            foreach (var (name, set) in new (string, Action<float>)[] { ("saturation", modal.UpdateSaturation), ("contrast", modal.UpdateContrast),
+            var sliders = Place(Wiring.Add("Sliders", effects.transform), 0, -180, 600, 160);
+            float y = 100;
+            foreach (var (name, set) in new (string, UnityEngine.Events.UnityAction<float>)[] { ("saturation", modal.UpdateSaturation), ("contrast", modal.UpdateContrast),
                          ("brightness", modal.UpdateBrightness), ("lineWidth", modal.UpdateLineWitdh) })
             {
-                var s = Wiring.Add<Slider>(char.ToUpper(name[0]) + name.Substring(1), sliders.transform);
+                var s = Place(Wiring.Add(char.ToUpper(name[0]) + name.Substring(1), sliders.transform, typeof(Image), typeof(Slider)), 0, y -= 40, 600, 30).GetComponent<Slider>();
                 s.maxValue = 200;
-                s.onValueChanged.AddListener(new UnityEngine.Events.UnityAction<float>(set));
+                s.onValueChanged.AddListener(set);
                 Set(modal, name, s);
             }
-            var toggle = Wiring.Add<Toggle>("ImportAfterward", main.transform);
+            var toggle = Place(Wiring.Add("ImportAfterward", main.transform, typeof(Image), typeof(Toggle)), -300, -150, 300, 50).GetComponent<Toggle>();
             toggle.onValueChanged.AddListener(modal.ImportAfterward);
             Set(modal, "toggle", toggle.gameObject);
-            var share = ExportButton("Share", main.transform, modal.ShareProject);
-            Set(modal, "share", share);
-            ExportButton("Next", main.transform, modal.DisplayEffectPanel);
-            ExportButton("Back", effects.transform, modal.DisplayMainPanel);
-            ExportButton("PreviousEffect", effects.transform, modal.PreviousEffect);
-            ExportButton("NextEffect", effects.transform, modal.NextEffect);
-            ExportButton("Export", effects.transform, modal.ManageExport);
+            Set(modal, "share", ExportButton("Share", main.transform, 150, -300, modal.ShareProject));
+            ExportButton("Next", main.transform, 380, -300, modal.DisplayEffectPanel);
+            ExportButton("Back", effects.transform, -380, -300, modal.DisplayMainPanel);
+            ExportButton("PreviousEffect", effects.transform, -470, -30, modal.PreviousEffect);
+            ExportButton("NextEffect", effects.transform, 470, -30, modal.NextEffect);
+            ExportButton("Export", effects.transform, 380, -300, modal.ManageExport);
 
             // The toolbar buttons that open the dialog.
             var toolbar = Get<ToolbarManager>();
@@ -106,23 +114,42 @@ namespace Host
             Set(toolbar, "exportTabletPrefab", modal);
             foreach (var action in new[] { ToolbarManager.DefaultAction.EXPORT, ToolbarManager.DefaultAction.SHARE })
             {
-                var b = Wiring.Add(action.ToString(), bar, typeof(Button), typeof(ToolbarDefaultButton)).GetComponent<ToolbarDefaultButton>();
+                // At the right of the editor's toolbar buttons.
+                var b = Place(ExportButton(action.ToString(), bar, 0, 0, null).gameObject, action == ToolbarManager.DefaultAction.EXPORT ? 560 : 470, 0, 80, 50).AddComponent<ToolbarDefaultButton>();
                 Set(b, "action", action);
                 b.GetComponent<Button>().onClick.AddListener(b.OnClick);
             }
 
             // The dialog that shows the code of a shared project.
-            var code = Wiring.Prefab("ExportProjectModal", typeof(ExportProjectModal)).GetComponent<ExportProjectModal>();
-            Set(code, "code", Wiring.Add<InputField>("Code", code.transform));
-            ExportButton("Copy", code.transform, code.copyCode);
-            ExportButton("Close", code.transform, code.close);
+            var code = Place(Wiring.Prefab("ExportProjectModal", typeof(Image), typeof(ExportProjectModal)), 0, 0, 600, 300).GetComponent<ExportProjectModal>();
+            Set(code, "code", Place(Wiring.Add("Code", code.transform, typeof(Image), typeof(InputField)), 0, 50, 400, 60).GetComponent<InputField>());
+            ExportButton("Copy", code.transform, -100, -80, code.copyCode);
+            ExportButton("Close", code.transform, 100, -80, code.close);
             Set(Get<ModalManager>(), "exportProjectModal", code);
+            // Dialogs are drawn over the screens.
+            var modals = Get<ModalManager>().gameObject;
+            if (modals.GetComponent<Canvas>() == null)
+            {
+                var canvas = modals.AddComponent<Canvas>();
+                canvas.overrideSorting = true;
+                canvas.sortingOrder = 10;
+            }
         }
 
-        static Button ExportButton(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+        /// <summary>A centred rect: position and size in its parent.</summary>
+        static GameObject Place(GameObject go, float x, float y, float width, float height)
         {
-            var b = Wiring.Add<Button>(name, parent);
-            b.onClick.AddListener(onClick);
+            var rt = (RectTransform)go.transform;
+            rt.anchorMin = rt.anchorMax = new Vector2(0.5f, 0.5f);
+            rt.anchoredPosition = new Vector2(x, y);
+            rt.sizeDelta = new Vector2(width, height);
+            return go;
+        }
+
+        static Button ExportButton(string name, Transform parent, float x, float y, UnityEngine.Events.UnityAction onClick)
+        {
+            var b = Place(Wiring.Add(name, parent, typeof(Image), typeof(Button)), x, y, 150, 60).GetComponent<Button>();
+            if (onClick != null) b.onClick.AddListener(onClick);
             return b;
         }
     }

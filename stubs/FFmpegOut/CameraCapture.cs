@@ -13,6 +13,8 @@ namespace FFmpegOut
     {
         FrameGrabber grabber;
         FFmpegPipe pipe;
+        float startTime, frameRate;
+        int frameCount;
 
         // The output file; callers may wrap it in quotes.
         public string Path { get; set; }
@@ -28,9 +30,15 @@ namespace FFmpegOut
             if (pipe == null)
             {
                 FrameRateController rate = GetComponent<FrameRateController>();
-                pipe = new FFmpegPipe(Path.Trim('"'), grabber.width, grabber.height, rate != null ? rate.frameRate : 30);
+                frameRate = rate != null ? rate.frameRate : 30;
+                pipe = new FFmpegPipe(Path.Trim('"'), grabber.width, grabber.height, frameRate);
+                startTime = Time.time;
+                frameCount = 0;
             }
-            pipe.Push(grabber.Grab());
+            // Frames follow game time at the video's frame rate: dropped when the game runs faster, repeated when slower.
+            byte[] frame = null;
+            for (; frameCount <= (Time.time - startTime) * frameRate; frameCount++)
+                pipe.Push(frame ??= grabber.Grab());
         }
 
         void OnDisable()
