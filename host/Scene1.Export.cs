@@ -46,16 +46,6 @@ namespace Host
                 Set(page.GetComponent<PageRenderer>(), "pageBackground", page.GetComponent<Image>());
             }
 
-            // The loading overlay that every export runs its work behind.
-            var loading = Get<LoadingManager>().gameObject;
-            if (loading.GetComponent<CanvasGroup>() == null)
-            {
-                var group = loading.AddComponent<CanvasGroup>();
-                group.alpha = 0;
-                group.blocksRaycasts = false;
-                Wiring.Add("Message", loading.transform, typeof(Text), typeof(LocalizedText));
-            }
-
             // The export dialog (1000x700): the format page, then the effect page.
             var modalGo = Wiring.Prefab("ExportModal", typeof(Image), typeof(ExportModal));
             Place(modalGo, 0, 0, 1000, 700);
@@ -64,7 +54,7 @@ namespace Host
             var effects = Wiring.Add<CanvasGroup>("EffectPanel", modalGo.transform);
             Set(modal, "mainPanel", main);
             Set(modal, "effectPanel", effects);
-            Set(modal, "preview", Place(Wiring.Add("Preview", effects.transform, typeof(Image)), 0, 180, 400, 300).GetComponent<Image>());
+            Set(modal, "preview", Place(Wiring.Add("EffectPreview", effects.transform, typeof(Image)), 0, 180, 400, 300).GetComponent<Image>());
             float x = -500;
             foreach (ExportFormat f in Enum.GetValues(typeof(ExportFormat)))
             {
@@ -100,12 +90,12 @@ namespace Host
             var toggle = Place(Wiring.Add("ImportAfterward", main.transform, typeof(Image), typeof(Toggle)), -300, -150, 300, 50).GetComponent<Toggle>();
             toggle.onValueChanged.AddListener(modal.ImportAfterward);
             Set(modal, "toggle", toggle.gameObject);
-            Set(modal, "share", ExportButton("Share", main.transform, 150, -300, modal.ShareProject));
-            ExportButton("Next", main.transform, 380, -300, modal.DisplayEffectPanel);
-            ExportButton("Back", effects.transform, -380, -300, modal.DisplayMainPanel);
+            Set(modal, "share", ExportButton("ShareProject", main.transform, 150, -300, modal.ShareProject));
+            ExportButton("ChooseEffect", main.transform, 380, -300, modal.DisplayEffectPanel);
+            ExportButton("ChooseFormat", effects.transform, -380, -300, modal.DisplayMainPanel);
             ExportButton("PreviousEffect", effects.transform, -470, -30, modal.PreviousEffect);
             ExportButton("NextEffect", effects.transform, 470, -30, modal.NextEffect);
-            ExportButton("Export", effects.transform, 380, -300, modal.ManageExport);
+            ExportButton("ConfirmExport", effects.transform, 380, -300, modal.ManageExport);
 
             // The toolbar buttons that open the dialog.
             var toolbar = Get<ToolbarManager>();
@@ -122,9 +112,9 @@ namespace Host
 
             // The dialog that shows the code of a shared project.
             var code = Place(Wiring.Prefab("ExportProjectModal", typeof(Image), typeof(ExportProjectModal)), 0, 0, 600, 300).GetComponent<ExportProjectModal>();
-            Set(code, "code", Place(Wiring.Add("Code", code.transform, typeof(Image), typeof(InputField)), 0, 50, 400, 60).GetComponent<InputField>());
-            ExportButton("Copy", code.transform, -100, -80, code.copyCode);
-            ExportButton("Close", code.transform, 100, -80, code.close);
+            Set(code, "code", Place(Wiring.Add("ProjectCode", code.transform, typeof(Image), typeof(InputField)), 0, 50, 400, 60).GetComponent<InputField>());
+            ExportButton("CopyCode", code.transform, -100, -80, code.copyCode);
+            ExportButton("CloseCode", code.transform, 100, -80, code.close);
             Set(Get<ModalManager>(), "exportProjectModal", code);
             // Dialogs are drawn over the screens.
             var modals = Get<ModalManager>().gameObject;
