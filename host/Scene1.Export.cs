@@ -47,7 +47,7 @@ namespace Host
             }
 
             // The export dialog (1000x700): the format page, then the effect page.
-            var modalGo = Wiring.Prefab("ExportModal", typeof(Image), typeof(ExportModal));
+            var modalGo = OverScreens(Wiring.Prefab("ExportModal", typeof(Image), typeof(ExportModal)));
             Place(modalGo, 0, 0, 1000, 700);
             var modal = modalGo.GetComponent<ExportModal>();
             var main = Wiring.Add<CanvasGroup>("MainPanel", modalGo.transform);
@@ -111,19 +111,20 @@ namespace Host
             }
 
             // The dialog that shows the code of a shared project.
-            var code = Place(Wiring.Prefab("ExportProjectModal", typeof(Image), typeof(ExportProjectModal)), 0, 0, 600, 300).GetComponent<ExportProjectModal>();
+            var code = Place(OverScreens(Wiring.Prefab("ExportProjectModal", typeof(Image), typeof(ExportProjectModal))), 0, 0, 600, 300).GetComponent<ExportProjectModal>();
             Set(code, "code", Place(Wiring.Add("ProjectCode", code.transform, typeof(Image), typeof(InputField)), 0, 50, 400, 60).GetComponent<InputField>());
             ExportButton("CopyCode", code.transform, -100, -80, code.copyCode);
             ExportButton("CloseCode", code.transform, 100, -80, code.close);
             Set(Get<ModalManager>(), "exportProjectModal", code);
-            // Dialogs are drawn over the screens.
-            var modals = Get<ModalManager>().gameObject;
-            if (modals.GetComponent<Canvas>() == null)
-            {
-                var canvas = modals.AddComponent<Canvas>();
-                canvas.overrideSorting = true;
-                canvas.sortingOrder = 10;
-            }
+        }
+
+        /// <summary>A dialog drawn over the screens.</summary>
+        static GameObject OverScreens(GameObject go)
+        {
+            var canvas = go.AddComponent<Canvas>();
+            canvas.overrideSorting = true;
+            canvas.sortingOrder = 10;
+            return go;
         }
 
         /// <summary>A centred rect: position and size in its parent.</summary>

@@ -1,0 +1,83 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using PdfSharp.Pdf.IO;
+using StbImageSharp;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>J19: comic export through the export dialog.</summary>
+    public class ExportTests
+    {
+        // A user and a long comic project (BD strip, portrait: pages of 266x800) whose first page comes from the script.
+        const string NewProject = "type InputName Alice\nclick CGU\nclick CreateButton\nclick NewProjectButton\ntype ProjectNameInput {0}\n" +
+            "click CreateProjectButton\nclick LongButton\nclick {1}\nclick ChooseButton\nwait 1\ncall PageGenerator PageGenerator.OnClick\nwait 2\n";
+
+        static string Export(string format, string answer, float wait) =>
+            $"click EXPORT\nclick Format{format}\nclick ChooseEffect\ndialog {answer}\nclick ConfirmExport\nwait {wait}\n";
+
+        static ImageResult Png(string path) => ImageResult.FromMemory(File.ReadAllBytes(path), ColorComponents.RedGreenBlue);
+
+        [Fact]
+        public void TwoPageProjectExportsPagePngFolderPdfVideoAndAFrameImportedAsProjectImage()
+        {
+            var home = HostRun.NewHome();
+            var dir = Path.Combine(home, "out");
+            Directory.CreateDirectory(Path.Combine(dir, "pages"));
+            HostRun.Run(home, (string.Format(NewProject, "Story", "BD_STRIP") + "click ADD_PAGE\nwait 2\nclick PREVIOUS_PAGE\nwait 1\n" +
+                Export("PNG", "OUT/page1.png", 1) +
+                "click EXPORT\nclick FormatMP4\nclick ChooseEffect\nclick EffectSEPIA\ndrag Saturation -150 0 150 0\ndialog OUT/page1.mp4\nclick ConfirmExport\nwait 8\n" +
+                // The frame: a click focuses it, a second one enters it; the dialog then offers "import afterwards".
+                "click 910 570\nclick 910 570\nwait 1\nclick EXPORT\nclick ImportAfterward\nclick FormatPNG\nclick ChooseEffect\ndialog OUT/frame.png\nclick ConfirmExport\nwait 1\n" +
+                "click SAVE\nclick HOME_PAGE\nwait 1\n" + Export("PNG", "OUT/pages", 2) + Export("PDF", "OUT/comic.pdf", 3) +
+                Export("PELVOTIX", "OUT/story.pelvotix", 2) + "quit\n").Replace("OUT", dir));
+
+            // Page 1 at HIGH quality (4 pixels per page unit), the watermark (64x16) stamped in its bottom right corner.
+            var page = Png(Path.Combine(dir, "page1.png"));
+            Assert.Equal((1064, 3200), (page.Width, page.Height));
+            int Pixel(int x, int y) => page.Data[(y * page.Width + x) * 3];
+            Assert.Equal(255, Pixel(page.Width - 1, page.Height - 1));
+            Assert.Equal(255, Pixel(page.Width - 64, page.Height - 16));
+            Assert.Equal(Pixel(0, 0), Pixel(page.Width - 65, page.Height - 1));
+            Assert.Equal(Pixel(0, 0), Pixel(page.Width - 1, page.Height - 17));
+
+            Assert.Equal(new[] { "Story_1.png", "Story_2.png" }, Directory.GetFiles(Path.Combine(dir, "pages")).Select(Path.GetFileName).OrderBy(n => n));
+            using (var pdf = PdfReader.Open(Path.Combine(dir, "comic.pdf"), PdfDocumentOpenMode.Import))
+                Assert.Equal(2, pdf.PageCount);
+            using (var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(dir, "story.pelvotix")))
+                Assert.Contains(zip.Entries, e => e.Name == "project.xml");
+            var probe = Process.Start(new ProcessStartInfo("ffprobe", "-v error -show_entries stream=codec_name,width -of csv=p=0 " + Path.Combine(dir, "page1.mp4")) { RedirectStandardOutput = true });
+            Assert.Equal("h264,1920", probe.StandardOutput.ReadToEnd().Trim());
+
+            // The frame, its file, and the same image among the project's saved images.
+            Assert.True(File.Exists(Path.Combine(dir, "frame.png")));
+            var assets = Directory.GetDirectories(Path.Combine(home, "PELVOTIXProjects", "Users", "Alice", "Projects")).Single() + "/LocalAssets";
+            Assert.True(File.Exists(Path.Combine(assets, "Story_1_1.png")));
+            Assert.Contains("Story_1_1.png", File.ReadAllText(Path.Combine(assets, "LocalAssets.bin")));
+        }
+
+        [Fact]
+        public void QualitiesScaleThePageAndATallPageIsCutInStripsWithValidFileNames()
+        {
+            var home = HostRun.NewHome();
+            var dir = Path.Combine(home, "out");
+            Directory.CreateDirectory(Path.Combine(dir, "pages"));
+            // A vertical strip of 666x650 frames, grown to four frames (666x2600); the page's own export is MEDIUM.
+            HostRun.Run(home, (string.Format(NewProject, "Lune: episode 1.", "INFINITE_SCROLLER") + "click ADD_CASE\nclick ADD_CASE\nclick ADD_CASE\nwait 1\n" +
+                "call PageEditor PageEditor.Export\nwait 2\n" + Export("PNG", "OUT/pages", 3) + Export("PDF", "OUT/tall.pdf", 4) + "quit\n").Replace("OUT", dir));
+
+            var exports = Directory.GetDirectories(Path.Combine(home, "PELVOTIXProjects", "Users", "Alice", "Projects")).Single() + "/Exports";
+            var thumbnail = Png(Directory.GetFiles(exports + "/Thumbnails").Single());
+            Assert.Equal((166, 162), (thumbnail.Width, thumbnail.Height));
+            var medium = Png(Directory.GetFiles(exports + "/Pages").Single());
+            Assert.Equal((1332, 5200), (medium.Width, medium.Height));
+            // HIGH gives 2664x10400: strips of at most 8000 pixels, numbered from 1, the name's trailing dot replaced.
+            var strips = Directory.GetFiles(Path.Combine(dir, "pages")).OrderBy(f => f).ToArray();
+            Assert.Equal(new[] { "Lune: episode 1__1-1.png", "Lune: episode 1__1-2.png" }, strips.Select(Path.GetFileName));
+            Assert.Equal(new[] { (2664, 8000), (2664, 2400) }, strips.Select(Png).Select(p => (p.Width, p.Height)));
+            using var pdf = PdfReader.Open(Path.Combine(dir, "tall.pdf"), PdfDocumentOpenMode.Import);
+            Assert.Equal(new[] { (2664.0, 8000.0), (2664.0, 2400.0) }, pdf.Pages.Cast<PdfSharp.Pdf.PdfPage>().Select(p => (p.Width.Point, p.Height.Point)));
+        }
+    }
+}
