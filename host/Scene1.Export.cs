@@ -47,29 +47,29 @@ namespace Host
             }
 
             // The export dialog (1000x700): the format page, then the effect page.
-            var modalGo = OverScreens(Wiring.Prefab("ExportModal", typeof(Image), typeof(ExportModal)));
-            Place(modalGo, 0, 0, 1000, 700);
+            var modalGo = ExportOverScreens(Wiring.Prefab("ExportModal", typeof(Image), typeof(ExportModal)));
+            ExportRect(modalGo, 0, 0, 1000, 700);
             var modal = modalGo.GetComponent<ExportModal>();
             var main = Wiring.Add<CanvasGroup>("MainPanel", modalGo.transform);
             var effects = Wiring.Add<CanvasGroup>("EffectPanel", modalGo.transform);
             Set(modal, "mainPanel", main);
             Set(modal, "effectPanel", effects);
-            Set(modal, "preview", Place(Wiring.Add("EffectPreview", effects.transform, typeof(Image)), 0, 180, 400, 300).GetComponent<Image>());
+            Set(modal, "preview", ExportRect(Wiring.Add("EffectPreview", effects.transform, typeof(Image)), 0, 180, 400, 300).GetComponent<Image>());
             float x = -500;
             foreach (ExportFormat f in Enum.GetValues(typeof(ExportFormat)))
             {
-                var b = Place(Wiring.Add("Format" + f, main.transform, typeof(Image), typeof(Button), typeof(ExportModalFormatButton)), x += 200, 150, 180, 180).GetComponent<ExportModalFormatButton>();
+                var b = ExportRect(Wiring.Add("Format" + f, main.transform, typeof(Image), typeof(Button), typeof(ExportModalFormatButton)), x += 200, 150, 180, 180).GetComponent<ExportModalFormatButton>();
                 Set(b, "format", f);
                 Set(b, "modal", modal);
                 Set(b, "image", b.GetComponent<Image>());
                 Set(b, "label", Wiring.Add<TextMeshProUGUI>("Label", b.transform));
                 b.GetComponent<Button>().onClick.AddListener(b.OnClick);
             }
-            var strip = Place(Wiring.Add("Effects", effects.transform), 0, -30, 900, 80);
+            var strip = ExportRect(Wiring.Add("Effects", effects.transform), 0, -30, 900, 80);
             x = -525;
             foreach (Effect e in Enum.GetValues(typeof(Effect)))
             {
-                var b = Place(Wiring.Add("Effect" + e, strip.transform, typeof(Image), typeof(Button), typeof(ExportModalEffectButton)), x += 150, 0, 140, 80).GetComponent<ExportModalEffectButton>();
+                var b = ExportRect(Wiring.Add("Effect" + e, strip.transform, typeof(Image), typeof(Button), typeof(ExportModalEffectButton)), x += 150, 0, 140, 80).GetComponent<ExportModalEffectButton>();
                 Set(b, "effect", e);
                 Set(b, "modal", modal);
                 Set(b, "Selected", Wiring.Add("Selected", b.transform));
@@ -77,17 +77,17 @@ namespace Host
                 Set(b, "preview", b.GetComponent<Image>());
                 b.GetComponent<Button>().onClick.AddListener(b.OnClick);
             }
-            var sliders = Place(Wiring.Add("Sliders", effects.transform), 0, -180, 600, 160);
+            var sliders = ExportRect(Wiring.Add("Sliders", effects.transform), 0, -180, 600, 160);
             float y = 100;
             foreach (var (name, set) in new (string, UnityEngine.Events.UnityAction<float>)[] { ("saturation", modal.UpdateSaturation), ("contrast", modal.UpdateContrast),
                          ("brightness", modal.UpdateBrightness), ("lineWidth", modal.UpdateLineWitdh) })
             {
-                var s = Place(Wiring.Add(char.ToUpper(name[0]) + name.Substring(1), sliders.transform, typeof(Image), typeof(Slider)), 0, y -= 40, 600, 30).GetComponent<Slider>();
+                var s = ExportRect(Wiring.Add(char.ToUpper(name[0]) + name.Substring(1), sliders.transform, typeof(Image), typeof(Slider)), 0, y -= 40, 600, 30).GetComponent<Slider>();
                 s.maxValue = 200;
                 s.onValueChanged.AddListener(set);
                 Set(modal, name, s);
             }
-            var toggle = Place(Wiring.Add("ImportAfterward", main.transform, typeof(Image), typeof(Toggle)), -300, -150, 300, 50).GetComponent<Toggle>();
+            var toggle = ExportRect(Wiring.Add("ImportAfterward", main.transform, typeof(Image), typeof(Toggle)), -300, -150, 300, 50).GetComponent<Toggle>();
             toggle.onValueChanged.AddListener(modal.ImportAfterward);
             Set(modal, "toggle", toggle.gameObject);
             Set(modal, "share", ExportButton("ShareProject", main.transform, 150, -300, modal.ShareProject));
@@ -101,25 +101,24 @@ namespace Host
             var toolbar = Get<ToolbarManager>();
             var bar = StandIn.Player.Objects.FirstOrDefault(o => o.name == "Toolbar")?.transform ?? toolbar.transform;
             Set(toolbar, "exportModalPrefab", modal);
-            Set(toolbar, "exportTabletPrefab", modal);
             foreach (var action in new[] { ToolbarManager.DefaultAction.EXPORT, ToolbarManager.DefaultAction.SHARE })
             {
                 // At the right of the editor's toolbar buttons.
-                var b = Place(ExportButton(action.ToString(), bar, 0, 0, null).gameObject, action == ToolbarManager.DefaultAction.EXPORT ? 560 : 470, 0, 80, 50).AddComponent<ToolbarDefaultButton>();
+                var b = ExportRect(ExportButton(action.ToString(), bar, 0, 0, null).gameObject, action == ToolbarManager.DefaultAction.EXPORT ? 560 : 470, 0, 80, 50).AddComponent<ToolbarDefaultButton>();
                 Set(b, "action", action);
                 b.GetComponent<Button>().onClick.AddListener(b.OnClick);
             }
 
             // The dialog that shows the code of a shared project.
-            var code = Place(OverScreens(Wiring.Prefab("ExportProjectModal", typeof(Image), typeof(ExportProjectModal))), 0, 0, 600, 300).GetComponent<ExportProjectModal>();
-            Set(code, "code", Place(Wiring.Add("ProjectCode", code.transform, typeof(Image), typeof(InputField)), 0, 50, 400, 60).GetComponent<InputField>());
+            var code = ExportRect(ExportOverScreens(Wiring.Prefab("ExportProjectModal", typeof(Image), typeof(ExportProjectModal))), 0, 0, 600, 300).GetComponent<ExportProjectModal>();
+            Set(code, "code", ExportRect(Wiring.Add("ProjectCode", code.transform, typeof(Image), typeof(InputField)), 0, 50, 400, 60).GetComponent<InputField>());
             ExportButton("CopyCode", code.transform, -100, -80, code.copyCode);
             ExportButton("CloseCode", code.transform, 100, -80, code.close);
             Set(Get<ModalManager>(), "exportProjectModal", code);
         }
 
         /// <summary>A dialog drawn over the screens.</summary>
-        static GameObject OverScreens(GameObject go)
+        static GameObject ExportOverScreens(GameObject go)
         {
             var canvas = go.AddComponent<Canvas>();
             canvas.overrideSorting = true;
@@ -128,7 +127,7 @@ namespace Host
         }
 
         /// <summary>A centred rect: position and size in its parent.</summary>
-        static GameObject Place(GameObject go, float x, float y, float width, float height)
+        static GameObject ExportRect(GameObject go, float x, float y, float width, float height)
         {
             var rt = (RectTransform)go.transform;
             rt.anchorMin = rt.anchorMax = new Vector2(0.5f, 0.5f);
@@ -139,7 +138,7 @@ namespace Host
 
         static Button ExportButton(string name, Transform parent, float x, float y, UnityEngine.Events.UnityAction onClick)
         {
-            var b = Place(Wiring.Add(name, parent, typeof(Image), typeof(Button)), x, y, 150, 60).GetComponent<Button>();
+            var b = ExportRect(Wiring.Add(name, parent, typeof(Image), typeof(Button)), x, y, 150, 60).GetComponent<Button>();
             if (onClick != null) b.onClick.AddListener(onClick);
             return b;
         }

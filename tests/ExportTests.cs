@@ -28,7 +28,7 @@ namespace Tests
             HostRun.Run(home, (string.Format(NewProject, "Story", "BD_STRIP") + "click ADD_PAGE\nwait 2\nclick PREVIOUS_PAGE\nwait 1\n" +
                 Export("PNG", "OUT/page1.png", 1) +
                 "click EXPORT\nclick FormatMP4\nclick ChooseEffect\nclick EffectSEPIA\ndrag Saturation -150 0 150 0\ndialog OUT/page1.mp4\nclick ConfirmExport\nwait 8\n" +
-                // The frame: a click focuses it, a second one enters it; the dialog then offers "import afterwards".
+                // The frame (its centre in the editor's page view): a click focuses it, a second enters it; the dialog then offers "import afterwards".
                 "click 910 570\nclick 910 570\nwait 1\nclick EXPORT\nclick ImportAfterward\nclick FormatPNG\nclick ChooseEffect\ndialog OUT/frame.png\nclick ConfirmExport\nwait 1\n" +
                 "click SAVE\nclick HOME_PAGE\nwait 1\n" + Export("PNG", "OUT/pages", 2) + Export("PDF", "OUT/comic.pdf", 3) +
                 Export("PELVOTIX", "OUT/story.pelvotix", 2) + "quit\n").Replace("OUT", dir));
@@ -68,6 +68,7 @@ namespace Tests
                 "call PageEditor PageEditor.Export\nwait 2\n" + Export("PNG", "OUT/pages", 3) + Export("PDF", "OUT/tall.pdf", 4) + "quit\n").Replace("OUT", dir));
 
             var exports = Directory.GetDirectories(Path.Combine(home, "PELVOTIXProjects", "Users", "Alice", "Projects")).Single() + "/Exports";
+            // THUMBNAIL (a quarter), written when the page was generated with its first frame (666x650).
             var thumbnail = Png(Directory.GetFiles(exports + "/Thumbnails").Single());
             Assert.Equal((166, 162), (thumbnail.Width, thumbnail.Height));
             var medium = Png(Directory.GetFiles(exports + "/Pages").Single());
