@@ -22,7 +22,7 @@ namespace Host
         /// </summary>
         static void Build1_Export(Settings settings)
         {
-            // The camera, effects and page renderer may already be there for the editor's thumbnails.
+            // Its page renderer (the editor's export renderer), camera and effects serve the editor's thumbnails too.
             var manager = Get<ExportManager>();
             var go = manager.gameObject;
             Set(manager, "c", go.GetComponent<Camera>() ?? go.AddComponent<Camera>());
@@ -39,12 +39,6 @@ namespace Host
             }
             go.AddComponent<FrameRateController>().enabled = false;
             go.AddComponent<CameraCapture>().enabled = false;
-            // The viewport whose size the manager sets, holding the page renderer it draws pages with.
-            if (go.GetComponentInChildren<PageRenderer>(true) == null)
-            {
-                var page = Wiring.Add("Page", Wiring.Add("ExportViewport", go.transform).transform, typeof(Image), typeof(PageRenderer));
-                Set(page.GetComponent<PageRenderer>(), "pageBackground", page.GetComponent<Image>());
-            }
 
             // The export dialog (1000x700): the format page, then the effect page.
             var modalGo = ExportOverScreens(Wiring.Prefab("ExportModal", typeof(Image), typeof(ExportModal)));
@@ -117,9 +111,10 @@ namespace Host
             Set(Get<ModalManager>(), "exportProjectModal", code);
         }
 
-        /// <summary>A dialog drawn over the screens.</summary>
+        /// <summary>A dialog drawn over the screens; a click in it selects no frame behind it (CaseSelector skips "Overlay").</summary>
         static GameObject ExportOverScreens(GameObject go)
         {
+            go.tag = "Overlay";
             var canvas = go.AddComponent<Canvas>();
             canvas.overrideSorting = true;
             canvas.sortingOrder = 10;

@@ -11,8 +11,9 @@ namespace Tests
     public class ExportTests
     {
         // A user and a long comic project (BD strip, portrait: pages of 266x800) whose first page comes from the script.
-        const string NewProject = "type InputName Alice\nclick CGU\nclick CreateButton\nclick NewProjectButton\ntype ProjectNameInput {0}\n" +
-            "click CreateProjectButton\nclick LongButton\nclick {1}\nclick ChooseButton\nwait 1\ncall PageGenerator PageGenerator.OnClick\nwait 2\n";
+        const string NewProject = "type UserCreator/InputName Alice\nclick UserCreator/CGU\nclick UserCreator/CreateButton\nwait 0.5\nclick NewProjectButton\n" +
+            "type ProjectNameInput {0}\nclick CreateProjectButton\nwait 0.5\nclick LongButton\nwait 1\nclick {1}\nwait 0.5\nclick ChooseButton\nwait 0.5\n" +
+            "click Footer/Next/Button\nclick Footer/Next/Button\nclick PageGenerator\nwait 2\nclick CloseEmptyState\n";
 
         static string Export(string format, string answer, float wait) =>
             $"click EXPORT\nclick Format{format}\nclick ChooseEffect\ndialog {answer}\nclick ConfirmExport\nwait {wait}\n";
@@ -28,8 +29,8 @@ namespace Tests
             HostRun.Run(home, (string.Format(NewProject, "Story", "BD_STRIP") + "click ADD_PAGE\nwait 2\nclick PREVIOUS_PAGE\nwait 1\n" +
                 Export("PNG", "OUT/page1.png", 1) +
                 "click EXPORT\nclick FormatMP4\nclick ChooseEffect\nclick EffectSEPIA\ndrag Saturation -150 0 150 0\ndialog OUT/page1.mp4\nclick ConfirmExport\nwait 8\n" +
-                // The frame (its centre in the editor's page view): a click focuses it, a second enters it; the dialog then offers "import afterwards".
-                "click 910 570\nclick 910 570\nwait 1\nclick EXPORT\nclick ImportAfterward\nclick FormatPNG\nclick ChooseEffect\ndialog OUT/frame.png\nclick ConfirmExport\nwait 1\n" +
+                // The frame (selected with the arrow key): the dialog then offers "import afterwards".
+                "key rightarrow\nwait 1\nclick EXPORT\nclick ImportAfterward\nclick FormatPNG\nclick ChooseEffect\ndialog OUT/frame.png\nclick ConfirmExport\nwait 1\n" +
                 "click SAVE\nclick HOME_PAGE\nwait 1\n" + Export("PNG", "OUT/pages", 2) + Export("PDF", "OUT/comic.pdf", 3) +
                 Export("PELVOTIX", "OUT/story.pelvotix", 2) + "quit\n").Replace("OUT", dir));
 
