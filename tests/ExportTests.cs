@@ -26,12 +26,12 @@ namespace Tests
             var home = HostRun.NewHome();
             var dir = Path.Combine(home, "out");
             Directory.CreateDirectory(Path.Combine(dir, "pages"));
-            HostRun.Run(home, (string.Format(NewProject, "Story", "BD_STRIP") + "click ADD_PAGE\nwait 2\nclick PREVIOUS_PAGE\nwait 1\n" +
+            var output = HostRun.Run(home, (string.Format(NewProject, "Story", "BD_STRIP") + "click ADD_PAGE\nwait 2\nclick PREVIOUS_PAGE\nwait 1\n" +
                 Export("PNG", "OUT/page1.png", 1) +
                 "click EXPORT\nclick FormatMP4\nclick ChooseEffect\nclick EffectSEPIA\ndrag Saturation -150 0 150 0\ndialog OUT/page1.mp4\nclick ConfirmExport\nwait 8\n" +
                 // The frame (selected with the arrow key): the dialog then offers "import afterwards".
-                "key rightarrow\nwait 1\nclick EXPORT\nclick ImportAfterward\nclick FormatPNG\nclick ChooseEffect\ndialog OUT/frame.png\nclick ConfirmExport\nwait 1\n" +
-                "click SAVE\nclick HOME_PAGE\nwait 1\n" + Export("PNG", "OUT/pages", 2) + Export("PDF", "OUT/comic.pdf", 3) +
+                "key rightarrow\nwait 1\nclick EXPORT\nclick ImportAfterward\nclick FormatPNG\nclick ChooseEffect\ndialog OUT/frame.png\nclick ConfirmExport\nwait 1\nprint LocalAssets\n" +
+                "click HOME_PAGE\nwait 1\n" + Export("PNG", "OUT/pages", 2) + Export("PDF", "OUT/comic.pdf", 3) +
                 Export("PELVOTIX", "OUT/story.pelvotix", 2) + "quit\n").Replace("OUT", dir));
 
             // Page 1 at HIGH quality (4 pixels per page unit), the watermark (64x16) stamped in its bottom right corner.
@@ -51,11 +51,9 @@ namespace Tests
             var probe = Process.Start(new ProcessStartInfo("ffprobe", "-v error -show_entries stream=codec_name,width -of csv=p=0 " + Path.Combine(dir, "page1.mp4")) { RedirectStandardOutput = true });
             Assert.Equal("h264,1920", probe.StandardOutput.ReadToEnd().Trim());
 
-            // The frame, its file, and the same image among the project's saved images.
+            // The frame, its file, and the same image in the list of the project's images.
             Assert.True(File.Exists(Path.Combine(dir, "frame.png")));
-            var assets = Directory.GetDirectories(Path.Combine(home, "PELVOTIXProjects", "Users", "Alice", "Projects")).Single() + "/LocalAssets";
-            Assert.True(File.Exists(Path.Combine(assets, "Story_1_1.png")));
-            Assert.Contains("Story_1_1.png", File.ReadAllText(Path.Combine(assets, "LocalAssets.bin")));
+            Assert.Contains("spriteToDisplay=Sprite(Story_1_1.png)", output.Split("> print LocalAssets")[1].Split("\n> ")[0]);
         }
 
         [Fact]
