@@ -93,7 +93,7 @@ namespace Tests
             Assert.Contains("<profileImagePath>" + id + ".png<", court);
             Assert.Equal(6, File.ReadAllBytes(UsersDir(home, "ClasseA", "Projects", id, id + ".png"))[19]);
 
-            output = HostRun.Run(home, "click UserItem(Clone)[ClasseA]\nwait 1\nclick ProjectItem(Clone)[Court2]/DeleteButton\nclick ContinueButton\nwait 3\n"
+            output = HostRun.Run(home, "wait 2\nclick UserItem(Clone)[ClasseA]\nwait 1\nclick ProjectItem(Clone)[Court2]/DeleteButton\nclick ContinueButton\nwait 3\n"
                 + "click ProjectItem(Clone)[Long]/OpenButton\nwait 2\nprint StateManager\n");
             Assert.Single(Projects(home));
             Assert.Contains("currentStep=SCRIPTING", output);
