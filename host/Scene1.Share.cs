@@ -9,20 +9,17 @@ namespace Host
     public static partial class Scenes
     {
         /// <summary>
-        /// J6/J7: the dialog showing a share code, the download-by-code dialog with its error text,
-        /// the project list's import entry (ImportProject) and the editor toolbar's backup button.
+        /// J6/J7: the download-by-code dialog with its error text, the project list's import entry
+        /// (ImportProject) and the editor toolbar's backup button. The list items' export entries
+        /// are the users' and avatars' areas, the share-code dialog the export area's.
         /// </summary>
         static void Build1_Share(Settings settings)
         {
             var modals = Get<ModalManager>();
-            var export = Wiring.Prefab("ExportProjectModal", typeof(ExportProjectModal)).GetComponent<ExportProjectModal>();
-            Set(export, "code", CodeField(export.transform));
-            ShareButton("Copy", export.transform, export.copyCode);
-            ShareButton("Close", export.transform, export.close);
-            Set(modals, "exportProjectModal", export);
-
             var import = Wiring.Prefab("ImportProjectModal", typeof(ImportProjectModal)).GetComponent<ImportProjectModal>();
-            Set(import, "code", CodeField(import.transform));
+            var code = Wiring.Add<InputField>("Code", import.transform);
+            code.textComponent = Wiring.Add<Text>("Text", code.transform);
+            Set(import, "code", code);
             Set(import, "ErrorMessage", Wiring.Add<Text>("ErrorMessage", import.transform));
             Set(import, "download", ShareButton("Download", import.transform, import.downloadProject));
             ShareButton("Close", import.transform, import.close);
@@ -46,13 +43,6 @@ namespace Host
             Wiring.Add<Text>("Text", button.transform);
             button.onClick.AddListener(onClick);
             return button;
-        }
-
-        static InputField CodeField(Transform parent)
-        {
-            var field = Wiring.Add<InputField>("Code", parent);
-            field.textComponent = Wiring.Add<Text>("Text", field.transform);
-            return field;
         }
     }
 }

@@ -51,8 +51,8 @@ namespace Tests
         static void Share(string[] api)
         {
             var home = HostRun.NewHome();
-            var shared = HostRun.Run(home, Histoire + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button1") + "print ExportProjectModal(Clone)/Code\n"
-                + Avatar + string.Format(Export, "AvatarItem(Clone)[Bob]/ExportAvatar", "Button1") + "print ExportProjectModal(Clone)/Code\n" + string.Format(NewUser, "ClasseB"), api);
+            var shared = HostRun.Run(home, Histoire + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button1") + "print ExportProjectModal(Clone)/ProjectCode\n"
+                + Avatar + string.Format(Export, "AvatarItem(Clone)[Bob]/ExportAvatar", "Button1") + "print ExportProjectModal(Clone)/ProjectCode\n" + string.Format(NewUser, "ClasseB"), api);
             var codes = Regex.Matches(shared, "m_Text=\"([A-Z0-9]{6})\"").Select(m => m.Groups[1].Value).Distinct().ToList();
             Assert.Equal(2, codes.Count);
 
