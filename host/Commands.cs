@@ -36,11 +36,11 @@ namespace Host
             StandIn.Player.Run(0.1f);
         }
 
-        /// <summary>A live object by name or by path (a/b/c); an active one first.</summary>
+        /// <summary>A live object by name or by path (a/b/c); an active one first. A segment name#n is the n-th active sibling of that name.</summary>
         public static GameObject Find(string name)
         {
             var path = name.Split('/');
-            var all = StandIn.Player.Objects.Where(o => o != null && o.name == path[path.Length - 1] && Matches(o.transform.parent, path, path.Length - 2));
+            var all = StandIn.Player.Objects.Where(o => o != null && Is(o, path[path.Length - 1]) && Matches(o.transform.parent, path, path.Length - 2));
             var found = all.OrderBy(o => StandIn.Player.IsPrefab(o) ? 2 : o.activeInHierarchy ? 0 : 1).FirstOrDefault();
             return found ?? throw new ArgumentException("no object " + name);
         }
@@ -48,7 +48,16 @@ namespace Host
         static bool Matches(Transform parent, string[] path, int i)
         {
             if (i < 0) return true;
-            return parent != null && parent.name == path[i] && Matches(parent.parent, path, i - 1);
+            return parent != null && Is(parent.gameObject, path[i]) && Matches(parent.parent, path, i - 1);
+        }
+
+        static bool Is(GameObject o, string segment)
+        {
+            int k = segment.LastIndexOf('#');
+            if (k < 0 || !int.TryParse(segment.Substring(k + 1), out int n)) return o.name == segment;
+            var name = segment.Substring(0, k);
+            var siblings = o.transform.parent == null ? new[] { o } : o.transform.parent.Cast<Transform>().Select(t => t.gameObject).Where(g => g.name == name && g.activeSelf).ToArray();
+            return o.name == name && Array.IndexOf(siblings, o) == n - 1;
         }
 
         /// <summary>call &lt;object&gt; &lt;Component.Method&gt; [args]: what an inspector-wired event does.</summary>
@@ -60,9 +69,9 @@ namespace Host
             var component = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == names[0])
                 ?? throw new ArgumentException(p[0] + " has no " + names[0]);
             var args = p.Length > 2 ? p[2].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
-            var method = component.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == names[1] && m.GetParameters().Length == args.Length)
+            var method = component.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == names[1] && m.GetParameters().Length >= args.Length && m.GetParameters().Count(q => !q.IsOptional) <= args.Length)
                 ?? throw new ArgumentException(names[0] + " has no " + names[1] + " taking " + args.Length);
-            var values = method.GetParameters().Select((q, i) => Convert(args[i], q.ParameterType)).ToArray();
+            var values = method.GetParameters().Select((q, i) => i < args.Length ? Convert(args[i], q.ParameterType) : q.DefaultValue).ToArray();
             var result = method.Invoke(component, values);
             if (result is IEnumerator routine) ((MonoBehaviour)component).StartCoroutine(routine);
             Console.WriteLine("called " + p[1] + (result != null ? " -> " + result : ""));
@@ -120,6 +129,7 @@ namespace Host
         {
             if (type.IsEnum) return Enum.Parse(type, value, true);
             if (type == typeof(string)) return value;
+            if (value.StartsWith("{")) return JsonUtility.FromJson(value, type);
             if (typeof(UnityEngine.Object).IsAssignableFrom(type))
             {
                 var go = Find(value);

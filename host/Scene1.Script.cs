@@ -1,0 +1,185 @@
+using System;
+using PELVOTIX.Navigation;
+using PELVOTIX.Scripting;
+using PELVOTIX.Utilities;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// Scene 1, Script area (J14-J16): the scripting step (ScriptingPageManager and its prefabs), the
+    /// page editor's script panel (the DisplayScripting family), the page generator, the characters
+    /// step (AvailableCharacterEditor, CharacterEditor, CharacterImagePicker, CharacterCreationPanel)
+    /// and the page editor's character sheets (AvailableCharacterDisplay, CharacterRecord).
+    /// </summary>
+    public static partial class Scenes
+    {
+        static void Build1_Script(Settings settings)
+        {
+            // The scripting step: page tabs, the selected page's frames, and the buttons the scene wires.
+            var step = Wiring.Add("ScriptPanel", null);
+            var pages = Wiring.Add<ScriptingPageManager>("ScriptPages", step.transform);
+            var cases = Wiring.Add<ScriptingCaseManager>("ScriptCases", step.transform);
+            Layout<HorizontalLayoutGroup>(pages.gameObject, 0, 0, 1920, 60);
+            Layout<VerticalLayoutGroup>(cases.gameObject, 0, 60, 1920, 1000);
+            Set(pages, "caseManager", cases);
+            Button("AddPage", step.transform, pages.AddNewPage);
+            Button("AddCase", step.transform, cases.AddNewCase);
+            Button("ExportScript", step.transform, step.AddComponent<ExportScriptingButton>().OnClick);
+            var factory = Get<ScriptingFactory>();
+            var page = Page<ScriptingPage>("ScriptingPage");
+            Set(pages, "pagePrefab", page);
+            Set(factory, "pagePrefab", page);
+            Set(factory, "casePrefab", Case<ScriptingCase, ScriptingBubbleManager>("ScriptingCase"));
+            Set(factory, "bubblePrefab", Bubble<ScriptingBubble>("ScriptingBubble"));
+
+            // The page editor's script panel: a preloaded modal, out of the scene until its button shows it.
+            var holder = Wiring.Add("ScriptPanelHolder", null);
+            holder.SetActive(false);
+            var panel = Wiring.Add("DisplayScriptingPanel", holder.transform, typeof(CanvasGroup));
+            var dpages = Wiring.Add<DisplayScriptingPageManager>("Pages", panel.transform);
+            var dcases = Wiring.Add<DisplayScriptingCaseManager>("Cases", panel.transform);
+            Layout<HorizontalLayoutGroup>(dpages.gameObject, 0, 0, 1400, 60);
+            Layout<VerticalLayoutGroup>(dcases.gameObject, 0, 60, 1400, 600);
+            Set(dpages, "caseManager", dcases);
+            Button("AddPage", panel.transform, dpages.AddNewPage);
+            Button("AddCase", panel.transform, dcases.AddNewCase);
+            Button("ExportScript", panel.transform, panel.AddComponent<ExportScriptingButton>().OnClick);
+            var dfactory = Get<DisplayScriptingFactory>();
+            var dpage = Page<DisplayScriptingPage>("DisplayScriptingPage");
+            Set(dpages, "pagePrefab", dpage);
+            Set(dfactory, "pagePrefab", dpage);
+            Set(dfactory, "casePrefab", Case<DisplayScriptingCase, DisplayScriptingBubbleManager>("DisplayScriptingCase"));
+            var dbubble = Bubble<DisplayScriptingBubble>("DisplayScriptingBubble");
+            dbubble.gameObject.AddComponent<Image>();
+            Set(dbubble, "bubblePreviewPrefab", Wiring.Prefab("BubblePreview", typeof(Image)));
+            Set(dfactory, "bubblePrefab", dbubble);
+            Set(dfactory, "canvas", panel.GetComponent<CanvasGroup>());
+            var spawner = Wiring.Add<PreLoadedModalSpawner>("ScriptButton", null);
+            Set(spawner, "PreloadedModal", panel.GetComponent<CanvasGroup>());
+            Button(spawner.name, null, spawner.ShowModal, spawner.gameObject);
+
+            // The page generator of the composing step; its callbacks go on to the project or the page view.
+            var generator = Wiring.Add<PageGenerator>("PageGenerator");
+            Button(generator.name, null, generator.OnClick, generator.gameObject);
+            Set(generator, "callback", Event(Navigation(generator.transform, "ToProject", "NEXT", StateManager.ProjectCreationStep.EDITION_PROJECT)));
+            Set(generator, "alternativeCallback", Event(Navigation(generator.transform, "ToPage", "GO_TO", StateManager.ProjectCreationStep.EDITION_PAGE)));
+        }
+
+        /// <summary>Until the users branch lands: the loading screen and the project flows, if still unset.</summary>
+        static void Build1_ScriptUntilMerge(Settings settings)
+        {
+            var loading = Get<LoadingManager>();
+            if (loading.GetComponent<CanvasGroup>() == null) loading.gameObject.AddComponent<CanvasGroup>();
+            if (loading.GetComponentInChildren<LocalizedText>(true) == null) Wiring.Add("message", loading.transform, typeof(Text), typeof(LocalizedText));
+            var steps = new System.Collections.Generic.List<StateManager.ProjectCreationStep>
+            {
+                StateManager.ProjectCreationStep.CHARACTERS_CREATION, StateManager.ProjectCreationStep.SCRIPTING, StateManager.ProjectCreationStep.ANY_FORMAT,
+                StateManager.ProjectCreationStep.COMPOSING, StateManager.ProjectCreationStep.EDITION_PROJECT, StateManager.ProjectCreationStep.EDITION_PAGE,
+            };
+            foreach (var f in new[] { "freeFlow", "longFlow", "shortFlow", "discoveryFlow", "exploreFlow", "currentProjectFlow" })
+            {
+                var flow = ScriptableObject.CreateInstance<UserFlow>();
+                flow.flow = steps;
+                if (f.StartsWith("current")) Set(Get<StateManager>(), f, flow); else Set(Get<ProjectManager>(), f, flow);
+            }
+            var creation = ScriptableObject.CreateInstance<UserFlow>();
+            creation.flow = new System.Collections.Generic.List<StateManager.ProjectCreationStep> { StateManager.ProjectCreationStep.NEW_PROJECT };
+            Set(Get<StateManager>(), "creation", creation);
+        }
+
+        static T Layout<T>(GameObject go, float x, float y, float w, float h) where T : LayoutGroup
+        {
+            var rt = (RectTransform)go.transform;
+            rt.anchorMin = rt.anchorMax = new Vector2(0, 1);
+            rt.pivot = new Vector2(0, 1);
+            rt.sizeDelta = new Vector2(w, h);
+            rt.anchoredPosition = new Vector2(x, -y);
+            var group = go.AddComponent<T>();
+            if (group is HorizontalOrVerticalLayoutGroup hv) hv.childForceExpandWidth = hv.childForceExpandHeight = false;
+            return group;
+        }
+
+        /// <summary>A button whose onClick the scene wired to the given method.</summary>
+        static Button Button(string name, Transform parent, UnityAction onClick, GameObject on = null)
+        {
+            var button = (on ?? Wiring.Add(name, parent)).AddComponent<Button>();
+            button.onClick.AddListener(onClick);
+            return button;
+        }
+
+        static UnityEvent Event(UnityAction action)
+        {
+            var e = new UnityEvent();
+            e.AddListener(action);
+            return e;
+        }
+
+        static UnityAction Navigation(Transform parent, string name, string action, StateManager.ProjectCreationStep target)
+        {
+            var nav = Wiring.Add<NavigationButton>(name, parent);
+            Set(nav, "action", Enum.Parse(typeof(NavigationButton).GetNestedType("ButtonAction", System.Reflection.BindingFlags.NonPublic), action));
+            Set(nav, "targetStep", target);
+            return nav.OnClick;
+        }
+
+        /// <summary>A page tab prefab: a button selecting it, and a selected and a deselected look, each with its label.</summary>
+        static T Page<T>(string name) where T : Component
+        {
+            var go = Wiring.Prefab(name, typeof(T), typeof(Button));
+            var page = go.GetComponent<T>();
+            Set(page, "selected", Wiring.Add("selected", go.transform, typeof(Text)));
+            Set(page, "deselected", Wiring.Add("deselected", go.transform, typeof(Text)));
+            go.GetComponent<Button>().onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), page, "Select"));
+            Size(go, 160, 60);
+            return page;
+        }
+
+        /// <summary>A frame prefab: label, description field, delete button, and its bubble rows before an add button.</summary>
+        static T Case<T, TBubbles>(string name) where T : Component where TBubbles : Component
+        {
+            var go = Wiring.Prefab(name, typeof(T));
+            var frame = go.GetComponent<T>();
+            Set(frame, "label", Wiring.Add<Text>("label", go.transform));
+            var description = Wiring.Add<InputField>("description", go.transform);
+            description.onValueChanged.AddListener(Action<string>(frame, "OnUpdateText"));
+            Set(frame, "description", description);
+            var bubbles = Wiring.Add<TBubbles>("bubbles", go.transform);
+            Layout<VerticalLayoutGroup>(bubbles.gameObject, 0, 40, 1400, 200);
+            Button("AddBubble", bubbles.transform, Action(bubbles, "AddNewBubble"));
+            Set(frame, "bubbleManager", bubbles);
+            Button("Delete", go.transform, Action(frame, "Delete"));
+            Size(go, 1400, 240);
+            return frame;
+        }
+
+        /// <summary>A bubble row prefab: label, text field, speaking-character dropdown, delete button.</summary>
+        static T Bubble<T>(string name) where T : Component
+        {
+            var go = Wiring.Prefab(name, typeof(T));
+            var bubble = go.GetComponent<T>();
+            Set(bubble, "label", Wiring.Add<Text>("label", go.transform));
+            var text = Wiring.Add<InputField>("text", go.transform);
+            text.onValueChanged.AddListener(Action<string>(bubble, "OnUpdateText"));
+            Set(bubble, "text", text);
+            var dropdown = Wiring.Add<Dropdown>("dropdown", go.transform);
+            dropdown.onValueChanged.AddListener(Action<int>(bubble, "OnUpdateCharacter"));
+            Set(bubble, "dropdown", dropdown);
+            Button("Delete", go.transform, Action(bubble, "Delete"));
+            Size(go, 1400, 40);
+            return bubble;
+        }
+
+        static UnityAction Action(object target, string method) => (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, method);
+        static UnityAction<A> Action<A>(object target, string method) => (UnityAction<A>)Delegate.CreateDelegate(typeof(UnityAction<A>), target, method);
+
+        static void Size(GameObject go, float w, float h)
+        {
+            var rt = (RectTransform)go.transform;
+            rt.anchorMin = rt.anchorMax = new Vector2(0, 1);
+            rt.sizeDelta = new Vector2(w, h);
+        }
+    }
+}
