@@ -68,6 +68,101 @@ namespace Host
             Set(generator, "alternativeCallback", Event(Navigation(generator.transform, "ToPage", "GO_TO", StateManager.ProjectCreationStep.EDITION_PAGE)));
         }
 
+        static void Build1_ScriptCharacters(Settings settings)
+        {
+            // The characters step: the project's characters, the sheet of the selected one, its portrait, and the creation modal.
+            var step = Wiring.Add("CharactersPanel", null);
+            var editors = Get<AvailableCharacterEditor>();
+            var list = Layout<HorizontalLayoutGroup>(Wiring.Add("CharacterList", step.transform), 0, 0, 1920, 130);
+            Set(editors, "characterPanel", list);
+            var editor = Sheet<CharacterEditor>("CharacterEditor", step.transform, true);
+            Set(editors, "editor", editor);
+            var item = Wiring.Prefab("CharacterItem", typeof(CharacterItem));
+            Icon(item, "Highlight", typeof(CanvasGroup));
+            Set(editors, "characterItemPrefab", item.GetComponent<CharacterItem>());
+            var picker = Wiring.Add<CharacterImagePicker>("CharacterImagePicker", step.transform);
+            Set(picker, "imageSlot", Find<Image>(editor, "CharacterProfile"));
+            Set(picker, "editor", editor);
+            Button("ImportPortrait", picker.transform, picker.FindNewImage);
+            Button("DrawPortrait", picker.transform, picker.OpenCharacterEditor);
+            Button("ConfirmEdition", step.transform, Wiring.Add<ConfirmEditionButton>("ConfirmEditionButton", step.transform).ConfirmEdition);
+
+            var modal = Wiring.Prefab("CharacterCreationPanel", typeof(CharacterCreationPanel));
+            var creation = modal.GetComponent<CharacterCreationPanel>();
+            Set(creation, "newCharacterButton", Wiring.Add<Button>("NewCharacter", modal.transform));
+            var existing = Wiring.Add<Toggle>("ExistingCharacters", modal.transform);
+            existing.onValueChanged.AddListener(creation.CharacterSelectionMode);
+            Set(creation, "availableCharacterButton", Wiring.Add<Button>("availableCharacterButton", existing.transform));
+            var group = Wiring.Add("CharacterSelection", modal.transform, typeof(CanvasGroup));
+            Set(creation, "characterSelectionGroup", group.GetComponent<CanvasGroup>());
+            Set(creation, "content", Layout<HorizontalLayoutGroup>(Wiring.Add("Content", group.transform), 0, 0, 1400, 130));
+            var import = Wiring.Prefab("ImportCharacterItem", typeof(ImportCharacterItem));
+            Icon(import, "highLight", typeof(CanvasGroup));
+            Set(creation, "characterIcon", import.GetComponent<ImportCharacterItem>());
+            var spawner = Wiring.Add<ModalSpawner>("AddCharacter", step.transform);
+            Set(spawner, "ProjectModalContent", modal);
+            Button(spawner.name, null, spawner.ShowModal, spawner.gameObject);
+
+            // The page editor's character sheets: a preloaded modal out of the scene until its button shows it.
+            var holder = Wiring.Add("CharacterSheetsHolder", null);
+            holder.SetActive(false);
+            var panel = Wiring.Add("CharacterSheetsPanel", holder.transform, typeof(CanvasGroup));
+            var display = Get<AvailableCharacterDisplay>();
+            display.transform.SetParent(panel.transform, false);
+            Set(display, "characterPanel", Layout<HorizontalLayoutGroup>(Wiring.Add("CharacterList", panel.transform), 0, 0, 1920, 130));
+            Set(display, "editor", Sheet<CharacterRecord>("CharacterRecord", panel.transform, false));
+            var displayItem = Wiring.Prefab("CharacterItemDisplay", typeof(CharacterItemDisplay));
+            Icon(displayItem, "Highlight", typeof(CanvasGroup));
+            Set(display, "CharacterItemDisplayPrefab", displayItem.GetComponent<CharacterItemDisplay>());
+            var sheets = Wiring.Add<PreLoadedModalSpawner>("CharacterSheetsButton", null);
+            Set(sheets, "PreloadedModal", panel.GetComponent<CanvasGroup>());
+            Button(sheets.name, null, sheets.ShowModal, sheets.gameObject);
+
+            // The sheet that ExportManager renders to PDF: its own record, hidden under it.
+            var record = Sheet<CharacterRecord>("CharacterRecord", Get<PELVOTIX.Utilities.Export.ExportManager>().transform, false);
+            record.gameObject.SetActive(false);
+        }
+
+        /// <summary>A character sheet (CharacterEditor or CharacterRecord): its fields, sliders, portrait, canvas group and export button.</summary>
+        static T Sheet<T>(string name, Transform parent, bool editable) where T : Component
+        {
+            var sheet = Wiring.Add<T>(name, parent);
+            foreach (var (field, update) in new[] { ("nameField", "UpdateName"), ("sexeField", "UpdateGender"), ("ageField", "UpdateAge"), ("originField", "UpdateOrigin"),
+                ("physicField", "UpdatePhysic"), ("likeField", "UpdateLike"), ("dislikeField", "UpdateDislike"), ("passionField", "UpdatePassion"), ("pastField", "Updatepast"),
+                ("futureField", "UpdateFuture"), ("strengthField", "UpdateStrength"), ("weaknessField", "UpdateWeakpoint"), ("relationField", "UpdateRelation") })
+            {
+                var input = Wiring.Add<InputField>(field, sheet.transform);
+                if (editable) input.onValueChanged.AddListener(Action<string>(sheet, update));
+                Set(sheet, field, input);
+            }
+            foreach (var (field, update) in new[] { ("meaniness", "UpdateMeaniness"), ("intelligence", "UpdateIntelligence"), ("bravitude", "UpdateBravitude"), ("selfishness", "UpdateSelfishness") })
+            {
+                var slider = Wiring.Add<Slider>(field, sheet.transform);
+                Set(slider, "m_MaxValue", 10f);
+                Set(slider, "m_WholeNumbers", true);
+                if (editable) slider.onValueChanged.AddListener(Action<float>(sheet, update));
+                Set(sheet, field, slider);
+            }
+            Set(sheet, "CharacterProfile", Wiring.Add<Image>("CharacterProfile", sheet.transform));
+            Set(sheet, "canvasGroup", sheet.gameObject.AddComponent<CanvasGroup>());
+            Button("ExportSheet", sheet.transform, Action(sheet, "Export"));
+            if (!editable) Wiring.Done(sheet);
+            return sheet;
+        }
+
+        /// <summary>A character icon prefab: its picture, its name, and its highlight.</summary>
+        static void Icon(GameObject item, string highlight, Type highlightType)
+        {
+            var c = item.GetComponents<Component>()[1];
+            Set(c, "icon", Wiring.Add<Image>("icon", item.transform));
+            Set(c, "characterName", Wiring.Add<Text>("characterName", item.transform));
+            var h = Wiring.Add(highlight, item.transform, highlightType);
+            Set(c, highlight, highlightType == typeof(CanvasGroup) && c is ImportCharacterItem ? (object)h.GetComponent<CanvasGroup>() : h);
+            Size(item, 130, 130);
+        }
+
+        static T Find<T>(Component root, string name) where T : Component => root.transform.Find(name).GetComponent<T>();
+
         /// <summary>Until the users branch lands: the loading screen and the project flows, if still unset.</summary>
         static void Build1_ScriptUntilMerge(Settings settings)
         {

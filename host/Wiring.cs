@@ -61,6 +61,9 @@ namespace Host
             return go;
         }
 
+        /// <summary>Leaves a component out of the filling: the references it keeps unset stay unset, as in its scene.</summary>
+        public static void Done(Component c) => filled.Add(c);
+
         /// <summary>Fills the unset serialized references of every project component in the scene and its prefabs.</summary>
         public static void FillAll()
         {

@@ -610,6 +610,7 @@ namespace PELVOTIX.Navigation
                     yield return null;
                 }
             }
+            Callback?.Invoke();
         }
 
         /********************/
