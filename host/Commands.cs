@@ -69,7 +69,8 @@ namespace Host
             var component = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == names[0])
                 ?? throw new ArgumentException(p[0] + " has no " + names[0]);
             var args = p.Length > 2 ? p[2].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
-            var method = component.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == names[1] && m.GetParameters().Length >= args.Length && m.GetParameters().Count(q => !q.IsOptional) <= args.Length)
+            var method = component.GetType().GetMethods(Members).OrderBy(m => m.GetParameters().Length)
+                .FirstOrDefault(m => m.Name == names[1] && m.GetParameters().Length >= args.Length && m.GetParameters().Count(q => !q.IsOptional) <= args.Length)
                 ?? throw new ArgumentException(names[0] + " has no " + names[1] + " taking " + args.Length);
             var values = method.GetParameters().Select((q, i) => i < args.Length ? Convert(args[i], q.ParameterType) : q.DefaultValue).ToArray();
             var result = method.Invoke(component, values);

@@ -146,7 +146,7 @@ namespace Host
             Set(sheet, "CharacterProfile", Wiring.Add<Image>("CharacterProfile", sheet.transform));
             Set(sheet, "canvasGroup", sheet.gameObject.AddComponent<CanvasGroup>());
             Button("ExportSheet", sheet.transform, Action(sheet, "Export"));
-            if (!editable) Wiring.Done(sheet);
+            if (!editable) Wiring.Leave(sheet);
             return sheet;
         }
 

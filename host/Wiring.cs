@@ -61,9 +61,6 @@ namespace Host
             return go;
         }
 
-        /// <summary>Leaves a component out of the filling: the references it keeps unset stay unset, as in its scene.</summary>
-        public static void Done(Component c) => filled.Add(c);
-
         /// <summary>Fills the unset serialized references of every project component in the scene and its prefabs.</summary>
         public static void FillAll()
         {
@@ -71,6 +68,9 @@ namespace Host
                 foreach (var c in go.GetComponents<Component>())
                     if (c != null && c.GetType().Assembly == Project) Fill(c, 0);
         }
+
+        /// <summary>Leaves the component's unset references empty (optional ones the scene left empty).</summary>
+        public static void Leave(Component c) => filled.Add(c);
 
         public static void Fill(Component c, int depth)
         {
