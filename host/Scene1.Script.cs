@@ -261,6 +261,7 @@ namespace Host
             Set(bubble, "text", text);
             var dropdown = Wiring.Add<Dropdown>("dropdown", go.transform);
             dropdown.onValueChanged.AddListener(Action<int>(bubble, "OnUpdateCharacter"));
+            dropdown.captionText = Wiring.Add<Text>("caption", dropdown.transform);
             Set(bubble, "dropdown", dropdown);
             Button("Delete", go.transform, Action(bubble, "Delete"));
             Size(go, 1400, 40);
