@@ -36,7 +36,9 @@ namespace Host
             StandIn.Player.Run(0.1f);
         }
 
-        /// <summary>A live object by name or by path (a/b/c); an active one first. A segment name#n is the n-th active sibling of that name.</summary>
+        /// <summary>A live object by name or by path (a/b/c); an active one first. A part may end with
+        /// [label]: an object of that name showing that text (itself or a child), e.g. UserItem(Clone)[ClasseA];
+        /// or #n: the n-th active sibling that matches, e.g. ScriptingCase(Clone)#2.</summary>
         public static GameObject Find(string name)
         {
             var path = name.Split('/');
@@ -51,13 +53,17 @@ namespace Host
             return parent != null && Is(parent.gameObject, path[i]) && Matches(parent.parent, path, i - 1);
         }
 
-        static bool Is(GameObject o, string segment)
+        static bool Is(GameObject o, string part)
         {
-            int k = segment.LastIndexOf('#');
-            if (k < 0 || !int.TryParse(segment.Substring(k + 1), out int n)) return o.name == segment;
-            var name = segment.Substring(0, k);
-            var siblings = o.transform.parent == null ? new[] { o } : o.transform.parent.Cast<Transform>().Select(t => t.gameObject).Where(g => g.name == name && g.activeSelf).ToArray();
-            return o.name == name && Array.IndexOf(siblings, o) == n - 1;
+            int k = part.LastIndexOf('#');
+            if (k > 0 && int.TryParse(part.Substring(k + 1), out int n))
+                return o.transform.parent != null && o.transform.parent.Cast<Transform>()
+                    .Where(t => t.gameObject.activeSelf && Is(t.gameObject, part.Substring(0, k))).ElementAtOrDefault(n - 1) == o.transform;
+            int open = part.IndexOf('[');
+            if (open <= 0 || !part.EndsWith("]")) return o.name == part;
+            var label = part.Substring(open + 1, part.Length - open - 2);
+            return o.name == part.Substring(0, open) && o.GetComponentsInChildren<Component>(true)
+                .Any(c => (c as UnityEngine.UI.Text)?.text == label || (c as TMPro.TMP_Text)?.text == label);
         }
 
         /// <summary>call &lt;object&gt; &lt;Component.Method&gt; [args]: what an inspector-wired event does.</summary>

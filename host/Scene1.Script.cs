@@ -19,7 +19,7 @@ namespace Host
         static void Build1_Script(Settings settings)
         {
             // The scripting step: page tabs, the selected page's frames, and the buttons the scene wires.
-            var step = Wiring.Add("ScriptPanel", null);
+            var step = Mask(Panel<StepElement>("ScriptPanel", Wiring.Canvas), StateManager.ProjectCreationStep.SCRIPTING).gameObject;
             var pages = Wiring.Add<ScriptingPageManager>("ScriptPages", step.transform);
             var cases = Wiring.Add<ScriptingCaseManager>("ScriptCases", step.transform);
             Layout<HorizontalLayoutGroup>(pages.gameObject, 0, 0, 1920, 60);
@@ -57,12 +57,14 @@ namespace Host
             Set(dbubble, "bubblePreviewPrefab", Wiring.Prefab("BubblePreview", typeof(Image)));
             Set(dfactory, "bubblePrefab", dbubble);
             Set(dfactory, "canvas", panel.GetComponent<CanvasGroup>());
-            var spawner = Wiring.Add<PreLoadedModalSpawner>("ScriptButton", null);
+            var tools = Mask(Panel<StepElement>("ScriptTools", Wiring.Canvas), StateManager.ProjectCreationStep.EDITION_PAGE, StateManager.ProjectCreationStep.EDITION_PROJECT).transform;
+            var spawner = Wiring.Add<PreLoadedModalSpawner>("ScriptPanelButton", tools);
             Set(spawner, "PreloadedModal", panel.GetComponent<CanvasGroup>());
             Button(spawner.name, null, spawner.ShowModal, spawner.gameObject);
 
             // The page generator of the composing step; its callbacks go on to the project or the page view.
-            var generator = Wiring.Add<PageGenerator>("PageGenerator");
+            var composition = Mask(Panel<StepElement>("CompositionPanel", Wiring.Canvas), StateManager.ProjectCreationStep.COMPOSING).transform;
+            var generator = Wiring.Add<PageGenerator>("PageGenerator", composition);
             Button(generator.name, null, generator.OnClick, generator.gameObject);
             Set(generator, "callback", Event(Navigation(generator.transform, "ToProject", "NEXT", StateManager.ProjectCreationStep.EDITION_PROJECT)));
             Set(generator, "alternativeCallback", Event(Navigation(generator.transform, "ToPage", "GO_TO", StateManager.ProjectCreationStep.EDITION_PAGE)));
@@ -71,7 +73,7 @@ namespace Host
         static void Build1_ScriptCharacters(Settings settings)
         {
             // The characters step: the project's characters, the sheet of the selected one, its portrait, and the creation modal.
-            var step = Wiring.Add("CharactersPanel", null);
+            var step = Mask(Panel<StepElement>("CharactersPanel", Wiring.Canvas), StateManager.ProjectCreationStep.CHARACTERS_CREATION, StateManager.ProjectCreationStep.NEW_CHARACTER).gameObject;
             var editors = Get<AvailableCharacterEditor>();
             var list = Layout<HorizontalLayoutGroup>(Wiring.Add("CharacterList", step.transform), 0, 0, 1920, 130);
             Set(editors, "characterPanel", list);
@@ -114,7 +116,7 @@ namespace Host
             var displayItem = Wiring.Prefab("CharacterItemDisplay", typeof(CharacterItemDisplay));
             Icon(displayItem, "Highlight", typeof(CanvasGroup));
             Set(display, "CharacterItemDisplayPrefab", displayItem.GetComponent<CharacterItemDisplay>());
-            var sheets = Wiring.Add<PreLoadedModalSpawner>("CharacterSheetsButton", null);
+            var sheets = Wiring.Add<PreLoadedModalSpawner>("CharacterSheetsButton", GameObject.Find("ScriptTools").transform);
             Set(sheets, "PreloadedModal", panel.GetComponent<CanvasGroup>());
             Button(sheets.name, null, sheets.ShowModal, sheets.gameObject);
 
@@ -146,7 +148,7 @@ namespace Host
             Set(sheet, "CharacterProfile", Wiring.Add<Image>("CharacterProfile", sheet.transform));
             Set(sheet, "canvasGroup", sheet.gameObject.AddComponent<CanvasGroup>());
             Button("ExportSheet", sheet.transform, Action(sheet, "Export"));
-            if (!editable) Wiring.Leave(sheet);
+            if (!editable) Wiring.LeftEmpty.Add((sheet, "selectedCharacterItem"));
             return sheet;
         }
 
@@ -162,28 +164,6 @@ namespace Host
         }
 
         static T Find<T>(Component root, string name) where T : Component => root.transform.Find(name).GetComponent<T>();
-
-        /// <summary>Until the users branch lands: the loading screen and the project flows, if still unset.</summary>
-        static void Build1_ScriptUntilMerge(Settings settings)
-        {
-            var loading = Get<LoadingManager>();
-            if (loading.GetComponent<CanvasGroup>() == null) loading.gameObject.AddComponent<CanvasGroup>();
-            if (loading.GetComponentInChildren<LocalizedText>(true) == null) Wiring.Add("message", loading.transform, typeof(Text), typeof(LocalizedText));
-            var steps = new System.Collections.Generic.List<StateManager.ProjectCreationStep>
-            {
-                StateManager.ProjectCreationStep.CHARACTERS_CREATION, StateManager.ProjectCreationStep.SCRIPTING, StateManager.ProjectCreationStep.ANY_FORMAT,
-                StateManager.ProjectCreationStep.COMPOSING, StateManager.ProjectCreationStep.EDITION_PROJECT, StateManager.ProjectCreationStep.EDITION_PAGE,
-            };
-            foreach (var f in new[] { "freeFlow", "longFlow", "shortFlow", "discoveryFlow", "exploreFlow", "currentProjectFlow" })
-            {
-                var flow = ScriptableObject.CreateInstance<UserFlow>();
-                flow.flow = steps;
-                if (f.StartsWith("current")) Set(Get<StateManager>(), f, flow); else Set(Get<ProjectManager>(), f, flow);
-            }
-            var creation = ScriptableObject.CreateInstance<UserFlow>();
-            creation.flow = new System.Collections.Generic.List<StateManager.ProjectCreationStep> { StateManager.ProjectCreationStep.NEW_PROJECT };
-            Set(Get<StateManager>(), "creation", creation);
-        }
 
         static T Layout<T>(GameObject go, float x, float y, float w, float h) where T : LayoutGroup
         {
