@@ -1,0 +1,85 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using StbImageWriteSharp;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>J14-J16: story script, pages generated from it, story characters, through the host's scene 1.</summary>
+    public class ScriptTests
+    {
+        const string User = "type UserCreator/InputName ClasseA\nclick UserCreator/CGU\nclick UserCreator/CreateButton\nwait 2\n";
+        const string Next = "click Footer/Next/Button\nwait 1\n";
+        const string Case = "ScriptCases/ScriptingCase(Clone)#";
+
+        static string NewProject(string name, string format) =>
+            $"click ProjectsTab\nclick NewProjectButton\ntype ProjectNameInput {name}\nclick CreateProjectButton\nclick LongButton\nwait 1\nclick {format}\nclick Portrait\nclick ChooseButton\nwait 1\n";
+
+        static string NewCharacter(string name, string portrait = null) => "click AddCharacter\nclick NewCharacter\nwait 1\ntype CharacterEditor/nameField " + name + "\n"
+            + (portrait == null ? "" : "dialog " + portrait + "\nclick ImportPortrait\nwait 2\n");
+
+        static string UserPath(string home) => Path.Combine(home, "PELVOTIXProjects", "Users", "ClasseA");
+
+        static string ProjectPath(string home, string name) =>
+            Directory.GetDirectories(Path.Combine(UserPath(home), "Projects")).Single(d => File.ReadAllText(Path.Combine(d, "project.xml")).Contains("<name>" + name + "<"));
+
+        static string Portrait(string home, string name, int w, int h)
+        {
+            var path = Path.Combine(home, name + ".png");
+            using var s = File.Create(path);
+            new ImageWriter().WritePng(Enumerable.Repeat((byte)200, w * h * 3).ToArray(), w, h, ColorComponents.RedGreenBlue, s);
+            return path;
+        }
+
+        [Fact]
+        public void AScriptOfTwoPagesIsSavedReloadedAndExportedAsText()
+        {
+            var home = HostRun.NewHome();
+            var txt = Path.Combine(home, "Script.txt");
+            HostRun.Run(home, User + NewProject("Story", "BD_STRIP") + NewCharacter("Alice") + Next
+                + $"type {Case}1/description A dark forest\ntype {Case}1/bubbles/ScriptingBubble(Clone)#1/text Once upon a time\n"
+                + $"click {Case}1/bubbles/AddBubble\ntype {Case}1/bubbles/ScriptingBubble(Clone)#2/text Who goes there?\n"
+                + $"call {Case}1/bubbles/ScriptingBubble(Clone)#2/dropdown Dropdown.set_value 1\nclick ScriptPanel/AddCase\ntype {Case}2/description The hut\n"
+                + $"click ScriptPanel/AddPage\ntype {Case}1/description Morning\nclick ScriptPanel/AddCase\nclick ScriptPanel/AddCase\n"
+                + $"click {Case}3/bubbles/AddBubble\ntype {Case}3/bubbles/ScriptingBubble(Clone)#1/text The end\n"
+                + $"dialog {txt}\nclick ScriptPanel/ExportScript\n" + Next);
+
+            var alice = XDocument.Load(Directory.GetFiles(Path.Combine(UserPath(home), "Characters"), "*.xml").Single()).Root.Element("id").Value;
+            var pages = XDocument.Load(Path.Combine(ProjectPath(home, "Story"), "Script.xml")).Root.Element("Pages").Elements("Page").ToList();
+            Assert.Equal(new[] { 2, 3 }, pages.Select(p => p.Element("Frames").Elements().Count()));
+            var bubbles = pages[0].Descendants("Bubble").Select(b => (b.Element("text").Value, b.Element("idCharacter").Value)).ToList();
+            Assert.Equal(new[] { ("Once upon a time", "00000000-0000-0000-0000-000000000000"), ("Who goes there?", alice) }, bubbles);
+            var text = File.ReadAllText(txt);
+            Assert.Contains("Description : A dark forest\n            -Narrateur : \"Once upon a time\"\n            -Alice : \"Who goes there?\"", text);
+            Assert.Contains("Page 2\n\n        Case : 1\n            Description : Morning", text);
+            Assert.Contains("Case : 3\n            Description : \n            -Narrateur : \"The end\"", text);
+
+            var reopened = HostRun.Run(home, "click UserItem(Clone)[ClasseA]\nwait 2\nclick ProjectItem(Clone)[Story]/OpenButton\nwait 2\nclick ProjectBar/ScriptButton/Button\n"
+                + $"print {Case}1/bubbles/ScriptingBubble(Clone)#2\n");
+            Assert.Contains("m_Text=\"Who goes there?\"", reopened);
+            Assert.Contains("m_Text=\"Alice\"", reopened);
+        }
+
+        [Fact]
+        public void CharactersAreCreatedReusedInAnotherProjectAndTurnedIntoImages()
+        {
+            var home = HostRun.NewHome();
+            var output = HostRun.Run(home, User + NewProject("Story", "BD_STRIP") + NewCharacter("Alice", Portrait(home, "a", 20, 30)) + "type CharacterEditor/ageField 12\n"
+                + NewCharacter("Bob", Portrait(home, "b", 30, 20)) + "click ConfirmEdition\nwait 3\nprint LoadingManager\n"
+                + NewProject("Second", "WAFFLE") + "click AddCharacter\nwait 1\nclick ImportCharacterItem(Clone)[Bob]\n" + Next);
+
+            var characters = Path.Combine(UserPath(home), "Characters");
+            var ids = Directory.GetFiles(characters, "*.xml").ToDictionary(f => XDocument.Load(f).Root.Element("name").Value, f => Path.GetFileNameWithoutExtension(f));
+            Assert.Equal(new[] { "Alice", "Bob" }, ids.Keys.OrderBy(k => k));
+            Assert.Contains("<age>12</age>", File.ReadAllText(Path.Combine(characters, ids["Alice"] + ".xml")));
+            Assert.True(File.Exists(Path.Combine(characters, ids["Bob"] + ".png")));
+            var assets = Path.Combine(ProjectPath(home, "Story"), "LocalAssets");
+            Assert.True(File.Exists(Path.Combine(assets, "AliceCharacter_0.png")) && File.Exists(Path.Combine(assets, "BobCharacter_1.png")));
+            // The loading screen that ConfirmEditionButton raised is cleared.
+            Assert.Matches(@"\[LoadingManager\][^\n]*\n  \[CanvasGroup\] alpha=0 ", output);
+            var second = XDocument.Load(Path.Combine(ProjectPath(home, "Second"), "project.xml")).Root.Element("charactersId").Elements().Select(e => e.Value.Replace("-", ""));
+            Assert.Equal(new[] { ids["Bob"] }, second);
+        }
+    }
+}
