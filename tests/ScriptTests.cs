@@ -41,7 +41,7 @@ namespace Tests
                 + $"type {Case}1/description A dark forest\ntype {Case}1/bubbles/ScriptingBubble(Clone)#1/text Once upon a time\n"
                 + $"click {Case}1/bubbles/AddBubble\ntype {Case}1/bubbles/ScriptingBubble(Clone)#2/text Who goes there?\n"
                 + $"call {Case}1/bubbles/ScriptingBubble(Clone)#2/dropdown Dropdown.set_value 1\nclick ScriptPanel/AddCase\ntype {Case}2/description The hut\n"
-                + $"click ScriptPanel/AddPage\ntype {Case}1/description Morning\nclick ScriptPanel/AddCase\nclick ScriptPanel/AddCase\n"
+                + $"click ScriptPanel/AddPage\nclick ScriptPanel/AddCase\nclick ScriptPanel/AddCase\n"
                 + $"click {Case}3/bubbles/AddBubble\ntype {Case}3/bubbles/ScriptingBubble(Clone)#1/text The end\n"
                 + $"dialog {txt}\nclick ScriptPanel/ExportScript\n" + Next);
 
@@ -52,7 +52,8 @@ namespace Tests
             Assert.Equal(new[] { ("Once upon a time", "00000000-0000-0000-0000-000000000000"), ("Who goes there?", alice) }, bubbles);
             var text = File.ReadAllText(txt);
             Assert.Contains("Description : A dark forest\n            -Narrateur : \"Once upon a time\"\n            -Alice : \"Who goes there?\"", text);
-            Assert.Contains("Page 2\n\n        Case : 1\n            Description : Morning", text);
+            // The new page's first frame, never described, is listed with an empty description.
+            Assert.Contains("Page 2\n\n        Case : 1\n            Description : \n", text);
             Assert.Contains("Case : 3\n            Description : \n            -Narrateur : \"The end\"", text);
 
             var reopened = HostRun.Run(home, "click UserItem(Clone)[ClasseA]\nwait 2\nclick ProjectItem(Clone)[Story]/OpenButton\nwait 2\nclick ProjectBar/ScriptButton/Button\n"

@@ -39,14 +39,16 @@ namespace StandIn
 
         public void SetTextWithoutNotify(string input) => SetText(input, false);
 
+        // As in Unity, a null is compared before it becomes "": null over an empty text still reports "".
         private void SetText(string value, bool notify)
         {
+            bool wasNull = value == null;
             value ??= "";
             if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit)
             {
                 value = value.Substring(0, m_CharacterLimit);
             }
-            if (value == m_Text)
+            if (value == m_Text && !wasNull)
             {
                 return;
             }
