@@ -14,7 +14,7 @@ namespace Tests
         const string Case = "ScriptCases/ScriptingCase(Clone)#";
 
         static string NewProject(string name, string format) =>
-            $"click ProjectsTab\nclick NewProjectButton\ntype ProjectNameInput {name}\nclick CreateProjectButton\nclick LongButton\nwait 1\nclick {format}\nclick Portrait\nclick ChooseButton\nwait 1\n";
+            $"click ProjectsTab\nclick NewProjectButton\ntype ProjectNameInput {name}\nclick CreateProjectButton\nclick LongButton\nwait 1\nclick {format}\nclick ChooseButton\nwait 1\n";
 
         static string NewCharacter(string name, string portrait = null) => "click AddCharacter\nclick NewCharacter\nwait 1\ntype CharacterEditor/nameField " + name + "\n"
             + (portrait == null ? "" : "dialog " + portrait + "\nclick ImportPortrait\nwait 2\n");
