@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using PELVOTIX.Editor;
+using PELVOTIX.Editor.Global;
 using PELVOTIX.Navigation;
 using PELVOTIX.Scripting;
 using PELVOTIX.Utilities;
@@ -10,7 +13,7 @@ namespace Host
 {
     /// <summary>
     /// Scene 1, Script area (J14-J16): the scripting step (ScriptingPageManager and its prefabs), the
-    /// page editor's script panel (the DisplayScripting family), the page generator, the characters
+    /// page editor's script panel (the DisplayScripting family) and its drop into frames, the characters
     /// step (AvailableCharacterEditor, CharacterEditor, CharacterImagePicker, CharacterCreationPanel)
     /// and the page editor's character sheets (AvailableCharacterDisplay, CharacterRecord).
     /// </summary>
@@ -57,18 +60,27 @@ namespace Host
             Set(dbubble, "bubblePreviewPrefab", Wiring.Prefab("BubblePreview", typeof(Image)));
             Set(dfactory, "bubblePrefab", dbubble);
             Set(dfactory, "canvas", panel.GetComponent<CanvasGroup>());
+            // A frame's content takes the drop of a bubble (a raycast target on the CaseContent); the
+            // text item it becomes and the toolbar's fonts, unless the frame content area gave them.
+            var content = ((Component)Field(Get<CaseFactory>(), "casePrefab")).GetComponentInChildren<CaseContent>(true);
+            if (content.GetComponent<Graphic>() == null) content.gameObject.AddComponent<Image>().color = Color.clear;
+            if (Field(Get<ItemWrapperFactory>(), "texteItemPrefab") == null)
+            {
+                var text = Wiring.Prefab("TextItem", typeof(Image), typeof(TextItem));
+                Size(text, 200, 70);
+                ((RectTransform)text.transform).anchorMin = ((RectTransform)text.transform).anchorMax = new Vector2(0.5f, 0.5f);
+                Set(Get<ItemWrapperFactory>(), "texteItemPrefab", text);
+            }
+            var toolbar = Get<ToolbarManager>();
+            if (toolbar.Fonts == null || toolbar.Fonts.Length == 0)
+                toolbar.Fonts = Enum.GetNames(typeof(ToolbarManager.FontProperty)).Select(n => { var f = ScriptableObject.CreateInstance<TMPro.TMP_FontAsset>(); f.name = n; return f; }).ToArray();
             var tools = Mask(Panel<StepElement>("ScriptTools", Wiring.Canvas), StateManager.ProjectCreationStep.EDITION_PAGE, StateManager.ProjectCreationStep.EDITION_PROJECT).transform;
             var spawner = Wiring.Add<PreLoadedModalSpawner>("ScriptPanelButton", tools);
             Set(spawner, "PreloadedModal", panel.GetComponent<CanvasGroup>());
             Button(spawner.name, null, spawner.ShowModal, spawner.gameObject);
-
-            // The page generator of the composing step; its callbacks go on to the project or the page view.
-            var composition = Mask(Panel<StepElement>("CompositionPanel", Wiring.Canvas), StateManager.ProjectCreationStep.COMPOSING).transform;
-            var generator = Wiring.Add<PageGenerator>("PageGenerator", composition);
-            Button(generator.name, null, generator.OnClick, generator.gameObject);
-            Set(generator, "callback", Event(Navigation(generator.transform, "ToProject", "NEXT", StateManager.ProjectCreationStep.EDITION_PROJECT)));
-            Set(generator, "alternativeCallback", Event(Navigation(generator.transform, "ToPage", "GO_TO", StateManager.ProjectCreationStep.EDITION_PAGE)));
         }
+
+        static object Field(object target, string name) => target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
         static void Build1_ScriptCharacters(Settings settings)
         {
@@ -120,8 +132,8 @@ namespace Host
             Set(sheets, "PreloadedModal", panel.GetComponent<CanvasGroup>());
             Button(sheets.name, null, sheets.ShowModal, sheets.gameObject);
 
-            // The sheet that ExportManager renders to PDF: its own record, hidden under it.
-            var record = Sheet<CharacterRecord>("CharacterRecord", Get<PELVOTIX.Utilities.Export.ExportManager>().transform, false);
+            // The sheet that ExportManager renders to PDF: its own record, hidden in its viewport beside its page.
+            var record = Sheet<CharacterRecord>("CharacterRecord", Get<PELVOTIX.Utilities.Export.ExportManager>().GetComponentInChildren<PELVOTIX.Editor.Disposition.PageRenderer>(true).transform.parent, false);
             record.gameObject.SetActive(false);
         }
 
@@ -183,21 +195,6 @@ namespace Host
             var button = (on ?? Wiring.Add(name, parent)).AddComponent<Button>();
             button.onClick.AddListener(onClick);
             return button;
-        }
-
-        static UnityEvent Event(UnityAction action)
-        {
-            var e = new UnityEvent();
-            e.AddListener(action);
-            return e;
-        }
-
-        static UnityAction Navigation(Transform parent, string name, string action, StateManager.ProjectCreationStep target)
-        {
-            var nav = Wiring.Add<NavigationButton>(name, parent);
-            Set(nav, "action", Enum.Parse(typeof(NavigationButton).GetNestedType("ButtonAction", System.Reflection.BindingFlags.NonPublic), action));
-            Set(nav, "targetStep", target);
-            return nav.OnClick;
         }
 
         /// <summary>A page tab prefab: a button selecting it, and a selected and a deselected look, each with its label.</summary>

@@ -1,5 +1,8 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using PELVOTIX.Serialization;
 using System.Xml.Linq;
 using StbImageWriteSharp;
 using Xunit;
@@ -62,12 +65,44 @@ namespace Tests
             Assert.Contains("m_Text=\"Alice\"", reopened);
         }
 
+        /// <summary>The rects (x, y, w, h) of the objects of that name in the output.</summary>
+        static float[][] Rects(string output, string name) => Regex.Matches(output, "^ *" + Regex.Escape(name) + @" rect=\(([-\d.]+),([-\d.]+),([-\d.]+),([-\d.]+)\)", RegexOptions.Multiline)
+            .Select(m => Enumerable.Range(1, 4).Select(i => float.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray()).ToArray();
+
+        [Fact]
+        public void PagesAreGeneratedFromTheScriptAndTheFormatAndTakeItsBubbles()
+        {
+            var home = HostRun.NewHome();
+            var output = HostRun.Run(home, User + NewProject("Strip", "BD_STRIP") + Next + "click ScriptPanel/AddCase\nclick ScriptPanel/AddPage\nclick ScriptPanel/AddCase\nclick ScriptPanel/AddCase\n"
+                + Next + "click PageGenerator\nwait 3\nprint PageProjectViewList\n");
+            var project = ProjectPath(home, "Strip");
+            var ids = XDocument.Load(Path.Combine(project, "project.xml")).Root.Element("pagesId").Elements().Select(e => e.Value).ToList();
+            var pages = ids.Select(id => { SerialisationManager.LoadBinary(Path.Combine(project, "Pages", id + ".pelvotix"), out PageData p); return p; }).ToList();
+            Assert.Equal(new[] { (1, 2), (2, 3) }, pages.Select(p => (p.pageNumber, p.frames.Count)));
+            Assert.All(pages, p => Assert.Equal((266f, 800f), (p.width, p.height)));
+            Assert.All(ids, id => Assert.True(File.Exists(Path.Combine(project, "Exports", "Thumbnails", id + ".png"))));
+            Assert.Equal(2, Rects(output, "PageProjectViewItem(Clone)").Length);
+
+            // A waffle of 5 frames: rows of 2, 2 and 1 (the code's grid), shown at once; a bubble of the script dropped into its last frame.
+            var grid = User + NewProject("Grid", "WAFFLE") + Next + $"type {Case}1/bubbles/ScriptingBubble(Clone)#1/text Hello there\n"
+                + string.Concat(Enumerable.Repeat("click ScriptPanel/AddCase\n", 4)) + Next + "click PageGenerator\nwait 3\nprint Page(Clone)\nclick ScriptPanelButton\nwait 1\nprint DisplayScriptingBubble(Clone)\n";
+            output = HostRun.Run(HostRun.NewHome(), grid);
+            var frames = Rects(output, "WCase(Clone)");
+            Assert.Equal(new[] { 2, 2, 1 }, frames.GroupBy(f => f[1]).OrderByDescending(g => g.Key).Select(g => g.Count()));
+            var bubble = Rects(output, "DisplayScriptingBubble(Clone)")[0];
+            var last = frames.OrderBy(f => f[1]).First();
+            home = HostRun.NewHome();
+            HostRun.Run(home, grid + System.FormattableString.Invariant($"drag - {bubble[0] + 10} {bubble[1] + bubble[3] / 2} {last[0] + last[2] / 2} {last[1] + last[3] / 2}\nkey ctrl+s\nwait 1\n"));
+            Assert.Contains("Hello there", File.ReadAllText(Directory.GetFiles(Path.Combine(ProjectPath(home, "Grid"), "Pages")).Single()));
+        }
+
         [Fact]
         public void CharactersAreCreatedReusedInAnotherProjectAndTurnedIntoImages()
         {
             var home = HostRun.NewHome();
+            var pdf = Path.Combine(home, "Bob.pdf");
             var output = HostRun.Run(home, User + NewProject("Story", "BD_STRIP") + NewCharacter("Alice", Portrait(home, "a", 20, 30)) + "type CharacterEditor/ageField 12\n"
-                + NewCharacter("Bob", Portrait(home, "b", 30, 20)) + "click ConfirmEdition\nwait 3\nprint LoadingManager\n"
+                + NewCharacter("Bob", Portrait(home, "b", 30, 20)) + $"dialog {pdf}\nclick CharacterEditor/ExportSheet\nwait 3\nclick ConfirmEdition\nwait 3\nprint LoadingManager\n"
                 + NewProject("Second", "WAFFLE") + "click AddCharacter\nwait 1\nclick ImportCharacterItem(Clone)[Bob]\n" + Next);
 
             var characters = Path.Combine(UserPath(home), "Characters");
@@ -75,6 +110,7 @@ namespace Tests
             Assert.Equal(new[] { "Alice", "Bob" }, ids.Keys.OrderBy(k => k));
             Assert.Contains("<age>12</age>", File.ReadAllText(Path.Combine(characters, ids["Alice"] + ".xml")));
             Assert.True(File.Exists(Path.Combine(characters, ids["Bob"] + ".png")));
+            Assert.Equal(1, PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
             var assets = Path.Combine(ProjectPath(home, "Story"), "LocalAssets");
             Assert.True(File.Exists(Path.Combine(assets, "AliceCharacter_0.png")) && File.Exists(Path.Combine(assets, "BobCharacter_1.png")));
             // The loading screen that ConfirmEditionButton raised is cleared.
