@@ -72,9 +72,13 @@ namespace Tests
         [Fact]
         public void PagesAreGeneratedFromTheScriptAndTheFormatAndTakeItsBubbles()
         {
+            // A strip of 2 pages (2 and 3 frames), its script panel shown; then a waffle of 5 frames whose script panel shows its own script.
+            var commands = User + NewProject("Strip", "BD_STRIP") + Next + "click ScriptPanel/AddCase\nclick ScriptPanel/AddPage\nclick ScriptPanel/AddCase\nclick ScriptPanel/AddCase\n"
+                + Next + "click PageGenerator\nwait 3\nprint PageProjectViewList\nclick ScriptPanelButton\nwait 1\n"
+                + NewProject("Grid", "WAFFLE") + Next + $"type {Case}1/bubbles/ScriptingBubble(Clone)#1/text Hello there\n"
+                + string.Concat(Enumerable.Repeat("click ScriptPanel/AddCase\n", 4)) + Next + "click PageGenerator\nwait 3\nprint Page(Clone)\nclick ScriptPanelButton\nwait 1\nprint DisplayScriptingBubble(Clone)\n";
             var home = HostRun.NewHome();
-            var output = HostRun.Run(home, User + NewProject("Strip", "BD_STRIP") + Next + "click ScriptPanel/AddCase\nclick ScriptPanel/AddPage\nclick ScriptPanel/AddCase\nclick ScriptPanel/AddCase\n"
-                + Next + "click PageGenerator\nwait 3\nprint PageProjectViewList\n");
+            var output = HostRun.Run(home, commands);
             var project = ProjectPath(home, "Strip");
             var ids = XDocument.Load(Path.Combine(project, "project.xml")).Root.Element("pagesId").Elements().Select(e => e.Value).ToList();
             var pages = ids.Select(id => { SerialisationManager.LoadBinary(Path.Combine(project, "Pages", id + ".pelvotix"), out PageData p); return p; }).ToList();
@@ -83,16 +87,13 @@ namespace Tests
             Assert.All(ids, id => Assert.True(File.Exists(Path.Combine(project, "Exports", "Thumbnails", id + ".png"))));
             Assert.Equal(2, Rects(output, "PageProjectViewItem(Clone)").Length);
 
-            // A waffle of 5 frames: rows of 2, 2 and 1 (the code's grid), shown at once; a bubble of the script dropped into its last frame.
-            var grid = User + NewProject("Grid", "WAFFLE") + Next + $"type {Case}1/bubbles/ScriptingBubble(Clone)#1/text Hello there\n"
-                + string.Concat(Enumerable.Repeat("click ScriptPanel/AddCase\n", 4)) + Next + "click PageGenerator\nwait 3\nprint Page(Clone)\nclick ScriptPanelButton\nwait 1\nprint DisplayScriptingBubble(Clone)\n";
-            output = HostRun.Run(HostRun.NewHome(), grid);
+            // The waffle: rows of 2, 2 and 1 (the code's grid), shown at once; its bubble dropped into its last frame.
             var frames = Rects(output, "WCase(Clone)");
             Assert.Equal(new[] { 2, 2, 1 }, frames.GroupBy(f => f[1]).OrderByDescending(g => g.Key).Select(g => g.Count()));
             var bubble = Rects(output, "DisplayScriptingBubble(Clone)")[0];
             var last = frames.OrderBy(f => f[1]).First();
             home = HostRun.NewHome();
-            HostRun.Run(home, grid + System.FormattableString.Invariant($"drag - {bubble[0] + 10} {bubble[1] + bubble[3] / 2} {last[0] + last[2] / 2} {last[1] + last[3] / 2}\nkey ctrl+s\nwait 1\n"));
+            HostRun.Run(home, commands + System.FormattableString.Invariant($"drag - {bubble[0] + 10} {bubble[1] + bubble[3] / 2} {last[0] + last[2] / 2} {last[1] + last[3] / 2}\nkey ctrl+s\nwait 1\n"));
             Assert.Contains("Hello there", File.ReadAllText(Directory.GetFiles(Path.Combine(ProjectPath(home, "Grid"), "Pages")).Single()));
         }
 

@@ -35,6 +35,15 @@ namespace PELVOTIX.Scripting
             Hydrate(PELVOTIX.Navigation.ProjectManager.Instance.activeScript);
         }
 
+        /// <summary>
+        /// Shown again (once Start has loaded a script): the active script may since be another
+        /// project's, or edited in the scripting step.
+        /// </summary>
+        void OnEnable()
+        {
+            if (scriptData != null) Hydrate(PELVOTIX.Navigation.ProjectManager.Instance.activeScript);
+        }
+
         private void OnDestroy()
         {
 
