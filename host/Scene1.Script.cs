@@ -25,18 +25,18 @@ namespace Host
             var step = Mask(Panel<StepElement>("ScriptPanel", Wiring.Canvas), StateManager.ProjectCreationStep.SCRIPTING).gameObject;
             var pages = Wiring.Add<ScriptingPageManager>("ScriptPages", step.transform);
             var cases = Wiring.Add<ScriptingCaseManager>("ScriptCases", step.transform);
-            Layout<HorizontalLayoutGroup>(pages.gameObject, 0, 0, 1920, 60);
-            Layout<VerticalLayoutGroup>(cases.gameObject, 0, 60, 1920, 1000);
+            ScriptLayout<HorizontalLayoutGroup>(pages.gameObject, 0, 0, 1920, 60);
+            ScriptLayout<VerticalLayoutGroup>(cases.gameObject, 0, 60, 1920, 1000);
             Set(pages, "caseManager", cases);
-            Button("AddPage", step.transform, pages.AddNewPage);
-            Button("AddCase", step.transform, cases.AddNewCase);
-            Button("ExportScript", step.transform, step.AddComponent<ExportScriptingButton>().OnClick);
+            ScriptButton("AddPage", step.transform, pages.AddNewPage);
+            ScriptButton("AddCase", step.transform, cases.AddNewCase);
+            ScriptButton("ExportScript", step.transform, step.AddComponent<ExportScriptingButton>().OnClick);
             var factory = Get<ScriptingFactory>();
-            var page = Page<ScriptingPage>("ScriptingPage");
+            var page = ScriptPage<ScriptingPage>("ScriptingPage");
             Set(pages, "pagePrefab", page);
             Set(factory, "pagePrefab", page);
-            Set(factory, "casePrefab", Case<ScriptingCase, ScriptingBubbleManager>("ScriptingCase"));
-            Set(factory, "bubblePrefab", Bubble<ScriptingBubble>("ScriptingBubble"));
+            Set(factory, "casePrefab", ScriptCase<ScriptingCase, ScriptingBubbleManager>("ScriptingCase"));
+            Set(factory, "bubblePrefab", ScriptBubble<ScriptingBubble>("ScriptingBubble"));
 
             // The page editor's script panel: a preloaded modal, out of the scene until its button shows it.
             var holder = Wiring.Add("ScriptPanelHolder", null);
@@ -44,30 +44,30 @@ namespace Host
             var panel = Wiring.Add("DisplayScriptingPanel", holder.transform, typeof(CanvasGroup));
             var dpages = Wiring.Add<DisplayScriptingPageManager>("Pages", panel.transform);
             var dcases = Wiring.Add<DisplayScriptingCaseManager>("Cases", panel.transform);
-            Layout<HorizontalLayoutGroup>(dpages.gameObject, 0, 0, 1400, 60);
-            Layout<VerticalLayoutGroup>(dcases.gameObject, 0, 60, 1400, 600);
+            ScriptLayout<HorizontalLayoutGroup>(dpages.gameObject, 0, 0, 1400, 60);
+            ScriptLayout<VerticalLayoutGroup>(dcases.gameObject, 0, 60, 1400, 600);
             Set(dpages, "caseManager", dcases);
-            Button("AddPage", panel.transform, dpages.AddNewPage);
-            Button("AddCase", panel.transform, dcases.AddNewCase);
-            Button("ExportScript", panel.transform, panel.AddComponent<ExportScriptingButton>().OnClick);
+            ScriptButton("AddPage", panel.transform, dpages.AddNewPage);
+            ScriptButton("AddCase", panel.transform, dcases.AddNewCase);
+            ScriptButton("ExportScript", panel.transform, panel.AddComponent<ExportScriptingButton>().OnClick);
             var dfactory = Get<DisplayScriptingFactory>();
-            var dpage = Page<DisplayScriptingPage>("DisplayScriptingPage");
+            var dpage = ScriptPage<DisplayScriptingPage>("DisplayScriptingPage");
             Set(dpages, "pagePrefab", dpage);
             Set(dfactory, "pagePrefab", dpage);
-            Set(dfactory, "casePrefab", Case<DisplayScriptingCase, DisplayScriptingBubbleManager>("DisplayScriptingCase"));
-            var dbubble = Bubble<DisplayScriptingBubble>("DisplayScriptingBubble");
+            Set(dfactory, "casePrefab", ScriptCase<DisplayScriptingCase, DisplayScriptingBubbleManager>("DisplayScriptingCase"));
+            var dbubble = ScriptBubble<DisplayScriptingBubble>("DisplayScriptingBubble");
             dbubble.gameObject.AddComponent<Image>();
             Set(dbubble, "bubblePreviewPrefab", Wiring.Prefab("BubblePreview", typeof(Image)));
             Set(dfactory, "bubblePrefab", dbubble);
             Set(dfactory, "canvas", panel.GetComponent<CanvasGroup>());
             // A frame's content takes the drop of a bubble (a raycast target on the CaseContent); the
             // text item it becomes and the toolbar's fonts, unless the frame content area gave them.
-            var content = ((Component)Field(Get<CaseFactory>(), "casePrefab")).GetComponentInChildren<CaseContent>(true);
+            var content = ((Component)ScriptField(Get<CaseFactory>(), "casePrefab")).GetComponentInChildren<CaseContent>(true);
             if (content.GetComponent<Graphic>() == null) content.gameObject.AddComponent<Image>().color = Color.clear;
-            if (Field(Get<ItemWrapperFactory>(), "texteItemPrefab") == null)
+            if (ScriptField(Get<ItemWrapperFactory>(), "texteItemPrefab") == null)
             {
                 var text = Wiring.Prefab("TextItem", typeof(Image), typeof(TextItem));
-                Size(text, 200, 70);
+                ScriptSize(text, 200, 70);
                 ((RectTransform)text.transform).anchorMin = ((RectTransform)text.transform).anchorMax = new Vector2(0.5f, 0.5f);
                 Set(Get<ItemWrapperFactory>(), "texteItemPrefab", text);
             }
@@ -77,29 +77,29 @@ namespace Host
             var tools = Mask(Panel<StepElement>("ScriptTools", Wiring.Canvas), StateManager.ProjectCreationStep.EDITION_PAGE, StateManager.ProjectCreationStep.EDITION_PROJECT).transform;
             var spawner = Wiring.Add<PreLoadedModalSpawner>("ScriptPanelButton", tools);
             Set(spawner, "PreloadedModal", panel.GetComponent<CanvasGroup>());
-            Button(spawner.name, null, spawner.ShowModal, spawner.gameObject);
+            ScriptButton(spawner.name, null, spawner.ShowModal, spawner.gameObject);
         }
 
-        static object Field(object target, string name) => target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+        static object ScriptField(object target, string name) => target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
         static void Build1_ScriptCharacters(Settings settings)
         {
             // The characters step: the project's characters, the sheet of the selected one, its portrait, and the creation modal.
             var step = Mask(Panel<StepElement>("CharactersPanel", Wiring.Canvas), StateManager.ProjectCreationStep.CHARACTERS_CREATION, StateManager.ProjectCreationStep.NEW_CHARACTER).gameObject;
             var editors = Get<AvailableCharacterEditor>();
-            var list = Layout<HorizontalLayoutGroup>(Wiring.Add("CharacterList", step.transform), 0, 0, 1920, 130);
+            var list = ScriptLayout<HorizontalLayoutGroup>(Wiring.Add("CharacterList", step.transform), 0, 0, 1920, 130);
             Set(editors, "characterPanel", list);
-            var editor = Sheet<CharacterEditor>("CharacterEditor", step.transform, true);
+            var editor = CharacterSheet<CharacterEditor>("CharacterEditor", step.transform, true);
             Set(editors, "editor", editor);
             var item = Wiring.Prefab("CharacterItem", typeof(CharacterItem));
-            Icon(item, "Highlight", typeof(CanvasGroup));
+            CharacterIcon(item, "Highlight", typeof(CanvasGroup));
             Set(editors, "characterItemPrefab", item.GetComponent<CharacterItem>());
             var picker = Wiring.Add<CharacterImagePicker>("CharacterImagePicker", step.transform);
-            Set(picker, "imageSlot", Find<Image>(editor, "CharacterProfile"));
+            Set(picker, "imageSlot", editor.transform.Find("CharacterProfile").GetComponent<Image>());
             Set(picker, "editor", editor);
-            Button("ImportPortrait", picker.transform, picker.FindNewImage);
-            Button("DrawPortrait", picker.transform, picker.OpenCharacterEditor);
-            Button("ConfirmEdition", step.transform, Wiring.Add<ConfirmEditionButton>("ConfirmEditionButton", step.transform).ConfirmEdition);
+            ScriptButton("ImportPortrait", picker.transform, picker.FindNewImage);
+            ScriptButton("DrawPortrait", picker.transform, picker.OpenCharacterEditor);
+            ScriptButton("ConfirmEdition", step.transform, Wiring.Add<ConfirmEditionButton>("ConfirmEditionButton", step.transform).ConfirmEdition);
 
             var modal = Wiring.Prefab("CharacterCreationPanel", typeof(CharacterCreationPanel));
             var creation = modal.GetComponent<CharacterCreationPanel>();
@@ -109,13 +109,13 @@ namespace Host
             Set(creation, "availableCharacterButton", Wiring.Add<Button>("availableCharacterButton", existing.transform));
             var group = Wiring.Add("CharacterSelection", modal.transform, typeof(CanvasGroup));
             Set(creation, "characterSelectionGroup", group.GetComponent<CanvasGroup>());
-            Set(creation, "content", Layout<HorizontalLayoutGroup>(Wiring.Add("Content", group.transform), 0, 0, 1400, 130));
+            Set(creation, "content", ScriptLayout<HorizontalLayoutGroup>(Wiring.Add("Content", group.transform), 0, 0, 1400, 130));
             var import = Wiring.Prefab("ImportCharacterItem", typeof(ImportCharacterItem));
-            Icon(import, "highLight", typeof(CanvasGroup));
+            CharacterIcon(import, "highLight", typeof(CanvasGroup));
             Set(creation, "characterIcon", import.GetComponent<ImportCharacterItem>());
             var spawner = Wiring.Add<ModalSpawner>("AddCharacter", step.transform);
             Set(spawner, "ProjectModalContent", modal);
-            Button(spawner.name, null, spawner.ShowModal, spawner.gameObject);
+            ScriptButton(spawner.name, null, spawner.ShowModal, spawner.gameObject);
 
             // The page editor's character sheets: a preloaded modal out of the scene until its button shows it.
             var holder = Wiring.Add("CharacterSheetsHolder", null);
@@ -123,22 +123,22 @@ namespace Host
             var panel = Wiring.Add("CharacterSheetsPanel", holder.transform, typeof(CanvasGroup));
             var display = Get<AvailableCharacterDisplay>();
             display.transform.SetParent(panel.transform, false);
-            Set(display, "characterPanel", Layout<HorizontalLayoutGroup>(Wiring.Add("CharacterList", panel.transform), 0, 0, 1920, 130));
-            Set(display, "editor", Sheet<CharacterRecord>("CharacterRecord", panel.transform, false));
+            Set(display, "characterPanel", ScriptLayout<HorizontalLayoutGroup>(Wiring.Add("CharacterList", panel.transform), 0, 0, 1920, 130));
+            Set(display, "editor", CharacterSheet<CharacterRecord>("CharacterRecord", panel.transform, false));
             var displayItem = Wiring.Prefab("CharacterItemDisplay", typeof(CharacterItemDisplay));
-            Icon(displayItem, "Highlight", typeof(CanvasGroup));
+            CharacterIcon(displayItem, "Highlight", typeof(CanvasGroup));
             Set(display, "CharacterItemDisplayPrefab", displayItem.GetComponent<CharacterItemDisplay>());
             var sheets = Wiring.Add<PreLoadedModalSpawner>("CharacterSheetsButton", GameObject.Find("ScriptTools").transform);
             Set(sheets, "PreloadedModal", panel.GetComponent<CanvasGroup>());
-            Button(sheets.name, null, sheets.ShowModal, sheets.gameObject);
+            ScriptButton(sheets.name, null, sheets.ShowModal, sheets.gameObject);
 
             // The sheet that ExportManager renders to PDF: its own record, hidden in its viewport beside its page.
-            var record = Sheet<CharacterRecord>("CharacterRecord", Get<PELVOTIX.Utilities.Export.ExportManager>().GetComponentInChildren<PELVOTIX.Editor.Disposition.PageRenderer>(true).transform.parent, false);
+            var record = CharacterSheet<CharacterRecord>("CharacterRecord", Get<PELVOTIX.Utilities.Export.ExportManager>().GetComponentInChildren<PELVOTIX.Editor.Disposition.PageRenderer>(true).transform.parent, false);
             record.gameObject.SetActive(false);
         }
 
         /// <summary>A character sheet (CharacterEditor or CharacterRecord): its fields, sliders, portrait, canvas group and export button.</summary>
-        static T Sheet<T>(string name, Transform parent, bool editable) where T : Component
+        static T CharacterSheet<T>(string name, Transform parent, bool editable) where T : Component
         {
             var sheet = Wiring.Add<T>(name, parent);
             foreach (var (field, update) in new[] { ("nameField", "UpdateName"), ("sexeField", "UpdateGender"), ("ageField", "UpdateAge"), ("originField", "UpdateOrigin"),
@@ -146,7 +146,7 @@ namespace Host
                 ("futureField", "UpdateFuture"), ("strengthField", "UpdateStrength"), ("weaknessField", "UpdateWeakpoint"), ("relationField", "UpdateRelation") })
             {
                 var input = Wiring.Add<InputField>(field, sheet.transform);
-                if (editable) input.onValueChanged.AddListener(Action<string>(sheet, update));
+                if (editable) input.onValueChanged.AddListener(ScriptAction<string>(sheet, update));
                 Set(sheet, field, input);
             }
             foreach (var (field, update) in new[] { ("meaniness", "UpdateMeaniness"), ("intelligence", "UpdateIntelligence"), ("bravitude", "UpdateBravitude"), ("selfishness", "UpdateSelfishness") })
@@ -154,30 +154,28 @@ namespace Host
                 var slider = Wiring.Add<Slider>(field, sheet.transform);
                 Set(slider, "m_MaxValue", 10f);
                 Set(slider, "m_WholeNumbers", true);
-                if (editable) slider.onValueChanged.AddListener(Action<float>(sheet, update));
+                if (editable) slider.onValueChanged.AddListener(ScriptAction<float>(sheet, update));
                 Set(sheet, field, slider);
             }
             Set(sheet, "CharacterProfile", Wiring.Add<Image>("CharacterProfile", sheet.transform));
             Set(sheet, "canvasGroup", sheet.gameObject.AddComponent<CanvasGroup>());
-            Button("ExportSheet", sheet.transform, Action(sheet, "Export"));
+            ScriptButton("ExportSheet", sheet.transform, ScriptAction(sheet, "Export"));
             if (!editable) Wiring.LeftEmpty.Add((sheet, "selectedCharacterItem"));
             return sheet;
         }
 
         /// <summary>A character icon prefab: its picture, its name, and its highlight.</summary>
-        static void Icon(GameObject item, string highlight, Type highlightType)
+        static void CharacterIcon(GameObject item, string highlight, Type highlightType)
         {
             var c = item.GetComponents<Component>()[1];
             Set(c, "icon", Wiring.Add<Image>("icon", item.transform));
             Set(c, "characterName", Wiring.Add<Text>("characterName", item.transform));
             var h = Wiring.Add(highlight, item.transform, highlightType);
             Set(c, highlight, highlightType == typeof(CanvasGroup) && c is ImportCharacterItem ? (object)h.GetComponent<CanvasGroup>() : h);
-            Size(item, 130, 130);
+            ScriptSize(item, 130, 130);
         }
 
-        static T Find<T>(Component root, string name) where T : Component => root.transform.Find(name).GetComponent<T>();
-
-        static T Layout<T>(GameObject go, float x, float y, float w, float h) where T : LayoutGroup
+        static T ScriptLayout<T>(GameObject go, float x, float y, float w, float h) where T : LayoutGroup
         {
             var rt = (RectTransform)go.transform;
             rt.anchorMin = rt.anchorMax = new Vector2(0, 1);
@@ -190,7 +188,7 @@ namespace Host
         }
 
         /// <summary>A button whose onClick the scene wired to the given method.</summary>
-        static Button Button(string name, Transform parent, UnityAction onClick, GameObject on = null)
+        static Button ScriptButton(string name, Transform parent, UnityAction onClick, GameObject on = null)
         {
             var button = (on ?? Wiring.Add(name, parent)).AddComponent<Button>();
             button.onClick.AddListener(onClick);
@@ -198,57 +196,57 @@ namespace Host
         }
 
         /// <summary>A page tab prefab: a button selecting it, and a selected and a deselected look, each with its label.</summary>
-        static T Page<T>(string name) where T : Component
+        static T ScriptPage<T>(string name) where T : Component
         {
             var go = Wiring.Prefab(name, typeof(T), typeof(Button));
             var page = go.GetComponent<T>();
             Set(page, "selected", Wiring.Add("selected", go.transform, typeof(Text)));
             Set(page, "deselected", Wiring.Add("deselected", go.transform, typeof(Text)));
-            go.GetComponent<Button>().onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), page, "Select"));
-            Size(go, 160, 60);
+            go.GetComponent<Button>().onClick.AddListener(ScriptAction(page, "Select"));
+            ScriptSize(go, 160, 60);
             return page;
         }
 
         /// <summary>A frame prefab: label, description field, delete button, and its bubble rows before an add button.</summary>
-        static T Case<T, TBubbles>(string name) where T : Component where TBubbles : Component
+        static T ScriptCase<T, TBubbles>(string name) where T : Component where TBubbles : Component
         {
             var go = Wiring.Prefab(name, typeof(T));
             var frame = go.GetComponent<T>();
             Set(frame, "label", Wiring.Add<Text>("label", go.transform));
             var description = Wiring.Add<InputField>("description", go.transform);
-            description.onValueChanged.AddListener(Action<string>(frame, "OnUpdateText"));
+            description.onValueChanged.AddListener(ScriptAction<string>(frame, "OnUpdateText"));
             Set(frame, "description", description);
             var bubbles = Wiring.Add<TBubbles>("bubbles", go.transform);
-            Layout<VerticalLayoutGroup>(bubbles.gameObject, 0, 40, 1400, 200);
-            Button("AddBubble", bubbles.transform, Action(bubbles, "AddNewBubble"));
+            ScriptLayout<VerticalLayoutGroup>(bubbles.gameObject, 0, 40, 1400, 200);
+            ScriptButton("AddBubble", bubbles.transform, ScriptAction(bubbles, "AddNewBubble"));
             Set(frame, "bubbleManager", bubbles);
-            Button("Delete", go.transform, Action(frame, "Delete"));
-            Size(go, 1400, 240);
+            ScriptButton("Delete", go.transform, ScriptAction(frame, "Delete"));
+            ScriptSize(go, 1400, 240);
             return frame;
         }
 
         /// <summary>A bubble row prefab: label, text field, speaking-character dropdown, delete button.</summary>
-        static T Bubble<T>(string name) where T : Component
+        static T ScriptBubble<T>(string name) where T : Component
         {
             var go = Wiring.Prefab(name, typeof(T));
             var bubble = go.GetComponent<T>();
             Set(bubble, "label", Wiring.Add<Text>("label", go.transform));
             var text = Wiring.Add<InputField>("text", go.transform);
-            text.onValueChanged.AddListener(Action<string>(bubble, "OnUpdateText"));
+            text.onValueChanged.AddListener(ScriptAction<string>(bubble, "OnUpdateText"));
             Set(bubble, "text", text);
             var dropdown = Wiring.Add<Dropdown>("dropdown", go.transform);
-            dropdown.onValueChanged.AddListener(Action<int>(bubble, "OnUpdateCharacter"));
+            dropdown.onValueChanged.AddListener(ScriptAction<int>(bubble, "OnUpdateCharacter"));
             dropdown.captionText = Wiring.Add<Text>("caption", dropdown.transform);
             Set(bubble, "dropdown", dropdown);
-            Button("Delete", go.transform, Action(bubble, "Delete"));
-            Size(go, 1400, 40);
+            ScriptButton("Delete", go.transform, ScriptAction(bubble, "Delete"));
+            ScriptSize(go, 1400, 40);
             return bubble;
         }
 
-        static UnityAction Action(object target, string method) => (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, method);
-        static UnityAction<A> Action<A>(object target, string method) => (UnityAction<A>)Delegate.CreateDelegate(typeof(UnityAction<A>), target, method);
+        static UnityAction ScriptAction(object target, string method) => (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, method);
+        static UnityAction<A> ScriptAction<A>(object target, string method) => (UnityAction<A>)Delegate.CreateDelegate(typeof(UnityAction<A>), target, method);
 
-        static void Size(GameObject go, float w, float h)
+        static void ScriptSize(GameObject go, float w, float h)
         {
             var rt = (RectTransform)go.transform;
             rt.anchorMin = rt.anchorMax = new Vector2(0, 1);
