@@ -1,7 +1,4 @@
 using System;
-using System.Linq;
-using PELVOTIX.Editor;
-using PELVOTIX.Editor.Global;
 using PELVOTIX.Navigation;
 using PELVOTIX.Scripting;
 using PELVOTIX.Utilities;
@@ -13,7 +10,7 @@ namespace Host
 {
     /// <summary>
     /// Scene 1, Script area (J14-J16): the scripting step (ScriptingPageManager and its prefabs), the
-    /// page editor's script panel (the DisplayScripting family) and its drop into frames, the characters
+    /// page editor's script panel (the DisplayScripting family), the characters
     /// step (AvailableCharacterEditor, CharacterEditor, CharacterImagePicker, CharacterCreationPanel)
     /// and the page editor's character sheets (AvailableCharacterDisplay, CharacterRecord).
     /// </summary>
@@ -60,27 +57,11 @@ namespace Host
             Set(dbubble, "bubblePreviewPrefab", Wiring.Prefab("BubblePreview", typeof(Image)));
             Set(dfactory, "bubblePrefab", dbubble);
             Set(dfactory, "canvas", panel.GetComponent<CanvasGroup>());
-            // A frame's content takes the drop of a bubble (a raycast target on the CaseContent); the
-            // text item it becomes and the toolbar's fonts, unless the frame content area gave them.
-            var content = ((Component)ScriptField(Get<CaseFactory>(), "casePrefab")).GetComponentInChildren<CaseContent>(true);
-            if (content.GetComponent<Graphic>() == null) content.gameObject.AddComponent<Image>().color = Color.clear;
-            if (ScriptField(Get<ItemWrapperFactory>(), "texteItemPrefab") == null)
-            {
-                var text = Wiring.Prefab("TextItem", typeof(Image), typeof(TextItem));
-                ScriptSize(text, 200, 70);
-                ((RectTransform)text.transform).anchorMin = ((RectTransform)text.transform).anchorMax = new Vector2(0.5f, 0.5f);
-                Set(Get<ItemWrapperFactory>(), "texteItemPrefab", text);
-            }
-            var toolbar = Get<ToolbarManager>();
-            if (toolbar.Fonts == null || toolbar.Fonts.Length == 0)
-                toolbar.Fonts = Enum.GetNames(typeof(ToolbarManager.FontProperty)).Select(n => { var f = ScriptableObject.CreateInstance<TMPro.TMP_FontAsset>(); f.name = n; return f; }).ToArray();
             var tools = Mask(Panel<StepElement>("ScriptTools", Wiring.Canvas), StateManager.ProjectCreationStep.EDITION_PAGE, StateManager.ProjectCreationStep.EDITION_PROJECT).transform;
             var spawner = Wiring.Add<PreLoadedModalSpawner>("ScriptPanelButton", tools);
             Set(spawner, "PreloadedModal", panel.GetComponent<CanvasGroup>());
             ScriptButton(spawner.name, null, spawner.ShowModal, spawner.gameObject);
         }
-
-        static object ScriptField(object target, string name) => target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
         static void Build1_ScriptCharacters(Settings settings)
         {
