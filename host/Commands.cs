@@ -120,6 +120,7 @@ namespace Host
         {
             if (type.IsEnum) return Enum.Parse(type, value, true);
             if (type == typeof(string)) return value;
+            if (type == typeof(Color) && ColorUtility.TryParseHtmlString(value, out Color color)) return color;
             if (typeof(UnityEngine.Object).IsAssignableFrom(type))
             {
                 var go = Find(value);

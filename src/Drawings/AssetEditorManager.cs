@@ -274,6 +274,7 @@ namespace PELVOTIX.Drawings
         public void QuitWithoutSave()
         {
             DisplayConfirmationQuit(false);
+            isChanged = false;
 
             ResetBackground();
 
