@@ -906,7 +906,6 @@ namespace PELVOTIX.Drawings
             switch (properties.ToolMode)
             {
                 case DrawProperties.DrawMode.Line:
-                    SaveSourceEdit();
                     if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, pointerPosition2, null, out localPos))
                         return;
 
