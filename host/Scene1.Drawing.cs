@@ -139,60 +139,60 @@ namespace Host
             var spawner = Wiring.Add<ModalSpawner>("NewDrawingButton", null);
             Set(spawner, "ProjectModalContent", dimension);
             spawner.gameObject.AddComponent<Button>().onClick.AddListener(spawner.ShowModal);
-        }
 
-        static void ToolButton(Transform parent, string name, Tool tool, UnityEngine.Events.UnityAction select)
-        {
-            var toggle = AddButton(parent, name, select).gameObject.AddComponent<ToolToggle>();
-            Set(toggle, "mask", new System.Collections.Generic.List<Tool> { tool });
-            foreach (var part in new[] { "backGround", "icon" })
+            void ToolButton(Transform parent, string name, Tool tool, UnityEngine.Events.UnityAction select)
             {
-                var image = Wiring.Add<Image>(part, toggle.transform);
-                image.raycastTarget = false;
-                Set(toggle, part, image);
+                var toggle = AddButton(parent, name, select).gameObject.AddComponent<ToolToggle>();
+                Set(toggle, "mask", new System.Collections.Generic.List<Tool> { tool });
+                foreach (var part in new[] { "backGround", "icon" })
+                {
+                    var image = Wiring.Add<Image>(part, toggle.transform);
+                    image.raycastTarget = false;
+                    Set(toggle, part, image);
+                }
+                Set(toggle, "text", Wiring.Add<Text>("Label", toggle.transform));
             }
-            Set(toggle, "text", Wiring.Add<Text>("Label", toggle.transform));
-        }
 
-        static Button AddButton(Transform parent, string name, UnityEngine.Events.UnityAction action)
-        {
-            var button = Wiring.Add<Button>(name, parent);
-            if (action != null) button.onClick.AddListener(action);
-            return button;
-        }
+            Button AddButton(Transform parent, string name, UnityEngine.Events.UnityAction action)
+            {
+                var button = Wiring.Add<Button>(name, parent);
+                if (action != null) button.onClick.AddListener(action);
+                return button;
+            }
 
-        static void ExitButton(Button button) => Set(button.gameObject.AddComponent<ModalExitButton>(), "exitButton", button);
+            void ExitButton(Button button) => Set(button.gameObject.AddComponent<ModalExitButton>(), "exitButton", button);
 
-        /// <summary>A hidden CanvasGroup panel across the options column at height y.</summary>
-        static CanvasGroup Panel(Transform parent, string name, float y)
-        {
-            var group = Wiring.Add<CanvasGroup>(name, parent);
-            Box(group, 0, y, 1, y + 0.1f);
-            group.alpha = 0; group.interactable = false; group.blocksRaycasts = false;
-            return group;
-        }
+            // A hidden CanvasGroup panel across the options column at height y.
+            CanvasGroup Panel(Transform parent, string name, float y)
+            {
+                var group = Wiring.Add<CanvasGroup>(name, parent);
+                Box(group, 0, y, 1, y + 0.1f);
+                group.alpha = 0; group.interactable = false; group.blocksRaycasts = false;
+                return group;
+            }
 
-        /// <summary>A slider (with a graphic, so a pointer drag reaches it) shown for the given tools.</summary>
-        static void AddSlider(Transform parent, string name, float y, float min, float max, float value, bool whole, Tool[] tools,
-            UnityEngine.Events.UnityAction<float> select, UnityEngine.Events.UnityAction<float> display)
-        {
-            var slider = Wiring.Add(name, parent, typeof(Image), typeof(Slider), typeof(ToolSlider)).GetComponent<Slider>();
-            Box(slider, 0, y, 1, y + 0.03f);
-            slider.minValue = min; slider.maxValue = max; slider.wholeNumbers = whole;
-            slider.SetValueWithoutNotify(value);
-            slider.onValueChanged.AddListener(select);
-            slider.onValueChanged.AddListener(display);
-            Set(slider.GetComponent<ToolSlider>(), "mask", new System.Collections.Generic.List<Tool>(tools));
-        }
+            // A slider (with a graphic, so a pointer drag reaches it) shown for the given tools.
+            void AddSlider(Transform parent, string name, float y, float min, float max, float value, bool whole, Tool[] tools,
+                UnityEngine.Events.UnityAction<float> select, UnityEngine.Events.UnityAction<float> display)
+            {
+                var slider = Wiring.Add(name, parent, typeof(Image), typeof(Slider), typeof(ToolSlider)).GetComponent<Slider>();
+                Box(slider, 0, y, 1, y + 0.03f);
+                slider.minValue = min; slider.maxValue = max; slider.wholeNumbers = whole;
+                slider.SetValueWithoutNotify(value);
+                slider.onValueChanged.AddListener(select);
+                slider.onValueChanged.AddListener(display);
+                Set(slider.GetComponent<ToolSlider>(), "mask", new System.Collections.Generic.List<Tool>(tools));
+            }
 
-        /// <summary>Anchors the object's rect to a fraction of its parent.</summary>
-        static T Box<T>(T c, float x0, float y0, float x1, float y1) where T : Component
-        {
-            var rt = (RectTransform)c.transform;
-            rt.anchorMin = new Vector2(x0, y0);
-            rt.anchorMax = new Vector2(x1, y1);
-            rt.sizeDelta = Vector2.zero;
-            return c;
+            // Anchors the object's rect to a fraction of its parent.
+            T Box<T>(T c, float x0, float y0, float x1, float y1) where T : Component
+            {
+                var rt = (RectTransform)c.transform;
+                rt.anchorMin = new Vector2(x0, y0);
+                rt.anchorMax = new Vector2(x1, y1);
+                rt.sizeDelta = Vector2.zero;
+                return c;
+            }
         }
     }
 }
