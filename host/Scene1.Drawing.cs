@@ -33,13 +33,13 @@ namespace Host
             canvas.alpha = 0; canvas.interactable = false; canvas.blocksRaycasts = false;
             Set(manager, "canvas", canvas);
 
-            // Drawing surface: Target (the asset's sprite, sized by the editor) holds the guide
-            // background, the three layers and the wand/bucket zone outline, all of its size.
+            // Drawing surface: "Drawing" (the editor's Target, the asset's sprite sized by the editor)
+            // holds the guide background, the three layers and the wand/bucket zone outline, all of its size.
             var scroll = Box(Wiring.Add<ScrollRect>("Scroll", root), 0.1f, 0, 0.88f, 1);
             scroll.gameObject.AddComponent<CursorZone>();
             scroll.verticalScrollbar = Wiring.Add<Scrollbar>("Scrollbar", scroll.transform);
             var asset = Wiring.Add("Asset", scroll.transform).transform;
-            var target = Wiring.Add("Target", asset, typeof(Image), typeof(TextureEditor));
+            var target = Wiring.Add("Drawing", asset, typeof(Image), typeof(TextureEditor));
             Box(target.GetComponent<Image>(), 0.5f, 0.5f, 0.5f, 0.5f);
             var editor = target.GetComponent<TextureEditor>();
             var background = Wiring.Add<Image>("Background", target.transform);
@@ -65,12 +65,12 @@ namespace Host
             ToolButton(tools, "WandTool", Tool.MagicWand, properties.SelectMagicWand);
             ToolButton(tools, "BucketTool", Tool.PaintBucket, properties.SelectPaintBucket);
             ToolButton(tools, "EyeDropperTool", Tool.EyeDropper, properties.SelectEyeDrop);
-            Set(manager, "UndoButton", AddButton(tools, "UndoButton", editor.Undo));
-            Set(manager, "RedoButton", AddButton(tools, "RedoButton", editor.Redo));
-            AddButton(tools, "ZoomInButton", manager.ZoomIn);
-            AddButton(tools, "ZoomOutButton", manager.ZoomOut);
-            AddButton(tools, "SaveButton", editor.SaveIntoAsset);
-            AddButton(tools, "QuitButton", () => manager.DisplayConfirmationQuit(true));
+            Set(manager, "UndoButton", AddButton(tools, "DrawUndo", editor.Undo));
+            Set(manager, "RedoButton", AddButton(tools, "DrawRedo", editor.Redo));
+            AddButton(tools, "DrawZoomIn", manager.ZoomIn);
+            AddButton(tools, "DrawZoomOut", manager.ZoomOut);
+            AddButton(tools, "DrawSave", editor.SaveIntoAsset);
+            AddButton(tools, "DrawQuit", () => manager.DisplayConfirmationQuit(true));
 
             // Options: the pen/eraser/biseau panel with the size slider, the wand/bucket panel with
             // the sensitivity slider and the confirm bar, the colour, the quit confirmation.
@@ -104,8 +104,8 @@ namespace Host
 
             var quit = Panel(options, "ConfirmQuit", 0.05f);
             Set(manager, "confirmQuitButton", quit);
-            ExitButton(AddButton(quit.transform, "SaveAndQuitButton", null));
-            ExitButton(AddButton(quit.transform, "QuitWithoutSavingButton", manager.QuitWithoutSave));
+            ExitButton(AddButton(quit.transform, "SaveAndQuit", null));
+            ExitButton(AddButton(quit.transform, "QuitWithoutSaving", manager.QuitWithoutSave));
 
             // The brush preview follows the pointer at the image's zoom; only the zone outline
             // lies on the image.

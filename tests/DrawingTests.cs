@@ -8,7 +8,7 @@ namespace Tests
     /// <summary>J13: the drawing editor, through the host's scene 1 (pixels read back from the saved PNG).</summary>
     public class DrawingTests
     {
-        // Target's centre is pixel (100, 75) of the 200x150 image at zoom 1; drags are relative to it.
+        // Drawing's centre is pixel (100, 75) of the 200x150 image at zoom 1; drags are relative to it.
         const string Commands = @"call ProjectManager ProjectManager.NewProject Dessin NONE
 click NewDrawingButton
 type DimensionSelector(Clone)/Width 200
@@ -18,44 +18,44 @@ wait 1
 call DrawColorPicker ColorPicker.set_CurrentColor #FF0000
 click PenTool
 drag SizeSlider -99 0 -99 0
-click ZoomInButton
-click ZoomInButton
-click ZoomInButton
-click ZoomInButton
-drag Target -100 0 100 0
-click ZoomOutButton
-click ZoomOutButton
-click ZoomOutButton
-click ZoomOutButton
-drag Target -90 -60 -30 -60
-drag Target -40 -70 -40 -10
-drag Target -30 -20 -90 -20
-drag Target -80 -10 -80 -70
-drag Target 30 -60 90 -60
-drag Target 80 -70 80 -10
-drag Target 90 -20 30 -20
-drag Target 40 -10 40 -70
+click DrawZoomIn
+click DrawZoomIn
+click DrawZoomIn
+click DrawZoomIn
+drag Drawing -100 0 100 0
+click DrawZoomOut
+click DrawZoomOut
+click DrawZoomOut
+click DrawZoomOut
+drag Drawing -90 -60 -30 -60
+drag Drawing -40 -70 -40 -10
+drag Drawing -30 -20 -90 -20
+drag Drawing -80 -10 -80 -70
+drag Drawing 30 -60 90 -60
+drag Drawing 80 -70 80 -10
+drag Drawing 90 -20 30 -20
+drag Drawing 40 -10 40 -70
 call DrawColorPicker ColorPicker.set_CurrentColor #0000FF
 click BucketTool
-drag Target -60 -40 -60 -40
+drag Drawing -60 -40 -60 -40
 click ConfirmWandButton
 click WandTool
-drag Target 60 -40 60 -40
+drag Drawing 60 -40 60 -40
 click ConfirmWandButton
 click EraserTool
-drag Target -50 45 50 45
+drag Drawing -50 45 50 45
 click EyeDropperTool
-drag Target 0 0 0 0
+drag Drawing 0 0 0 0
 print DrawProperties
 click PenTool
-drag Target 85 50 85 -5
-drag Target -95 30 95 30
-click UndoButton
-click UndoButton
-click SaveButton
-drag Target -95 60 95 60
-click QuitButton
-click QuitWithoutSavingButton
+drag Drawing 85 50 85 -5
+drag Drawing -95 30 95 30
+click DrawUndo
+click DrawUndo
+click DrawSave
+drag Drawing -95 60 95 60
+click DrawQuit
+click QuitWithoutSaving
 wait 1
 ";
 
