@@ -78,12 +78,12 @@ namespace Host
             Box(options, 0.88f, 0, 1, 1);
             var drawOptions = Wiring.Add<DrawOptionPanel>("DrawOptions", options);
             Box(drawOptions, 0, 0.8f, 1, 1);
-            AddSlider(options, "SizeSlider", 0.7f, 1, 100, properties.DrawSize, true, new[] { Tool.Pen, Tool.Biseau, Tool.Eraser, Tool.Spray },
+            AddSlider(options, "BrushSize", 0.7f, 1, 100, properties.DrawSize, true, new[] { Tool.Pen, Tool.Biseau, Tool.Eraser, Tool.Spray },
                 properties.SelectSize, drawOptions.UpdateSensibilityDisplay);
             var wandOptions = Wiring.Add<ConfirmWandPanel>("WandOptions", options);
             Box(wandOptions, 0, 0.5f, 1, 0.65f);
             Set(manager, "wandOptions", wandOptions);
-            AddSlider(options, "SensitivitySlider", 0.45f, 0, 1, properties.WandSensibility, false, new[] { Tool.MagicWand, Tool.PaintBucket },
+            AddSlider(options, "WandSensitivity", 0.45f, 0, 1, properties.WandSensibility, false, new[] { Tool.MagicWand, Tool.PaintBucket },
                 properties.SelectSensibilty, wandOptions.UpdateSensibilityDisplay);
             var confirm = Panel(options, "ConfirmWand", 0.35f);
             Set(wandOptions, "ConfirmCanvas", confirm);

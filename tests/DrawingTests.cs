@@ -17,7 +17,7 @@ click DimensionSelector(Clone)/Confirm
 wait 1
 call DrawColorPicker ColorPicker.set_CurrentColor #FF0000
 click PenTool
-drag SizeSlider -99 0 -99 0
+drag BrushSize -99 0 -99 0
 click DrawZoomIn
 click DrawZoomIn
 click DrawZoomIn
