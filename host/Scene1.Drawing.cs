@@ -22,12 +22,6 @@ namespace Host
             var preview = Get<ToolPreview>();
             var root = manager.transform;
 
-            // Modals (the editor opens in the full-screen one) are drawn, and hit, above the screens.
-            var modals = Get<ModalManager>().gameObject;
-            var sorting = modals.GetComponent<Canvas>() ?? modals.AddComponent<Canvas>();
-            sorting.overrideSorting = true;
-            sorting.sortingOrder = Math.Max(sorting.sortingOrder, 10);
-
             // The screen starts hidden; Initialise shows it.
             var canvas = manager.gameObject.AddComponent<CanvasGroup>();
             canvas.alpha = 0; canvas.interactable = false; canvas.blocksRaycasts = false;

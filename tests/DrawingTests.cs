@@ -9,8 +9,7 @@ namespace Tests
     public class DrawingTests
     {
         // Drawing's centre is pixel (100, 75) of the 200x150 image at zoom 1; drags are relative to it.
-        const string Commands = @"call ProjectManager ProjectManager.NewProject Dessin NONE
-click NewDrawingButton
+        const string Commands = @"click NewDrawingButton
 type DimensionSelector(Clone)/Width 200
 type DimensionSelector(Clone)/Height 150
 click DimensionSelector(Clone)/Confirm
@@ -63,7 +62,7 @@ wait 1
         public void NewImageIsDrawnFilledCutErasedUndoneSavedAndQuitWithoutSaving()
         {
             var home = HostRun.NewHome();
-            var output = HostRun.Run(home, Commands, "--mobile");
+            var output = HostRun.Run(home, string.Format(UsersTests.User, "Ana") + string.Format(UsersTests.Project, "BD", "Free") + Commands);
             Assert.Contains("drawColor=RGBA(1.000, 0.000, 0.000, 1.000)", output); // eyedropper on the red line
             var png = Directory.GetFiles(home, "*.png", SearchOption.AllDirectories).Single(f => f.Contains("LocalAssets"));
             var image = new Texture2D(2, 2);
