@@ -1,5 +1,6 @@
 using System;
 using PELVOTIX.Drawings;
+using PELVOTIX.Editor;
 using PELVOTIX.Navigation;
 using PELVOTIX.Utilities;
 using UnityEngine;
@@ -133,6 +134,13 @@ namespace Host
             var spawner = Wiring.Add<ModalSpawner>("NewDrawingButton", null);
             Set(spawner, "ProjectModalContent", dimension);
             spawner.gameObject.AddComponent<Button>().onClick.AddListener(spawner.ShowModal);
+
+            // Drawing over the focused frame: the toolbar's DRAW action, shown in frame mode.
+            var draw = Wiring.Add("DRAW", null, typeof(Image), typeof(Button), typeof(CanvasGroup), typeof(ToolbarItem), typeof(ToolbarCaseButton));
+            Box(draw.transform, 0.97f, 0.95f, 1, 1);
+            Set(draw.GetComponent<ToolbarCaseButton>(), "action", ToolbarManager.CaseAction.DRAW);
+            Set(draw.GetComponent<ToolbarItem>(), "mask", new System.Collections.Generic.List<ToolbarManager.ToolBarMode> { ToolbarManager.ToolBarMode.CASE_VIEW });
+            draw.GetComponent<Button>().onClick.AddListener(draw.GetComponent<ToolbarCaseButton>().OnClick);
 
             void ToolButton(Transform parent, string name, Tool tool, UnityEngine.Events.UnityAction select)
             {
