@@ -141,6 +141,11 @@ namespace Host
             Set(draw.GetComponent<ToolbarCaseButton>(), "action", ToolbarManager.CaseAction.DRAW);
             Set(draw.GetComponent<ToolbarItem>(), "mask", new System.Collections.Generic.List<ToolbarManager.ToolBarMode> { ToolbarManager.ToolBarMode.CASE_VIEW });
             draw.GetComponent<Button>().onClick.AddListener(draw.GetComponent<ToolbarCaseButton>().OnClick);
+            // The drawing comes back into the frame as an image item (the factory's plainest one,
+            // unless the frame content's scene gives another).
+            var item = Wiring.Prefab("AssetItem", typeof(AssetItem));
+            Set(item.GetComponent<AssetItem>(), "assetPicture", Wiring.Add<Image>("Picture", item.transform));
+            Set(Get<ItemWrapperFactory>(), "assetItemPrefab", item);
 
             void ToolButton(Transform parent, string name, Tool tool, UnityEngine.Events.UnityAction select)
             {
