@@ -143,8 +143,8 @@ namespace Host
             draw.GetComponent<Button>().onClick.AddListener(draw.GetComponent<ToolbarCaseButton>().OnClick);
             // The drawing comes back into the frame as an image item (the factory's plainest one,
             // unless the frame content's scene gives another).
-            var item = Wiring.Prefab("AssetItem", typeof(AssetItem));
-            Set(item.GetComponent<AssetItem>(), "assetPicture", Wiring.Add<Image>("Picture", item.transform));
+            var item = Wiring.Prefab("AssetItem", typeof(Image), typeof(AssetItem));
+            Set(item.GetComponent<AssetItem>(), "assetPicture", item.GetComponent<Image>());
             Set(Get<ItemWrapperFactory>(), "assetItemPrefab", item);
 
             void ToolButton(Transform parent, string name, Tool tool, UnityEngine.Events.UnityAction select)
