@@ -145,6 +145,7 @@ namespace Host
             // unless the frame content's scene gives another).
             var item = Wiring.Prefab("AssetItem", typeof(Image), typeof(AssetItem));
             Set(item.GetComponent<AssetItem>(), "assetPicture", item.GetComponent<Image>());
+            Box(item.transform, 0.5f, 0.5f, 0.5f, 0.5f);
             Set(Get<ItemWrapperFactory>(), "assetItemPrefab", item);
 
             void ToolButton(Transform parent, string name, Tool tool, UnityEngine.Events.UnityAction select)
