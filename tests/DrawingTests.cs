@@ -5,11 +5,40 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J13: the drawing editor, through the host's scene 1 (pixels read back from the saved PNG).</summary>
+    /// <summary>J13: the drawing editor, through the host's scene 1 (pixels read back from the saved PNGs).</summary>
     public class DrawingTests
     {
-        // Drawing's centre is pixel (100, 75) of the 200x150 image at zoom 1; drags are relative to it.
-        const string Commands = @"click NewDrawingButton
+        // A comic's first frame is drawn over (DRAW), then a new 200x150 image is drawn; drags are
+        // relative to the drawing's centre: pixel (100, 75) of the new image at zoom 1.
+        const string Commands = @"type UserCreator/InputName Ana
+click UserCreator/CGU
+click UserCreator/CreateButton
+wait 0.5
+click NewProjectButton
+type ProjectNameInput BD
+click CreateProjectButton
+click LongButton
+wait 1
+click WAFFLE
+click ChooseButton
+wait 0.5
+click Footer/Next/Button
+click Footer/Next/Button
+click PageGenerator
+wait 2
+click CloseEmptyState
+key leftarrow
+wait 0.5
+click DRAW
+wait 1
+click PenTool
+drag BrushSize -99 0 -99 0
+drag Drawing -50 0 50 0
+click DrawQuit
+click SaveAndQuit
+wait 1
+print Page(Clone)
+click NewDrawingButton
 type DimensionSelector(Clone)/Width 200
 type DimensionSelector(Clone)/Height 150
 click DimensionSelector(Clone)/Confirm
@@ -59,15 +88,24 @@ wait 1
 ";
 
         [Fact]
-        public void NewImageIsDrawnFilledCutErasedUndoneSavedAndQuitWithoutSaving()
+        public void FrameAndNewImageAreDrawnFilledCutErasedUndoneSavedAndQuitWithoutSaving()
         {
             var home = HostRun.NewHome();
-            var output = HostRun.Run(home, string.Format(UsersTests.User, "Ana") + string.Format(UsersTests.Project, "BD", "Free") + Commands);
+            var output = HostRun.Run(home, Commands);
+            Assert.Contains("AssetItem(Clone)", output.Split("> print Page(Clone)")[1]); // the frame holds the drawing
             Assert.Contains("drawColor=RGBA(1.000, 0.000, 0.000, 1.000)", output); // eyedropper on the red line
-            var png = Directory.GetFiles(home, "*.png", SearchOption.AllDirectories).Single(f => f.Contains("LocalAssets"));
-            var image = new Texture2D(2, 2);
-            image.LoadImage(File.ReadAllBytes(png));
-            Assert.Equal((200, 150), (image.width, image.height));
+            var images = Directory.GetFiles(home, "*.png", SearchOption.AllDirectories).Where(f => f.Contains("LocalAssets")).Select(f =>
+            {
+                var t = new Texture2D(2, 2);
+                t.LoadImage(File.ReadAllBytes(f));
+                return t;
+            }).ToList();
+            Assert.Equal(2, images.Count);
+            var frame = images.Single(t => t.width != 200);   // the frame's drawing: a stroke across its centre
+            Assert.Equal(255, ((Color32)frame.GetPixel(frame.width / 2, frame.height / 2)).a);
+            Assert.Equal(0, ((Color32)frame.GetPixel(frame.width / 2, frame.height / 2 + 30)).a);
+            var image = images.Single(t => t.width == 200);
+            Assert.Equal(150, image.height);
             Color32 At(int x, int y) => image.GetPixel(x, y);
             Color32 red = Color.red, blue = new Color(0, 0, 1), white = Color.white;
             Assert.Equal(red, At(100, 75));      // pen stroke drawn at zoom 2
