@@ -9,7 +9,7 @@ namespace Tests
     /// <summary>J17: avatars, through the host's scene 1 (the avatar modal, the avatar characters panel).</summary>
     public class AvatarTests
     {
-        const string User = "type UserCreator/InputName Ann\nclick UserCreator/CGU\n{0}click UserCreator/CreateButton\nwait 1\nclick ProjectsTab\nclick ProjectTypeFilter/Avatar\n";
+        const string User = "wait 6\ntype UserCreator/InputName Ann\nclick UserCreator/CGU\n{0}click UserCreator/CreateButton\nwait 1\nclick ProjectsTab\nclick ProjectTypeFilter/Avatar\n";
         const string NewAvatar = "type AvatarNameField {0}\nclick CreateAvatarButton\nwait 2\nclick HeadMenu/Assets/Asset2\n{1}click SaveAvatar\nwait 3\n";
 
         static string Project(string home, string name) =>
