@@ -137,7 +137,7 @@ namespace Host
 
             // Drawing over the focused frame: the toolbar's DRAW action, shown in frame mode.
             var draw = Wiring.Add("DRAW", null, typeof(Image), typeof(Button), typeof(CanvasGroup), typeof(ToolbarItem), typeof(ToolbarCaseButton));
-            Box(draw.transform, 0.97f, 0.95f, 1, 1);
+            Box(draw.transform, 0.4f, 0.95f, 0.43f, 1);
             Set(draw.GetComponent<ToolbarCaseButton>(), "action", ToolbarManager.CaseAction.DRAW);
             Set(draw.GetComponent<ToolbarItem>(), "mask", new System.Collections.Generic.List<ToolbarManager.ToolBarMode> { ToolbarManager.ToolBarMode.CASE_VIEW });
             draw.GetComponent<Button>().onClick.AddListener(draw.GetComponent<ToolbarCaseButton>().OnClick);

@@ -8,9 +8,11 @@ namespace Tests
     /// <summary>J13: the drawing editor, through the host's scene 1 (pixels read back from the saved PNGs).</summary>
     public class DrawingTests
     {
-        // A comic's first frame is drawn over (DRAW), then a new 200x150 image is drawn; drags are
-        // relative to the drawing's centre: pixel (100, 75) of the new image at zoom 1.
-        const string Commands = @"type UserCreator/InputName Ana
+        // After the first start's corpus install, a comic's first frame is drawn over (DRAW), then a
+        // new 200x150 image is drawn; drags are relative to the drawing's centre, pixel (100, 75) of
+        // the new image at zoom 1.
+        const string Commands = @"wait 6
+type UserCreator/InputName Ana
 click UserCreator/CGU
 click UserCreator/CreateButton
 wait 0.5
@@ -29,6 +31,7 @@ wait 2
 click CloseEmptyState
 key leftarrow
 wait 0.5
+# the focused frame drawn over, saved on quitting
 click DRAW
 wait 1
 click PenTool
@@ -50,6 +53,7 @@ click DrawZoomIn
 click DrawZoomIn
 click DrawZoomIn
 click DrawZoomIn
+# a red line at zoom 2, then squares A (x 20..60) and B (x 140..180), y 15..55
 drag Drawing -100 0 100 0
 click DrawZoomOut
 click DrawZoomOut
@@ -63,6 +67,7 @@ drag Drawing 30 -60 90 -60
 drag Drawing 80 -70 80 -10
 drag Drawing 90 -20 30 -20
 drag Drawing 40 -10 40 -70
+# A filled in blue, B cut, a line erased, the red picked, two strokes undone
 call DrawColorPicker ColorPicker.set_CurrentColor #0000FF
 click BucketTool
 drag Drawing -60 -40 -60 -40
@@ -81,6 +86,7 @@ drag Drawing -95 30 95 30
 click DrawUndo
 click DrawUndo
 click DrawSave
+# a stroke after the save, then quit without saving
 drag Drawing -95 60 95 60
 click DrawQuit
 click QuitWithoutSaving
@@ -92,6 +98,7 @@ wait 1
         {
             var home = HostRun.NewHome();
             var output = HostRun.Run(home, Commands);
+            Assert.DoesNotContain("at PELVOTIX.Drawings.", output);                         // no editor step threw
             Assert.Contains("AssetItem(Clone)", output.Split("> print Page(Clone)")[1]); // the frame holds the drawing
             Assert.Contains("drawColor=RGBA(1.000, 0.000, 0.000, 1.000)", output); // eyedropper on the red line
             var images = Directory.GetFiles(home, "*.png", SearchOption.AllDirectories).Where(f => f.Contains("LocalAssets")).Select(f =>
