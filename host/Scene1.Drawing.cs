@@ -141,12 +141,6 @@ namespace Host
             Set(draw.GetComponent<ToolbarCaseButton>(), "action", ToolbarManager.CaseAction.DRAW);
             Set(draw.GetComponent<ToolbarItem>(), "mask", new System.Collections.Generic.List<ToolbarManager.ToolBarMode> { ToolbarManager.ToolBarMode.CASE_VIEW });
             draw.GetComponent<Button>().onClick.AddListener(draw.GetComponent<ToolbarCaseButton>().OnClick);
-            // The drawing comes back into the frame as an image item (the factory's plainest one,
-            // unless the frame content's scene gives another).
-            var item = Wiring.Prefab("AssetItem", typeof(Image), typeof(AssetItem));
-            Set(item.GetComponent<AssetItem>(), "assetPicture", item.GetComponent<Image>());
-            Box(item.transform, 0.5f, 0.5f, 0.5f, 0.5f);
-            Set(Get<ItemWrapperFactory>(), "assetItemPrefab", item);
 
             void ToolButton(Transform parent, string name, Tool tool, UnityEngine.Events.UnityAction select)
             {
