@@ -1,4 +1,3 @@
-using System;
 using PELVOTIX.Drawings;
 using PELVOTIX.Editor;
 using PELVOTIX.Navigation;
