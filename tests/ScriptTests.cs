@@ -103,14 +103,15 @@ namespace Tests
             var home = HostRun.NewHome();
             var pdf = Path.Combine(home, "Bob.pdf");
             var output = HostRun.Run(home, User + NewProject("Story", "BD_STRIP") + NewCharacter("Alice", Portrait(home, "a", 20, 30)) + "type CharacterEditor/ageField 12\n"
-                + NewCharacter("Bob", Portrait(home, "b", 30, 20)) + $"dialog {pdf}\nclick CharacterEditor/ExportSheet\nwait 3\nclick ConfirmEdition\nwait 3\nprint LoadingManager\n"
+                + NewCharacter("Bob") + "click DrawPortrait\nwait 1\nclick PenTool\ndrag Drawing -50 0 50 0\nclick DrawQuit\nclick SaveAndQuit\nwait 1\n" + $"dialog {pdf}\nclick CharacterEditor/ExportSheet\nwait 3\nclick ConfirmEdition\nwait 3\nprint LoadingManager\n"
                 + NewProject("Second", "WAFFLE") + "click AddCharacter\nwait 1\nclick ImportCharacterItem(Clone)[Bob]\n" + Next);
 
             var characters = Path.Combine(UserPath(home), "Characters");
             var ids = Directory.GetFiles(characters, "*.xml").ToDictionary(f => XDocument.Load(f).Root.Element("name").Value, f => Path.GetFileNameWithoutExtension(f));
             Assert.Equal(new[] { "Alice", "Bob" }, ids.Keys.OrderBy(k => k));
             Assert.Contains("<age>12</age>", File.ReadAllText(Path.Combine(characters, ids["Alice"] + ".xml")));
-            Assert.True(File.Exists(Path.Combine(characters, ids["Bob"] + ".png")));
+            // Bob's portrait, drawn in the drawing editor: its 512 x 512 canvas.
+            Assert.Equal(new byte[] { 0, 0, 2, 0, 0, 0, 2, 0 }, File.ReadAllBytes(Path.Combine(characters, ids["Bob"] + ".png")).Skip(16).Take(8));
             Assert.Equal(1, PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
             var assets = Path.Combine(ProjectPath(home, "Story"), "LocalAssets");
             Assert.True(File.Exists(Path.Combine(assets, "AliceCharacter_0.png")) && File.Exists(Path.Combine(assets, "BobCharacter_1.png")));
