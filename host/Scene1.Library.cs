@@ -80,7 +80,7 @@ namespace Host
             var draw = Wiring.Add("Draw", menu.transform, typeof(Button), typeof(ModalSpawner));
             draw.GetComponent<Button>().onClick.AddListener(options.SelectEditor);
             draw.GetComponent<Button>().onClick.AddListener(draw.GetComponent<ModalSpawner>().ShowModal);
-            Set(draw.GetComponent<ModalSpawner>(), "ProjectModalContent", DimensionSelector());
+            Set(draw.GetComponent<ModalSpawner>(), "ProjectModalContent", Commands.Find("DimensionSelector")); // the drawing editor's size modal
             var corpus = Wiring.Add<CanvasGroup>("Corpus", modal.transform);
             Set(options, "corpus", corpus);
             Wiring.Add<Button>("Back", corpus.transform).onClick.AddListener(options.SelectMenu);
@@ -92,23 +92,6 @@ namespace Host
         {
             image.rectTransform.anchorMin = image.rectTransform.anchorMax = new Vector2(0.5f, 0.5f);
             return image;
-        }
-
-        /// <summary>The new blank image's modal: its name, width and height, and the button that creates it.</summary>
-        static GameObject DimensionSelector()
-        {
-            var modal = Wiring.Prefab("DimensionSelector", typeof(PELVOTIX.Drawings.DimensionSelector));
-            var selector = modal.GetComponent<PELVOTIX.Drawings.DimensionSelector>();
-            foreach (var (name, field) in new[] { ("ImageName", "nameSelector"), ("ImageWidth", "width"), ("ImageHeight", "height") })
-            {
-                var input = Wiring.Add<InputField>(name, modal.transform);
-                input.textComponent = Wiring.Add<Text>("Text", input.transform);
-                Set(selector, field, field == "nameSelector" ? input : input.textComponent);
-            }
-            var confirm = Wiring.Add<Button>("CreateImage", modal.transform);
-            confirm.onClick.AddListener(selector.CreateAsset);
-            Set(selector, "confirm", confirm);
-            return modal;
         }
 
         /// <summary>The library: corpus names, corpora with their images, the filter, the selection button, the import and the offline sign.</summary>

@@ -126,7 +126,7 @@ namespace Tests
             var output = HostRun.Run(home, $"wait 6\n{OpenWithPages}dialog {home}/ciel.png|{home}/foret.jpg\nclick ImportImages\nwait 2\n"
                 + "click AddImage\nclick Library\ntype FilterInput plaine\nclick Images/ClusterAssetItem(Clone)\ntype FilterInput bulle\n"
                 + "click Images/ClusterAssetItem(Clone)\ntype FilterInput\nclick UseSelection\nwait 4\n"
-                + "click AddImage\nclick Draw\ntype ImageWidth 64\ntype ImageHeight 48\nclick CreateImage\nwait 1\n"
+                + "click AddImage\nclick Draw\ntype DimensionSelector(Clone)/Width 64\ntype DimensionSelector(Clone)/Height 48\nclick DimensionSelector(Clone)/Confirm\nwait 1\n"
                 + "click LocalAssets/AssetSourceItem(Clone)/Delete\nwait 1\nclick SAVE\nclick HomeButton/Button\nwait 1\n"
                 + "click ProjectItem(Clone)[BD1]/OpenButton\nwait 3\nprint LocalAssets\nquit\n", "--api", Offline);
             var local = Directory.GetDirectories(Path.Combine(home, "PELVOTIXProjects", "Users", "ClasseA", "Projects")).Single();
