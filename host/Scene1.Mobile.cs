@@ -132,11 +132,14 @@ namespace Host
             sheetRect.pivot = new Vector2(0.5f, 1);
             Set(sheet.GetComponent<AssetHandleMobile>(), "transform", sheetRect);
 
-            // Two-finger resize on the item outlines (the ones the editor's scene built).
+            // Two-finger resize on the item outlines (the editor's, else plain ones).
             var outlines = Get<ItemOutlineManager>();
             foreach (var field in new[] { "outlinePrefab", "selectionPrefab" })
-                if (typeof(ItemOutlineManager).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(outlines) is ItemOutline o && o != null)
-                    UI("TouchResize", o.transform, typeof(TouchResize));
+            {
+                var o = typeof(ItemOutlineManager).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(outlines) as ItemOutline;
+                if (o == null) Set(outlines, field, o = Wiring.Prefab(field == "outlinePrefab" ? "ItemOutline" : "SelectionOutline", typeof(ItemOutline)).GetComponent<ItemOutline>());
+                UI("TouchResize", o.transform, typeof(TouchResize));
+            }
         }
     }
 }
