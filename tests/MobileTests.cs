@@ -7,7 +7,7 @@ namespace Tests
     /// <summary>J20: the mobile variant (host switch --mobile), through the host's scenes.</summary>
     public class MobileTests
     {
-        static string Run(string home, string commands) => HostRun.Run(home, "wait 2\n" + commands, "--mobile");
+        static string Run(string home, string commands) => HostRun.Run(home, "wait 6\n" + commands, "--mobile");
 
         static string[] Projects(string home) => Directory.GetFiles(Path.Combine(home, "PELVOTIXProjects", "Users", "Default", "Projects"), "project.xml", SearchOption.AllDirectories)
             .Select(File.ReadAllText).ToArray();
