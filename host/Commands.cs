@@ -37,7 +37,8 @@ namespace Host
         }
 
         /// <summary>A live object by name or by path (a/b/c); an active one first. A part may end with
-        /// [label]: an object of that name showing that text (itself or a child), e.g. UserItem(Clone)[ClasseA].</summary>
+        /// [label]: an object of that name showing that text (itself or a child), e.g. UserItem(Clone)[ClasseA];
+        /// or #n: the n-th active sibling that matches, e.g. ScriptingCase(Clone)#2.</summary>
         public static GameObject Find(string name)
         {
             var path = name.Split('/');
@@ -54,6 +55,10 @@ namespace Host
 
         static bool Is(GameObject o, string part)
         {
+            int k = part.LastIndexOf('#');
+            if (k > 0 && int.TryParse(part.Substring(k + 1), out int n))
+                return o.transform.parent != null && o.transform.parent.Cast<Transform>()
+                    .Where(t => t.gameObject.activeSelf && Is(t.gameObject, part.Substring(0, k))).ElementAtOrDefault(n - 1) == o.transform;
             int open = part.IndexOf('[');
             if (open <= 0 || !part.EndsWith("]")) return o.name == part;
             var label = part.Substring(open + 1, part.Length - open - 2);
