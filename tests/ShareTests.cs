@@ -8,9 +8,10 @@ namespace Tests
     /// <summary>J6 project files and J7 online share, through the host's scenes and the local server.</summary>
     public class ShareTests
     {
-        /// <summary>ClasseA's long comic project Histoire with its generated pages, saved, and the project list shown.</summary>
+        /// <summary>ClasseA's long comic project Histoire: a character, a described frame, the generated page, saved; then the project list.</summary>
         const string Histoire = "type UserCreator/InputName ClasseA\nclick UserCreator/CGU\nclick UserCreator/CreateButton\nwait 1\nclick NewProjectButton\ntype ProjectNameInput Histoire\n"
-            + "click CreateProjectButton\nwait 0.5\nclick LongButton\nwait 1\nclick WAFFLE\nwait 0.5\nclick ChooseButton\nwait 0.5\nclick Footer/Next/Button\nclick Footer/Next/Button\n"
+            + "click CreateProjectButton\nwait 0.5\nclick LongButton\nwait 1\nclick WAFFLE\nwait 0.5\nclick ChooseButton\nwait 0.5\nclick AddCharacter\nclick NewCharacter\nwait 1\n"
+            + "type CharacterEditor/nameField Alice\nclick Footer/Next/Button\nwait 1\ntype ScriptCases/ScriptingCase(Clone)#1/description A dark forest\nclick Footer/Next/Button\nwait 1\n"
             + "click PageGenerator\nwait 2\nclick CloseEmptyState\nkey ctrl+s\nwait 1\nclick HomeButton/Button\nwait 1\n";
         const string NewUser = "click UserDropdown/Button\nclick ChangeProfileButton\nwait 1\nclick NewUserButton\n" + UsersTests.User;
         const string Avatar = "click ProjectTypeFilter/Avatar\ntype AvatarNameField Bob\nclick CreateAvatarButton\nwait 2\nclick HeadMenu/Assets/Asset2\nclick SaveAvatar\nwait 3\n";
@@ -35,8 +36,11 @@ namespace Tests
             Assert.Equal(2, b.Count);
             Assert.Equal(a, b[0]);
             Assert.Contains("<id>" + b[1] + "</id>", File.ReadAllText(Path.Combine(Projects(home, "ClasseB"), b[1], "project.xml")));
-            Assert.True(File.Exists(Path.Combine(Projects(home, "ClasseB"), b[0], "Script.xml")));
+            Assert.Contains("A dark forest", File.ReadAllText(Path.Combine(Projects(home, "ClasseB"), b[0], "Script.xml")));
             Assert.Single(Directory.GetFiles(Path.Combine(Projects(home, "ClasseB"), b[1], "Pages"), "*.pelvotix"));
+            // The character travels in the file and is moved to ClasseB's characters; the second import keeps the first as a backup.
+            var c = Path.GetFileName(Directory.GetFiles(Path.Combine(home, "PELVOTIXProjects", "Users", "ClasseA", "Characters")).Single());
+            Assert.Equal(new[] { c, c + " odlVersion" }, Directory.GetFiles(Path.Combine(home, "PELVOTIXProjects", "Users", "ClasseB", "Characters")).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
             Assert.Equal(2, Regex.Matches(output.Split("> print Grid")[1], "m_text=\"Histoire\"").Count);
             Assert.Contains("\"Page 1\"", output.Split("> print PageProjectViewItem")[1]);
         }
