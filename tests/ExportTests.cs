@@ -64,7 +64,7 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(dir, "pages"));
             // A vertical strip of 666x650 frames, grown to four frames (666x2600); the page's own export is MEDIUM.
             HostRun.Run(home, (string.Format(NewProject, "Lune: episode 1.", "INFINITE_SCROLLER") + "click ADD_CASE\nclick ADD_CASE\nclick ADD_CASE\nwait 1\n" +
-                "call PageEditor PageEditor.Export\nwait 2\n" + Export("PNG", "OUT/pages", 3) + Export("PDF", "OUT/tall.pdf", 4) + "quit\n").Replace("OUT", dir));
+                "call PageEditor PageEditor.Export\nwait 2\n" + Export("PNG", "OUT/pages", 3) + Export("PDF", "OUT/tall.pdf", 4) + "wait 3\nquit\n").Replace("OUT", dir));
 
             var exports = Directory.GetDirectories(Path.Combine(home, "PELVOTIXProjects", "Users", "Alice", "Projects")).Single() + "/Exports";
             // THUMBNAIL (a quarter), written when the page was generated with its first frame (666x650).

@@ -177,7 +177,7 @@ namespace StandIn
             if (UnityEngine.Networking.UnityWebRequest.InFlight > 0)
                 System.Threading.Thread.Sleep(TimeSpan.FromSeconds(deltaTime));
             else
-                System.Threading.Thread.Sleep(1);
+                System.Threading.Thread.Sleep(4);
             Time.Advance(deltaTime);
             HostInput.BeginFrame();
             for (int i = 0; i < behaviours.Count; i++)
