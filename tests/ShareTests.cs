@@ -15,9 +15,9 @@ namespace Tests
             + "click PageGenerator\nwait 2\nclick CloseEmptyState\nkey ctrl+s\nwait 1\nclick HomeButton/Button\nwait 1\n";
         const string NewUser = "click UserDropdown/Button\nclick ChangeProfileButton\nwait 1\nclick NewUserButton\n" + UsersTests.User;
         const string Avatar = "click ProjectTypeFilter/Avatar\ntype AvatarNameField Bob\nclick CreateAvatarButton\nwait 2\nclick HeadMenu/Assets/Asset2\nclick SaveAvatar\nwait 3\n";
-        const string Export = "click {0}\nclick QuestionModal(Clone)/{1}\nwait 2\n";
+        const string Export = "click {0}\nclick QuestionModal(Clone)/{1}\nwait 4\n";
         const string Import = "click ImportProject\n";
-        const string Download = Import + "click QuestionModal(Clone)/Button1\ntype ImportProjectModal(Clone)/Code {0}\nclick ImportProjectModal(Clone)/Download\nwait 2\n";
+        const string Download = Import + "click QuestionModal(Clone)/Button1\ntype ImportProjectModal(Clone)/Code {0}\nclick ImportProjectModal(Clone)/Download\nwait 4\n";
 
         static string Projects(string home, string user) => Path.Combine(home, "PELVOTIXProjects", "Users", user, "Projects");
 
