@@ -168,6 +168,11 @@ namespace StandIn
             {
                 Step(1f / 60f);
             }
+            // A web request still in flight is waited for (at most 10 s of real time), as a user would.
+            for (var t = System.Diagnostics.Stopwatch.StartNew(); UnityEngine.Networking.UnityWebRequest.InFlight > 0 && !quitDone && t.Elapsed.TotalSeconds < 10;)
+            {
+                Step(1f / 60f);
+            }
         }
 
         public static void Step(float deltaTime)
