@@ -177,12 +177,9 @@ namespace StandIn
 
         public static void Step(float deltaTime)
         {
-            // A frame takes some real time, so that work the code hands to threads (file writes) goes on
-            // meanwhile; while web requests are in flight, the frame's whole duration.
-            if (UnityEngine.Networking.UnityWebRequest.InFlight > 0)
-                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(deltaTime));
-            else
-                System.Threading.Thread.Sleep(4);
+            // A frame takes its real duration, as in the player, so that work the code hands to threads
+            // (file writes) and web requests go on at the pace the code expects.
+            System.Threading.Thread.Sleep(TimeSpan.FromSeconds(deltaTime));
             Time.Advance(deltaTime);
             HostInput.BeginFrame();
             for (int i = 0; i < behaviours.Count; i++)
