@@ -21,8 +21,8 @@ namespace Host
             code.textComponent = Wiring.Add<Text>("Text", code.transform);
             Set(import, "code", code);
             Set(import, "ErrorMessage", Wiring.Add<Text>("ErrorMessage", import.transform));
-            Set(import, "download", ShareButton("Download", import.transform, import.downloadProject));
-            ShareButton("Close", import.transform, import.close);
+            Set(import, "download", Btn("Download", import.transform, import.downloadProject));
+            Btn("Close", import.transform, import.close);
             Set(modals, "importProjectModal", import);
 
             // The editor toolbar's backup: a 50x50 button at its right end.
@@ -35,14 +35,6 @@ namespace Host
 
             var importEntry = Wiring.Add("ImportProject", null, typeof(ImportProject), typeof(Button));
             importEntry.GetComponent<Button>().onClick.AddListener(importEntry.GetComponent<ImportProject>().ImportModal);
-        }
-
-        static Button ShareButton(string name, Transform parent, UnityAction onClick)
-        {
-            var button = Wiring.Add(name, parent, typeof(Image), typeof(Button)).GetComponent<Button>();
-            Wiring.Add<Text>("Text", button.transform);
-            button.onClick.AddListener(onClick);
-            return button;
         }
     }
 }
