@@ -102,7 +102,8 @@ namespace Tests
             {
                 var output = HostRun.Run(home, "wait 8\nprint Names\n" + OpenLibrary + "click Library\nclick ClusterItem(Clone)[Ferme]/Download\nwait 5\nprint Names\nprint NoInternet\nquit\n", "--api", url);
                 var after = output.Substring(output.IndexOf("> wait 5"));
-                Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Ferme", "Jouets" }, Listed(output.Substring(0, output.Length - after.Length)));
+                // On a failure the message is the program's output up to there (the corpus list request's log).
+                Assert.True(new[] { "Decors", "Personnages", "Bulles", "Ferme", "Jouets" }.SequenceEqual(Listed(output.Substring(0, output.Length - after.Length))), output);
                 Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Ferme", "Jouets" }, Listed(after));
                 // The "new" badge of an online corpus goes once it is downloaded.
                 Assert.Matches("\"Ferme\".*\n.*\n *NewBadge rect", output);
