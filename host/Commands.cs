@@ -20,6 +20,7 @@ namespace Host
         {
             var parts = line.Split(' ', 2);
             var rest = parts.Length > 1 ? parts[1].Trim() : "";
+            if (parts[0] is "click" or "type" or "key" or "drag") AwaitLoading();
             switch (parts[0])
             {
                 case "wait": StandIn.Player.Run(float.Parse(rest, CultureInfo.InvariantCulture)); return;
@@ -34,6 +35,13 @@ namespace Host
                 default: throw new ArgumentException("unknown command " + parts[0]);
             }
             StandIn.Player.Run(0.1f);
+        }
+
+        /// <summary>A user acts once the loading screen, which blocks the window's input, is gone (at most 30 s).</summary>
+        public static void AwaitLoading()
+        {
+            for (int i = 0; i < 1800 && PELVOTIX.Utilities.LoadingManager.Instance.IsLoading; i++)
+                StandIn.Player.Step(1f / 60f);
         }
 
         /// <summary>A live object by name or by path (a/b/c); an active one first. A part may end with

@@ -29,6 +29,8 @@ namespace Host
             var input = settings.CommandFile != null ? new StreamReader(settings.CommandFile) : Console.In;
             var commands = new Commands();
             StandIn.Player.Run(0.5f);
+            // The first start installs the built-in corpora behind the loading screen.
+            Commands.AwaitLoading();
             string line;
             while (!StandIn.Player.QuitRequested && (line = input.ReadLine()) != null)
             {
