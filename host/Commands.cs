@@ -20,7 +20,7 @@ namespace Host
         {
             var parts = line.Split(' ', 2);
             var rest = parts.Length > 1 ? parts[1].Trim() : "";
-            if (parts[0] is "click" or "type" or "key" or "drag") AwaitLoading();
+            if (parts[0] is "click" or "type" or "key" or "drag" or "touch") AwaitLoading();
             switch (parts[0])
             {
                 case "wait": StandIn.Player.Run(float.Parse(rest, CultureInfo.InvariantCulture)); return;
@@ -30,6 +30,7 @@ namespace Host
                 case "type": Type(rest); break;
                 case "key": Key(rest); return;
                 case "drag": Drag(rest); break;
+                case "touch": Touches(rest); break;
                 case "dialog": StandIn.Dialogs.Answers.Enqueue(rest); return;
                 case "quit": Application.Quit(); break;
                 default: throw new ArgumentException("unknown command " + parts[0]);
@@ -154,6 +155,28 @@ namespace Host
             StandIn.Pointer.Drag(origin + new Vector2(F(1), F(2)), origin + new Vector2(F(3), F(4)), p.Length > (shift ? 6 : 5) ? (int)(F(5) * 60) : 10, () => StandIn.Player.Step(1f / 60f), target);
             if (shift) StandIn.HostInput.Key(KeyCode.LeftShift, false);
             Console.WriteLine("dragged " + p[0]);
+        }
+
+        /// <summary>touch &lt;x1&gt; &lt;y1&gt; &lt;x2&gt; &lt;y2&gt; &lt;x3&gt; &lt;y3&gt; &lt;x4&gt; &lt;y4&gt;: two fingers down at the screen points
+        /// (x1, y1), then (x2, y2) a frame later, moved in ten frames to (x3, y3) and (x4, y4), then lifted.</summary>
+        static void Touches(string rest)
+        {
+            var p = rest.Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+            Touch Finger(int id, float t, TouchPhase phase) =>
+                new Touch { fingerId = id, phase = phase, position = Vector2.Lerp(new Vector2(p[2 * id], p[2 * id + 1]), new Vector2(p[2 * id + 4], p[2 * id + 5]), t) };
+            StandIn.HostInput.SetTouches(Finger(0, 0, TouchPhase.Began));
+            Frame();
+            StandIn.HostInput.SetTouches(Finger(0, 0, TouchPhase.Stationary), Finger(1, 0, TouchPhase.Began));
+            Frame();
+            for (int i = 1; i <= 10; i++)
+            {
+                StandIn.HostInput.SetTouches(Finger(0, i / 10f, TouchPhase.Moved), Finger(1, i / 10f, TouchPhase.Moved));
+                Frame();
+            }
+            StandIn.HostInput.SetTouches(Finger(0, 1, TouchPhase.Ended), Finger(1, 1, TouchPhase.Ended));
+            Frame();
+            StandIn.HostInput.SetTouches();
+            Console.WriteLine("touched " + rest);
         }
 
         static object Convert(string value, Type type)

@@ -26,13 +26,6 @@ namespace Host
         static void Build1_Mobile(Settings settings)
         {
             if (!settings.Mobile) return;
-            // The palette the bar buttons take when focused (main) or not (grey), unless set.
-            var colors = Get<PELVOTIX.UI.ColorManager>();
-            if (colors.GetColor(PELVOTIX.UI.ColorManager.ColorType.MAIN).a == 0)
-            {
-                Set(colors, "main", new Color(0.2f, 0.4f, 0.9f));
-                Set(colors, "grey", new Color(0.6f, 0.6f, 0.6f));
-            }
             RectTransform At(GameObject go, float x, float y, float w, float h)
             {
                 var rt = (RectTransform)go.transform;
@@ -90,9 +83,11 @@ namespace Host
             Set(titleBar, "projectTitle", UI("Title", titleBar.transform, typeof(Text)).GetComponent<Text>());
 
             // The edit bar (page step): its root slides to the anchor of the state; each panel
-            // shows in its states; the buttons open a state or go back.
+            // shows in its states; the buttons open a state or go back. It lies over the page
+            // view, so a press on it selects no frame behind it (CaseSelector skips "Overlay").
             var edition = Mask(Panel<StepElement>("MobileEdition", Wiring.Canvas), Step.EDITION_PAGE).transform;
-            var bar = At(UI("Bar", edition, typeof(Bar)), 0, -440, 1920, 200).GetComponent<Bar>();
+            var bar = At(UI("Bar", edition, typeof(Image), typeof(Bar)), 0, -440, 1920, 200).GetComponent<Bar>();
+            bar.tag = "Overlay";
             var root = UI("Root", bar.transform).transform;
             Set(bar, "rootAnchor", root);
             T BarButton<T>(string buttonName, Transform parent, params State[] states) where T : BarButton
@@ -125,8 +120,11 @@ namespace Host
             BarPanel("ItemPanel", 3, State.ITEM, State.ITEM);
             BarPanel("TextOptionPanel", 4, State.TEXT_OPTION, State.TEXT_OPTION);
 
-            // The image sheet, dragged or tapped between its folded and open heights.
+            // The image sheet, dragged or tapped between its folded and open heights: it holds the
+            // project's image list, whose images are dragged into a frame.
             var sheet = UI("AssetSheet", edition, typeof(Image), typeof(AssetHandleMobile));
+            sheet.tag = "Overlay";
+            Get<PELVOTIX.Editor.AssetDisplay>().transform.SetParent(sheet.transform, false);
             var sheetRect = At(sheet, 0, 0, 1920, 573);
             sheetRect.anchorMin = sheetRect.anchorMax = new Vector2(0.5f, 0);
             sheetRect.pivot = new Vector2(0.5f, 1);

@@ -245,14 +245,15 @@ namespace Host
                 Set(pb, name, nav.gameObject);
             }
 
-            // The profile menu: its panel is tagged so that a press inside it keeps it open.
+            // The profile menu: its panel (at the top right, under the bar) is tagged so that a
+            // press inside it keeps it open, and a press elsewhere closes it.
             var dropdown = UI("UserDropdown", bar, typeof(UserDropdown)).GetComponent<UserDropdown>();
             Btn("Button", dropdown.transform, dropdown.Switch);
             var icon = UI("UserIcon", dropdown.transform, typeof(Image)).GetComponent<Image>();
             UI("Image", icon.transform, typeof(Image));
             Set(dropdown, "userIcons", new[] { icon });
             Set(dropdown, "userNameAlt", UI("UserName", dropdown.transform, typeof(Text)).GetComponent<Text>());
-            var menu = UI("ProfileMenu", dropdown.transform, typeof(Image), typeof(CanvasGroup));
+            var menu = Rect(UI("ProfileMenu", dropdown.transform, typeof(Image), typeof(CanvasGroup)), 300, 400, 0, -80, 1);
             menu.tag = "UserDropDown";
             var group = menu.GetComponent<CanvasGroup>();
             group.alpha = 0; group.interactable = false; group.blocksRaycasts = false;

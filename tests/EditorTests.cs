@@ -87,15 +87,20 @@ namespace Tests
         }
 
         [Fact]
-        public void InfiniteStripDividerDragPushesTheFollowingFramesDown()
+        public void InfiniteStripDividerDragPushesTheFollowingFramesDownAndADeleteShiftsThemUp()
         {
             var pages = Pages(HostRun.Run(HostRun.NewHome(), NewComic("INFINITE_SCROLLER") + "click ADD_CASE\nclick ADD_CASE\nwait 0.5\nprint Page(Clone)\n" +
-                "click LayoutMode\ndrag Handle(Clone) 0 0 0 -50\nclick ExitLayoutMode\nwait 0.5\nprint Page(Clone)\n"));
-            Assert.Equal(new[] { 3, 3 }, pages.Select(p => p.Length - 1));
+                "click LayoutMode\ndrag Handle(Clone) 0 0 0 -50\nclick ExitLayoutMode\nwait 0.5\nprint Page(Clone)\n" +
+                "key leftarrow\nwait 0.5\nkey rightarrow\nwait 0.5\nkey delete\nkey esc\nwait 0.5\nprint Page(Clone)\n"));
+            Assert.Equal(new[] { 3, 3, 2 }, pages.Select(p => p.Length - 1));
             Layout(pages[0]);
             Layout(pages[1]);
+            Layout(pages[2]);
             Assert.Equal(pages[0][0][3] + 90, pages[1][0][3]);   // the strip grows by the drag (2 units a pixel, past the 10 px threshold)
             Assert.Equal(pages[0].Skip(2).Select(f => f[3]), pages[1].Skip(2).Select(f => f[3]));
+            // The middle frame deleted: the others keep their heights, the last moves up, the strip shortens.
+            Assert.Equal(new[] { pages[1][1][3], pages[1][3][3] }, pages[2].Skip(1).Select(f => f[3]));
+            Assert.Equal(pages[1][0][3] - 650, pages[2][0][3]);
         }
 
         [Fact]

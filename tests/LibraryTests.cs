@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -53,6 +54,9 @@ namespace Tests
         {
             var home = HostRun.NewHome();
             var zip = LooseZip(home, "Animaux", "chat.png", "chien.png");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Update))
+            using (var photo = archive.CreateEntry("grand.png").Open())
+                photo.Write(UnityEngine.ImageConversion.EncodeToPNG(new UnityEngine.Texture2D(3000, 2000)));
             var first = HostRun.Run(home, $"wait 6\n{OpenLibrary}click Library\ndialog {zip}\nclick ImportCorpus\nwait 4\nprint Names\n"
                 + "type FilterInput CHAT\nprint Clusters\ntype FilterInput decors\nprint Clusters\nprint NoInternet\nquit\n", "--api", Offline);
             foreach (var name in Core)
@@ -67,6 +71,9 @@ namespace Tests
             Assert.Equal(new[] { "Decors", "Personnages", "Bulles", "Animaux" }, Listed(first));
             Assert.True(File.Exists(Global(home, "Animaux", "Highres", "chat.png")));
             Assert.True(File.Exists(Global(home, "Animaux", "Thumbnails", "chien.png")));
+            // An image over maxAssetSize (4,194,304 pixels) is scaled to about that many, its sides in ratio.
+            var png = File.ReadAllBytes(Global(home, "Animaux", "Highres", "grand.png"));
+            Assert.Equal((2508, 1672), (BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20))));
             // The filter keeps the corpus holding a title that contains it (any case), and that image only;
             // a corpus name (any case) keeps the whole corpus.
             var clusters = first.Split("> print Clusters");

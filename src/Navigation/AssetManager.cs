@@ -1066,7 +1066,7 @@ namespace PELVOTIX.Navigation
                         float ResizeFactor = 1;
                         if (buffer.width * buffer.height >= maxAssetSize)
                         {
-                            ResizeFactor = ((float)maxAssetSize) / (float)(buffer.width * buffer.height);
+                            ResizeFactor = Mathf.Sqrt(((float)maxAssetSize) / (float)(buffer.width * buffer.height));
                             buffertmp = DrawTools.ResizeTexture(buffer, DrawTools.ImageFilterMode.Biliner, ResizeFactor);
                             bytes = buffertmp.EncodeToPNG();
                         }
@@ -1368,7 +1368,7 @@ namespace PELVOTIX.Navigation
                             float ResizeFactor = 1;
                             if (buffer.width * buffer.height >= maxAssetSize)
                             {
-                                ResizeFactor = ((float)maxAssetSize) / (float)(buffer.width * buffer.height);
+                                ResizeFactor = Mathf.Sqrt(((float)maxAssetSize) / (float)(buffer.width * buffer.height));
                                 buffertmp = DrawTools.ResizeTexture(buffer, DrawTools.ImageFilterMode.Biliner, ResizeFactor);
                                 bytes = buffertmp.EncodeToPNG();
                             }

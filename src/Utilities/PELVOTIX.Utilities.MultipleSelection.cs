@@ -78,6 +78,26 @@ namespace PELVOTIX.Utilities
         }
 
         /// <summary>
+        /// Two fingers on the selection: a second touch beginning over a selected item starts the
+        /// touch resize, which then follows both touches while they move.
+        /// </summary>
+        void Update()
+        {
+            if (Input.touchCount < 2 || dictionnaryAssetsOutlines.Count == 0) return;
+            Touch second = Input.GetTouch(1);
+            if (second.phase == TouchPhase.Began)
+            {
+                panels.Clear();
+                if (dictionnaryAssetsOutlines.Values.Any(o => RectTransformUtility.RectangleContainsScreenPoint(o.RectTransform, second.position, null)))
+                    InitMultipleResizeTouch();
+            }
+            else if (second.phase == TouchPhase.Moved || Input.GetTouch(0).phase == TouchPhase.Moved)
+            {
+                MultipleResizeTouch();
+            }
+        }
+
+        /// <summary>
         /// set dictionarry selection frame
         /// </summary>
         public void SetDictionnarySelection(ItemWrapper key, ItemOutline value)

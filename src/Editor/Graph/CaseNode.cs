@@ -105,7 +105,7 @@ namespace PELVOTIX.Editor.Graph
 
         public override void Delete()
         {
-            // Merging with neighbours is the default. Shifting happens only for a horizontal panel
+            // Merging with neighbours is the default. Shifting happens only for a vertical panel
             // directly under the root of an infinite scroller project.
             if (this.parent != null)
             {
@@ -113,7 +113,7 @@ namespace PELVOTIX.Editor.Graph
                 && ProjectManager.Instance.activeComicProject != null 
                 && ProjectManager.Instance.activeComicProject.format == ComicData.Format.INFINITE_SCROLLER 
                 && depth == 1 
-                && orientation == Handle.HandleType.HORIZONTAL));
+                && orientation == Handle.HandleType.VERTICAL));
 
                 // Detached after Remove, because Remove may itself replace or delete the parent.
                 this.parent = null;
