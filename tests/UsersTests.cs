@@ -112,7 +112,7 @@ namespace Tests
         {
             var home = HostRun.NewHome();
             var output = HostRun.Run(home, U(User, "ClasseA") + "click UserDropdown/Button\nclick FullScreenButton\nclick ToolTipButton\nwait 1\nclick PedagoLink/Button\nclick MailTo/Button\n"
-                + "click QuitButton/Button\nwait 1\nclick CancelButton\nwait 1\nprint ToolTipButton/Label\nclick QuitButton/Button\nwait 1\nclick ContinueButton\nprint UserScreen\n");
+                + "click QuitButton/Button\nwait 1\nclick CancelButton\nwait 1\nprint ToolTipButton/Label\nclick UserDropdown/Button\nclick QuitButton/Button\nwait 1\nclick ContinueButton\nprint UserScreen\n");
             Assert.Contains("OpenURL: https://pedago-library.example/EN/educational_resources.html", output);
             Assert.Contains("OpenURL: mailto:contact@pelvotix.example", output);
             Assert.Contains("m_Text=\"HELP ON\"", output);
