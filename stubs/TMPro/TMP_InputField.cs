@@ -11,15 +11,11 @@ namespace TMPro
         [Serializable]
         public class SelectionEvent : UnityEvent<string> { }
 
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string> { }
-
         [SerializeField] private TMP_Text m_TextComponent;
         [SerializeField] private TMP_FontAsset m_GlobalFontAsset;
 
         public SelectionEvent onSelect = new SelectionEvent();
         public SelectionEvent onDeselect = new SelectionEvent();
-        public SubmitEvent onSubmit = new SubmitEvent();
 
         public TMP_Text textComponent
         {

@@ -21,8 +21,6 @@ namespace UnityEngine.EventSystems
         }
 
         public EventSystem eventSystem { get; }
-        public bool used { get; private set; }
-        public void Use() => used = true;
     }
 
     public class PointerEventData : BaseEventData

@@ -25,14 +25,6 @@ namespace StandIn
             }
         }
 
-        // The topmost raycast target under the screen point, or null.
-        public static GameObject Hit(Vector2 screenPos)
-        {
-            var results = new List<RaycastResult>();
-            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = screenPos }, results);
-            return results.Count > 0 ? results[0].gameObject : null;
-        }
-
         // The world (= screen) position of the centre of the object's rect.
         public static Vector2 Center(GameObject go)
         {

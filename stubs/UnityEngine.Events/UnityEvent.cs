@@ -38,7 +38,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -77,9 +76,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-
         public void Invoke(T0 arg0, T1 arg1)
         {
             foreach (Delegate d in Snapshot())

@@ -191,7 +191,6 @@ namespace UnityEngine
             request.SendWebRequest();
         }
 
-        public bool isDone => request.isDone;
         public override bool keepWaiting => !request.isDone;
         public string error => request.isDone ? request.error : null;
         public string text => request.isDone ? request.downloadHandler.text : "";

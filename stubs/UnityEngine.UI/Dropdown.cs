@@ -38,13 +38,11 @@ namespace UnityEngine.UI
         public int value
         {
             get => m_Value;
-            set => Set(value, true);
+            set => Set(value);
         }
 
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
         // As in Unity: the value is clamped to the options, and nothing happens with no options or no change.
-        private void Set(int input, bool notify)
+        private void Set(int input)
         {
             if (input == m_Value || m_Options.Count == 0)
             {
@@ -52,10 +50,7 @@ namespace UnityEngine.UI
             }
             m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
             RefreshShownValue();
-            if (notify)
-            {
-                onValueChanged.Invoke(m_Value);
-            }
+            onValueChanged.Invoke(m_Value);
         }
 
         public void RefreshShownValue()

@@ -129,7 +129,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] private string m_Text = "";
         [SerializeField] private Font m_Font;
-        [SerializeField] private int m_FontSize = 14;
 
         public virtual string text
         {
@@ -141,12 +140,6 @@ namespace UnityEngine.UI
         {
             get => m_Font;
             set => m_Font = value;
-        }
-
-        public int fontSize
-        {
-            get => m_FontSize;
-            set => m_FontSize = value;
         }
     }
 

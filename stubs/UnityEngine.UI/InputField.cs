@@ -11,7 +11,6 @@ namespace StandIn
     public abstract class TextEntry : Selectable
     {
         [SerializeField] private string m_Text = "";
-        [SerializeField] private int m_CharacterLimit;
         [SerializeField] private Graphic m_Placeholder;
 
         public UnityEvent<string> onValueChanged = new UnityEvent<string>();
@@ -22,13 +21,7 @@ namespace StandIn
         public string text
         {
             get => m_Text;
-            set => SetText(value, true);
-        }
-
-        public int characterLimit
-        {
-            get => m_CharacterLimit;
-            set { m_CharacterLimit = value; SetText(m_Text, true); }
+            set => SetText(value);
         }
 
         public Graphic placeholder
@@ -37,27 +30,18 @@ namespace StandIn
             set => m_Placeholder = value;
         }
 
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
         // As in Unity, a null is compared before it becomes "": null over an empty text still reports "".
-        private void SetText(string value, bool notify)
+        private void SetText(string value)
         {
             bool wasNull = value == null;
             value ??= "";
-            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit)
-            {
-                value = value.Substring(0, m_CharacterLimit);
-            }
             if (value == m_Text && !wasNull)
             {
                 return;
             }
             m_Text = value;
             UpdateLabel();
-            if (notify)
-            {
-                onValueChanged.Invoke(m_Text);
-            }
+            onValueChanged.Invoke(m_Text);
         }
 
         // The shown text goes to the text component; the placeholder shows only while the text is empty.

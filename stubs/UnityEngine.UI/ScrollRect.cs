@@ -138,12 +138,6 @@ namespace UnityEngine.UI
             set => SetNormalized(value, 0);
         }
 
-        public float verticalNormalizedPosition
-        {
-            get => GetNormalized(1);
-            set => SetNormalized(value, 1);
-        }
-
         // Scrollbars follow the content, and onValueChanged reports a moved content, once a frame.
         private void LateUpdate()
         {

@@ -1,6 +1,5 @@
-// Stand-in for Unity's UnityEngine.UI selectables (Selectable, ColorBlock, Button, Toggle, ToggleGroup, Slider, Scrollbar), written from what src/ calls.
+// Stand-in for Unity's UnityEngine.UI selectables (Selectable, ColorBlock, Button, Toggle, Slider, Scrollbar), written from what src/ calls.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -99,56 +98,23 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
 
         [SerializeField] private bool m_IsOn;
-        [SerializeField] private ToggleGroup m_Group;
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         public bool isOn
         {
             get => m_IsOn;
-            set => Set(value, true);
+            set => Set(value);
         }
 
-        public ToggleGroup group
+        private void Set(bool value)
         {
-            get => m_Group;
-            set
-            {
-                m_Group?.Unregister(this);
-                m_Group = value;
-                m_Group?.Register(this);
-                if (m_IsOn)
-                {
-                    m_Group?.NotifyToggleOn(this);
-                }
-            }
-        }
-
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        private void OnEnable() => m_Group?.Register(this);
-
-        // In an active group that allows no switch-off, the last toggle on stays on.
-        private void Set(bool value, bool notify)
-        {
-            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive() && !value && m_IsOn && !m_Group.allowSwitchOff && !m_Group.AnyOtherOn(this))
-            {
-                value = true;
-            }
             if (m_IsOn == value)
             {
                 return;
             }
             m_IsOn = value;
-            if (value && m_Group != null && m_Group.isActiveAndEnabled && IsActive())
-            {
-                m_Group.Register(this);
-                m_Group.NotifyToggleOn(this);
-            }
-            if (notify)
-            {
-                onValueChanged.Invoke(value);
-            }
+            onValueChanged.Invoke(value);
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
@@ -156,41 +122,6 @@ namespace UnityEngine.UI
             if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
             {
                 isOn = !isOn;
-            }
-        }
-    }
-
-    public class ToggleGroup : UIBehaviour
-    {
-        [SerializeField] private bool m_AllowSwitchOff;
-        private readonly List<Toggle> toggles = new List<Toggle>();
-
-        public bool allowSwitchOff
-        {
-            get => m_AllowSwitchOff;
-            set => m_AllowSwitchOff = value;
-        }
-
-        internal void Register(Toggle t)
-        {
-            if (!toggles.Contains(t))
-            {
-                toggles.Add(t);
-            }
-        }
-
-        internal void Unregister(Toggle t) => toggles.Remove(t);
-
-        internal bool AnyOtherOn(Toggle t) => toggles.Exists(x => x != t && x != null && x.isOn);
-
-        internal void NotifyToggleOn(Toggle on)
-        {
-            foreach (Toggle t in toggles.ToArray())
-            {
-                if (t != on && t != null)
-                {
-                    t.isOn = false;
-                }
             }
         }
     }

@@ -1,16 +1,13 @@
-// Stand-in for Unity's Application, Screen, Cursor, PlayerPrefs, Resources, TextAsset, Debug, SceneManager and Assertions, written from what src/ calls.
+// Stand-in for Unity's Application, Screen, Cursor, PlayerPrefs, Resources, Debug, SceneManager and Assertions, written from what src/ calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.Json;
 using StandIn;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-    public enum SystemLanguage { Dutch = 6, English = 10, French = 14, German = 15, Italian = 21, Portuguese = 28, Spanish = 34, Unknown = 42 }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum CursorMode { Auto, ForceSoftware }
 
@@ -26,18 +23,10 @@ namespace UnityEngine
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", "Pelvotix");
         public static string streamingAssetsPath { get => streaming ?? dataPath + "/StreamingAssets"; set => streaming = value; }
         public static string temporaryCachePath { get; set; } = Path.Combine(Path.GetTempPath(), "Pelvotix");
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform { get; set; }
-        public static string version { get; set; } = "1.0";
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.French;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static event LowMemoryCallback lowMemory;
 
-        internal static void RaiseLowMemory() => lowMemory?.Invoke();
         public static void Quit() => Player.QuitRequested = true;
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
     }
@@ -54,7 +43,6 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static float dpi { get; set; } = 96f;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 
         public static void SetResolution(int width, int height, bool fullscreen)
@@ -111,25 +99,10 @@ namespace UnityEngine
         }
 
         public static int GetInt(string key, int defaultValue = 0) => int.TryParse(Get(key, 'i'), out int v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            float.TryParse(Get(key, 'f'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Get(key, 's') ?? defaultValue;
         public static void SetInt(string key, int value) => Set(key, 'i', value.ToString());
-        public static void SetFloat(string key, float value) => Set(key, 'f', value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
         public static void SetString(string key, string value) => Set(key, 's', value ?? "");
         public static bool HasKey(string key) => Values.ContainsKey(key);
-
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-            Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
 
         public static void Save()
         {
@@ -138,17 +111,7 @@ namespace UnityEngine
         }
     }
 
-    public class TextAsset : Object
-    {
-        readonly byte[] data;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) => data = Encoding.UTF8.GetBytes(text ?? "");
-        internal TextAsset(byte[] bytes) => data = bytes;
-        public string text => Encoding.UTF8.GetString(data);
-        public byte[] bytes => data;
-    }
-
-    // Loads from Application.dataPath/Resources (images, text) or from assets the host registered.
+    // Loads from Application.dataPath/Resources (images).
     public static class Resources
     {
         static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
@@ -158,10 +121,6 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             path = path.Replace('\\', '/');
-            if (Player.resources.TryGetValue(path, out Object reg) && reg != null && systemTypeInstance.IsInstanceOfType(reg))
-            {
-                return reg;
-            }
             if (cache.TryGetValue((path, systemTypeInstance), out Object hit) && hit != null)
             {
                 return hit;
@@ -181,10 +140,6 @@ namespace UnityEngine
                 tex.LoadImage(File.ReadAllBytes(file));
                 tex.name = Path.GetFileName(path);
                 result = systemTypeInstance == typeof(Sprite) ? Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f)) : tex;
-            }
-            else if (!image && systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
-            {
-                result = new TextAsset(File.ReadAllBytes(file));
             }
             if (result != null)
             {
@@ -231,7 +186,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int buildIndex { get; internal set; }
-        public string name => "Scene" + buildIndex;
     }
 
     public static class SceneManager

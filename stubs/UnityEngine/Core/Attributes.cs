@@ -34,9 +34,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) => m_Type1 = requiredComponent2;
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -51,9 +50,5 @@ namespace UnityEngine
 namespace UnityEngine.Serialization
 {
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class FormerlySerializedAsAttribute : Attribute
-    {
-        public FormerlySerializedAsAttribute(string oldName) => this.oldName = oldName;
-        public string oldName { get; }
-    }
+    public sealed class FormerlySerializedAsAttribute : Attribute { }
 }

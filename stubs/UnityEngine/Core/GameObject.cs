@@ -19,14 +19,6 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, typeof(Transform), true) { }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
-        }
-
         internal GameObject(string name, Type transformType, bool active)
         {
             this.name = name;
@@ -66,8 +58,6 @@ namespace UnityEngine
             Player.HierarchyChanged(this, was);
         }
 
-        public bool CompareTag(string tag) => this.tag == tag;
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type componentType)
@@ -78,12 +68,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                if (rc.m_Type0 != null && GetComponent(rc.m_Type0) == null)
                 {
-                    if (req != null && GetComponent(req) == null)
-                    {
-                        AddComponent(req);
-                    }
+                    AddComponent(rc.m_Type0);
                 }
             }
             return Attach((Component)Activator.CreateInstance(componentType, true));
@@ -114,7 +101,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
         // The object it is called on is always searched; its children only when active (or includeInactive).
@@ -140,7 +126,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => InChildren(typeof(T), includeInactive).Cast<T>().ToArray();
         public Component GetComponentInParent(Type type, bool includeInactive = false) => InParent(type, includeInactive).FirstOrDefault();
         public T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => InParent(typeof(T), includeInactive).Cast<T>().ToArray();
 
         public static GameObject Find(string name)
         {
@@ -175,16 +160,11 @@ namespace UnityEngine
         public Transform transform => go?.transform;
         public string tag { get => go.tag; set => go.tag = value; }
 
-        public bool CompareTag(string tag) => go.tag == tag;
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
         public T[] GetComponents<T>() => go.GetComponents<T>();
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => go.GetComponentInChildren(type, includeInactive);
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -232,8 +212,6 @@ namespace UnityEngine
             }
             return StartCoroutine((IEnumerator)m.Invoke(this, null));
         }
-
-        public void StopCoroutine(Coroutine routine) => routine?.Kill();
 
         public void StopAllCoroutines()
         {

@@ -25,7 +25,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -36,13 +35,11 @@ namespace UnityEngine
         internal static Touch[] touchList = new Touch[0];
 
         public static Vector3 mousePosition { get; internal set; }
-        public static string inputString { get; internal set; } = "";
         public static int touchCount => touchList.Length;
         public static Touch GetTouch(int index) => touchList[index];
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
@@ -78,17 +75,13 @@ namespace StandIn
     public static class HostInput
     {
         static readonly List<(KeyCode key, bool down, Vector2? pos)> queue = new List<(KeyCode, bool, Vector2?)>();
-        static readonly Dictionary<string, float> setAxes = new Dictionary<string, float>();
         static Vector2 lastMouse;
-        static string text;
 
         public static void SetMousePosition(Vector2 position) => queue.Add((KeyCode.None, false, position));
         public static void SetMouseNow(Vector2 position, int button, bool down) => Input.SetMouse(position, button, down);
         public static void MouseButton(int button, bool down) => queue.Add((KeyCode.Mouse0 + button, down, null));
         public static void Key(KeyCode key, bool down) => queue.Add((key, down, null));
-        public static void SetAxis(string axisName, float value) => setAxes[axisName] = value;
         public static void SetTouches(params Touch[] touches) => Input.touchList = touches ?? new Touch[0];
-        public static void InputString(string typed) => text = (text ?? "") + typed;
 
         internal static void BeginFrame()
         {
@@ -126,13 +119,6 @@ namespace StandIn
             Input.axes["Mouse Y"] = (m.y - lastMouse.y) * 0.1f;
             Input.axes["Mouse ScrollWheel"] = 0f;
             lastMouse = m;
-            foreach (var a in setAxes)
-            {
-                Input.axes[a.Key] = a.Value;
-            }
-            setAxes.Clear();
-            Input.inputString = text ?? "";
-            text = null;
         }
 
         internal static void EndFrame()

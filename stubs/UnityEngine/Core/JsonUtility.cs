@@ -3,11 +3,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Text;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -24,25 +22,6 @@ namespace UnityEngine
             }
             using JsonDocument doc = JsonDocument.Parse(json);
             return Read(doc.RootElement, type, New(type), 0);
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            using JsonDocument doc = JsonDocument.Parse(json);
-            Populate(doc.RootElement, objectToOverwrite, 0);
-        }
-
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null)
-            {
-                return "";
-            }
-            var sb = new StringBuilder();
-            WriteObject(sb, obj, prettyPrint ? 0 : -1);
-            return sb.ToString();
         }
 
         static object New(Type t) => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
@@ -150,118 +129,6 @@ namespace UnityEngine
             {
                 return current;
             }
-        }
-
-        static void Indent(StringBuilder sb, int level)
-        {
-            if (level >= 0)
-            {
-                sb.Append('\n').Append(' ', level * 4);
-            }
-        }
-
-        static void WriteObject(StringBuilder sb, object obj, int level)
-        {
-            sb.Append('{');
-            bool first = true;
-            foreach (FieldInfo f in Fields(obj.GetType()))
-            {
-                sb.Append(first ? "" : ",");
-                first = false;
-                Indent(sb, level < 0 ? -1 : level + 1);
-                WriteString(sb, f.Name);
-                sb.Append(level < 0 ? ":" : ": ");
-                WriteValue(sb, f.GetValue(obj), f.FieldType, level < 0 ? -1 : level + 1);
-            }
-            if (!first)
-            {
-                Indent(sb, level);
-            }
-            sb.Append('}');
-        }
-
-        static void WriteValue(StringBuilder sb, object v, Type t, int level)
-        {
-            Type et = ElementType(t);
-            if (t == typeof(string))
-            {
-                WriteString(sb, (string)v ?? "");
-            }
-            else if (t == typeof(bool))
-            {
-                sb.Append((bool)v ? "true" : "false");
-            }
-            else if (t.IsEnum)
-            {
-                sb.Append(Convert.ToInt64(v, CultureInfo.InvariantCulture));
-            }
-            else if (v is float fl)
-            {
-                sb.Append(fl.ToString("R", CultureInfo.InvariantCulture));
-            }
-            else if (v is double d)
-            {
-                sb.Append(d.ToString("R", CultureInfo.InvariantCulture));
-            }
-            else if (t.IsPrimitive)
-            {
-                sb.Append(Convert.ToString(v, CultureInfo.InvariantCulture));
-            }
-            else if (typeof(Object).IsAssignableFrom(t))
-            {
-                sb.Append("{\"instanceID\":").Append(v is Object o && o != null ? o.GetInstanceID() : 0).Append('}');
-            }
-            else if (et != null)
-            {
-                sb.Append('[');
-                int i = 0;
-                foreach (object item in (IEnumerable)v ?? new object[0])
-                {
-                    sb.Append(i++ > 0 ? "," : "");
-                    Indent(sb, level < 0 ? -1 : level + 1);
-                    WriteValue(sb, item, et, level < 0 ? -1 : level + 1);
-                }
-                if (i > 0)
-                {
-                    Indent(sb, level);
-                }
-                sb.Append(']');
-            }
-            else if (level > 10)
-            {
-                sb.Append("{}");
-            }
-            else
-            {
-                WriteObject(sb, v ?? New(t), level);
-            }
-        }
-
-        static void WriteString(StringBuilder sb, string s)
-        {
-            sb.Append('"');
-            foreach (char c in s)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    default:
-                        if (c < ' ')
-                        {
-                            sb.Append("\\u").Append(((int)c).ToString("x4"));
-                        }
-                        else
-                        {
-                            sb.Append(c);
-                        }
-                        break;
-                }
-            }
-            sb.Append('"');
         }
     }
 }

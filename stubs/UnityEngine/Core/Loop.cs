@@ -41,7 +41,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -51,25 +50,11 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float end;
-        public WaitForSecondsRealtime(float time) => end = Time.realtimeSinceStartup + time;
-        public override bool keepWaiting => Time.realtimeSinceStartup < end;
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) => this.predicate = predicate;
         public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => predicate();
     }
 
     public class AsyncOperation : YieldInstruction
@@ -78,16 +63,13 @@ namespace UnityEngine
         public AsyncOperation() { }
         internal AsyncOperation(bool done) => doneValue = done;
         public virtual bool isDone { get => doneValue; protected set => doneValue = value; }
-        public virtual float progress => isDone ? 1f : 0f;
     }
 
     public static class Time
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
@@ -95,7 +77,6 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = dt;
-            unscaledTime += dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
         }
@@ -116,7 +97,6 @@ namespace StandIn
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<(Object obj, float at)> destroys = new List<(Object, float)>();
         internal static readonly List<(MonoBehaviour mb, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
-        internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         internal static int activeScene = -1, pendingScene = -1;
         static readonly List<Behaviour> behaviours = new List<Behaviour>();
         static readonly List<Behaviour> pending = new List<Behaviour>();
@@ -157,10 +137,6 @@ namespace StandIn
         }
 
         public static bool IsPrefab(GameObject go) => go.transform.root.gameObject.prefab;
-
-        public static void RaiseLowMemory() => Application.RaiseLowMemory();
-
-        public static void RegisterResource(string path, Object asset) => resources[path] = asset;
 
         public static void Run(float seconds)
         {

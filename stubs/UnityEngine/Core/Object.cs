@@ -9,9 +9,6 @@ using StandIn;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         static int lastId;
@@ -34,10 +31,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() => id;
 
         public override string ToString() => destroyed ? "null" : $"{name} ({GetType().FullName})";
 
@@ -80,7 +73,6 @@ namespace UnityEngine
             Cloner.Clone(original, parent, instantiateInWorldSpace);
 
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
         public static Object[] FindObjectsOfType(Type type) => Player.objects.Where(g => !g.destroyed && g.activeInHierarchy)

@@ -34,7 +34,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => GetLocalPosition(); set { SetLocalPosition(value); Changed(); } }
         public Quaternion localRotation { get => lr; set { lr = value; Changed(); } }
         public Vector3 localScale { get => ls; set { ls = value; Changed(); } }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -48,11 +47,7 @@ namespace UnityEngine
             set => localRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT == null ? ls : Mul(parentT.lossyScale, ls);
-        public Vector3 right => rotation * new Vector3(1f, 0f, 0f);
-        public Vector3 up => rotation * new Vector3(0f, 1f, 0f);
-        public Vector3 forward => rotation * new Vector3(0f, 0f, 1f);
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -66,12 +61,6 @@ namespace UnityEngine
             return Div(Quaternion.Inverse(lr) * (q - localPosition), ls);
         }
 
-        public Vector3 TransformVector(Vector3 v)
-        {
-            Vector3 q = lr * Mul(ls, v);
-            return parentT == null ? q : parentT.TransformVector(q);
-        }
-
         public Vector3 InverseTransformVector(Vector3 v)
         {
             Vector3 q = parentT == null ? v : parentT.InverseTransformVector(v);
@@ -79,7 +68,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public void Rotate(Vector3 axis, float angle)
         {
@@ -191,21 +179,12 @@ namespace UnityEngine
             return t;
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray())
-            {
-                c.SetParent(null);
-            }
-        }
-
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
 
         Vector2 amin = new Vector2(0.5f, 0.5f), amax = new Vector2(0.5f, 0.5f), ap, sd = new Vector2(100f, 100f), pv = new Vector2(0.5f, 0.5f);
 
