@@ -37,13 +37,11 @@ namespace UnityEngine.EventSystems
         public int pointerId = -1;
         public InputButton button;
         public Vector2 position;
-        public Vector2 delta;
         public Vector2 pressPosition;
         public GameObject pointerEnter;
         public GameObject pointerPress;
         public GameObject pointerDrag;
         public RaycastResult pointerCurrentRaycast;
-        public RaycastResult pointerPressRaycast;
         public bool eligibleForClick;
         public bool dragging;
         public int clickCount;

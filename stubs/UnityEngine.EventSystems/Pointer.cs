@@ -45,7 +45,6 @@ namespace StandIn
         public static void Move(Vector2 screenPos)
         {
             PointerEventData d = Data;
-            d.delta = screenPos - d.position;
             d.position = screenPos;
             // The mouse axes follow the move at once, as a drag handler reads them.
             HostInput.SetMouseNow(screenPos, (int)d.button, pressed);
@@ -80,7 +79,6 @@ namespace StandIn
             d.button = button;
             d.pointerId = -1 - (int)button;
             d.position = screenPos;
-            d.delta = Vector2.zero;
             pressed = true;
             SetInput(screenPos, button, true);
             GameObject over = target != null ? target : Raycast(d);
@@ -88,7 +86,6 @@ namespace StandIn
             d.eligibleForClick = true;
             d.dragging = false;
             d.pressPosition = screenPos;
-            d.pointerPressRaycast = d.pointerCurrentRaycast;
             DeselectIfOther(over);
             GameObject press = ExecuteEvents.ExecuteHierarchy(over, d, ExecuteEvents.pointerDownHandler)
                 ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
@@ -140,7 +137,7 @@ namespace StandIn
         {
             Vector2 pos = Center(target);
             var d = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, eligibleForClick = true, clickCount = 1 };
-            d.pointerCurrentRaycast = d.pointerPressRaycast = new RaycastResult { gameObject = target };
+            d.pointerCurrentRaycast = new RaycastResult { gameObject = target };
             SetInput(pos, d.button, true);
             DeselectIfOther(target);
             d.pointerPress = ExecuteEvents.ExecuteHierarchy(target, d, ExecuteEvents.pointerDownHandler);

@@ -35,21 +35,18 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
     }
 
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        public static Resolution currentResolution => new Resolution { width = width, height = height };
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
     }
 

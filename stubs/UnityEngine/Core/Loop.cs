@@ -69,14 +69,12 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {
             frameCount++;
-            unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
         }
