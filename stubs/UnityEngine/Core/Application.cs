@@ -131,12 +131,10 @@ namespace UnityEngine
             Object result = null;
             string ext = Path.GetExtension(file).ToLowerInvariant();
             bool image = ext == ".png" || ext == ".jpg" || ext == ".jpeg";
-            if (image && (systemTypeInstance.IsAssignableFrom(typeof(Texture2D)) || systemTypeInstance == typeof(Sprite)))
+            if (image && systemTypeInstance.IsAssignableFrom(typeof(Texture2D)))
             {
-                var tex = new Texture2D(2, 2);
-                tex.LoadImage(File.ReadAllBytes(file));
-                tex.name = Path.GetFileName(path);
-                result = systemTypeInstance == typeof(Sprite) ? Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f)) : tex;
+                result = new Texture2D(2, 2);
+                ((Texture2D)result).LoadImage(File.ReadAllBytes(file));
             }
             if (result != null)
             {
