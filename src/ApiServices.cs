@@ -351,6 +351,7 @@ public class ApiServices : MonoBehaviour
     }
     IEnumerator ProcessRequest()
     {
+        Action<UnityWebRequest> requestCallBack = callBack;
         switch (method)
         {
             case "GET":
@@ -360,7 +361,7 @@ public class ApiServices : MonoBehaviour
                 {
                     yield return request.SendWebRequest();
 
-                    callBack(request);
+                    requestCallBack(request);
                     // Fields are reset after each request so the next call starts from an empty
                     // form and path.
                     actionUrl = "";
@@ -371,7 +372,7 @@ public class ApiServices : MonoBehaviour
                 using (UnityWebRequest request = UnityWebRequest.Post(baseUrl + actionUrl, form))
                 {
                     yield return request.SendWebRequest();
-                    callBack(request);
+                    requestCallBack(request);
 
                     actionUrl = "";
                     form = new WWWForm();
