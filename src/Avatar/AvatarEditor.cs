@@ -558,7 +558,8 @@ namespace PELVOTIX.Avatar
         /// <summary>
         /// Returns a new texture: A with B's pixels copied on top at imagePosition × FacteurExport.
         /// Any pixel with alpha &gt; 0 replaces the one below and is not blended. Pixels with
-        /// negative coordinates are skipped. The min/max bounds grow with every written pixel.
+        /// coordinates outside the texture are skipped. The min/max bounds grow with every written
+        /// pixel.
         /// </summary>
         private Texture2D CombineTexutes(Texture2D _textureA, Texture2D _textureB, Vector2 imagePosition, ref Vector2Int minUsePixelCoor, ref Vector2Int maxUsePixelCoor)
         {
@@ -571,7 +572,7 @@ namespace PELVOTIX.Avatar
                 {
                     // Example: position (10,20), factor 2, i=3, j=0 gives pixel (23,40).
                     Vector2Int pixelPosition = Vector2Int.RoundToInt(imagePosition * AvatarManager.instance.FacteurExport + new Vector2(i, j));
-                    if (pixelPosition.x >= 0 && pixelPosition.y >= 0)
+                    if (pixelPosition.x >= 0 && pixelPosition.y >= 0 && pixelPosition.x < _combinedTexture.width && pixelPosition.y < _combinedTexture.height)
                     {
                         Color _newPixel = _textureB.GetPixel(i, j);
 
