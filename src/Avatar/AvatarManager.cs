@@ -64,7 +64,7 @@ namespace PELVOTIX.Avatar
             if (cluster == null)
             {
                 Debug.LogError("cluster " + avatarElement.ToString() + " doesn't exist or preaps AvatarManager.GlobalPath() doesn't exist");
-                // Returns null, so getAssetById throws when the part was not loaded.
+                // Returns null, so getAssetById also returns null when the part was not loaded.
                 return null;
             }
             else
@@ -75,7 +75,7 @@ namespace PELVOTIX.Avatar
         public AvatarClusterAssetData getAssetById(AvatarManager.BodyPart avatarElement, int id)
         {
             // Returns null when no asset has that id.
-            return getListAvatarElement(avatarElement).Find(x => x.id == id);
+            return getListAvatarElement(avatarElement)?.Find(x => x.id == id);
         }
     }
 
