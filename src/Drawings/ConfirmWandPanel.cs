@@ -17,9 +17,13 @@ namespace PELVOTIX.Drawings
 
         private void Start()
         {
-            // Subscribes to a static event without ever unsubscribing, so the handler outlives
-            // this object if it is destroyed.
+            // Subscribes to a static event; the handler is removed again in OnDestroy.
             DrawProperties.OnToolChanged += UpdateDisplay;
+        }
+
+        private void OnDestroy()
+        {
+            DrawProperties.OnToolChanged -= UpdateDisplay;
         }
 
         private void UpdateDisplay(DrawProperties.DrawTool tool)
