@@ -371,9 +371,9 @@ namespace PELVOTIX.Drawings
             // Picked colours are made fully opaque.
             color.a = 1;
             picker.CurrentColor = color;
-            // The picked colour is added to the presets only when the preset list is a fixed size,
-            // read only array; it is replaced with a longer copy since it cannot grow in place.
-            if (picker.Setup.DefaultPresetColors.IsReadOnly && picker.Setup.DefaultPresetColors.IsFixedSize)
+            // The picked colour is added to the presets only when the preset list is a fixed size
+            // array; it is replaced with a longer copy since it cannot grow in place.
+            if (picker.Setup.DefaultPresetColors.IsFixedSize)
             {
                 System.Collections.Generic.List<Color> l = picker.Setup.DefaultPresetColors.ToList();
                 l.Add(color);
