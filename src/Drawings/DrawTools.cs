@@ -102,6 +102,7 @@ namespace PELVOTIX.Drawings
             if (!targetTexture.isReadable || !inputTexture.isReadable)
             {
                 Debug.Log("texture non readable");
+                ReleaseResized(inputTexture, applyTex);
                 return;
             }
 
@@ -110,7 +111,10 @@ namespace PELVOTIX.Drawings
             Vector2 position = center - textDim * 0.5f;
             Vector2 intPos = Vector2.zero, intDim = Vector2.zero;
             if (!QuadIntersect(Vector2.zero, new Vector2(targetTexture.width, targetTexture.height), position, textDim, out intPos, out intDim))
+            {
+                ReleaseResized(inputTexture, applyTex);
                 return;
+            }
 
             var pixels = targetTexture.GetPixels((int)intPos.x, (int)intPos.y, (int)intDim.x, (int)intDim.y);
             Vector2 offsetPos = -(position - intPos);
@@ -126,6 +130,7 @@ namespace PELVOTIX.Drawings
             }
             targetTexture.SetPixels((int)intPos.x, (int)intPos.y, (int)intDim.x, (int)intDim.y, pixels);
             targetTexture.Apply();
+            ReleaseResized(inputTexture, applyTex);
 
         }
 
@@ -209,13 +214,17 @@ namespace PELVOTIX.Drawings
             if (!targetTexture.isReadable || !inputTexture.isReadable)
             {
                 Debug.Log("texture non readable");
+                ReleaseResized(inputTexture, applyTex);
                 return;
             }
 
             Vector2 position = center - textDim * 0.5f;
             Vector2 intPos = Vector2.zero, intDim = Vector2.zero;
             if (!QuadIntersect(Vector2.zero, new Vector2(targetTexture.width, targetTexture.height), position, textDim, out intPos, out intDim))
+            {
+                ReleaseResized(inputTexture, applyTex);
                 return;
+            }
 
             var pixels = targetTexture.GetPixels((int)intPos.x, (int)intPos.y, (int)intDim.x, (int)intDim.y);
             Vector2 offsetPos = -(position - intPos);
@@ -237,6 +246,7 @@ namespace PELVOTIX.Drawings
             }
             targetTexture.SetPixels((int)intPos.x, (int)intPos.y, (int)intDim.x, (int)intDim.y, pixels);
             targetTexture.Apply();
+            ReleaseResized(inputTexture, applyTex);
 
 
 
@@ -832,13 +842,17 @@ namespace PELVOTIX.Drawings
             if (!targetTexture.isReadable || !inputTexture.isReadable)
             {
                 Debug.Log("texture non readable");
+                ReleaseResized(inputTexture, applyTex);
                 return;
             }
 
             Vector2 position = center - textDim * 0.5f;
             Vector2 intPos = Vector2.zero, intDim = Vector2.zero;
             if (!QuadIntersect(Vector2.zero, new Vector2(targetTexture.width, targetTexture.height), position, textDim, out intPos, out intDim))
+            {
+                ReleaseResized(inputTexture, applyTex);
                 return;
+            }
 
             var pixels = SourceTexture.GetPixels((int)intPos.x, (int)intPos.y, (int)intDim.x, (int)intDim.y);
             Vector2 offsetPos = -(position - intPos);
@@ -854,6 +868,7 @@ namespace PELVOTIX.Drawings
             }
             targetTexture.SetPixels((int)intPos.x, (int)intPos.y, (int)intDim.x, (int)intDim.y, pixels);
             targetTexture.Apply();
+            ReleaseResized(inputTexture, applyTex);
 
         }
         public static void ApplyTextureShape(Texture2D targetTexture, Texture2D SourceTexture, Texture2D applyTex, Vector2 center, Color applyColor, DrawProperties.DrawType type = DrawProperties.DrawType.Interpolate, float scale = 1)
@@ -874,13 +889,17 @@ namespace PELVOTIX.Drawings
             if (!CheckTextures(targetTexture, SourceTexture))
             {
                 Debug.Log("textures non valid");
+                ReleaseResized(inputTexture, applyTex);
                 return;
             }
 
             Vector2 position = center - textDim * 0.5f;
             Vector2 intPos = Vector2.zero, intDim = Vector2.zero;
             if (!QuadIntersect(Vector2.zero, new Vector2(targetTexture.width, targetTexture.height), position, textDim, out intPos, out intDim))
+            {
+                ReleaseResized(inputTexture, applyTex);
                 return;
+            }
 
             var pixels = SourceTexture.GetPixels((int)intPos.x, (int)intPos.y, (int)intDim.x, (int)intDim.y);
             Vector2 offsetPos = -(position - intPos);
@@ -899,6 +918,7 @@ namespace PELVOTIX.Drawings
             }
             targetTexture.SetPixels((int)intPos.x, (int)intPos.y, (int)intDim.x, (int)intDim.y, pixels);
             targetTexture.Apply();
+            ReleaseResized(inputTexture, applyTex);
 
 
 
@@ -1138,16 +1158,17 @@ namespace PELVOTIX.Drawings
                 // being painted.
                 while (y++ < TargetTexture.height - 1 && matchMethod.Invoke(pixels[index2], colorRef))
                 {
-                    // Zeroing alpha in the working copy marks the pixel as visited.
+                    // In Erase mode, zeroing alpha in the working copy marks the pixel as visited.
                     // MatchSelectionErase rejects alpha 0, so in Erase mode a filled pixel never
                     // matches again. In other modes the pixel takes on the applied colour, which
                     // MatchSelectionColored rejects when it equals applyColor exactly.
-                    pixels[index2].a = 0;
+                    if (type == DrawProperties.DrawType.Erase) pixels[index2].a = 0;
                     ApplyColor(pixels[index2],applyColor,out pixels[index2],type);
 
                     // Only the pixels reached by the fill are copied into the layer's own pixels.
                     // Everything else in TargetTexture is left unchanged.
                     pixels2[index2] = pixels[index2];
+                    if (type != DrawProperties.DrawType.Erase) pixels[index2] = applyColor;
 
 
                     // reachLeft/reachRight push one seed per contiguous matching run beside the
@@ -1853,6 +1874,13 @@ namespace PELVOTIX.Drawings
                     }
             }
             result = temp;
+        }
+        private static void ReleaseResized(Texture2D inputTexture, Texture2D applyTex)
+        {
+            if (inputTexture != applyTex)
+            {
+                UnityEngine.Object.DestroyImmediate(inputTexture);
+            }
         }
         private static bool CheckTexture(Texture2D texture)
         {
