@@ -60,8 +60,7 @@ namespace PELVOTIX.Editor
             // The pool is rebuilt in Awake, so any items assigned in the inspector are dropped
             // from the list.
             assetPool = new List<AssetSourceItem>();
-            // These static events are subscribed here and never removed, so a destroyed display
-            // would still be called when an asset is selected or unselected.
+            // These static events are subscribed here and removed in OnDestroy.
             AssetSourceItem.OnAssetSelected += Select;
             AssetSourceItem.OnAssetUnSelected += UnSelect;
             ProjectManager.OnProjectClosed += HandleProjectClose;
@@ -69,9 +68,18 @@ namespace PELVOTIX.Editor
 
         private void OnEnable()
         {
-            // Subscribed on every enable without a matching removal, so enabling the display twice
-            // makes each asset update run Refresh twice.
+            // Removed first, so enabling the display again keeps a single subscription; it is
+            // kept while disabled and removed in OnDestroy.
+            AssetManager.OnLocalAssetUpdated -= Refresh;
             AssetManager.OnLocalAssetUpdated += Refresh;
+        }
+
+        private void OnDestroy()
+        {
+            AssetManager.OnLocalAssetUpdated -= Refresh;
+            AssetSourceItem.OnAssetSelected -= Select;
+            AssetSourceItem.OnAssetUnSelected -= UnSelect;
+            ProjectManager.OnProjectClosed -= HandleProjectClose;
         }
 
         private void Start()
