@@ -66,9 +66,12 @@ namespace PELVOTIX.Editor
         {
             //get the texture from database
             AssetSourceData asd;
-            // The result of TryGetValue is not checked; a sourceId missing from the dictionary
-            // leaves asd unset, and the texture read below then fails.
-            AssetManager.instance.localAssetsDictionary.TryGetValue(content.sourceId, out asd);
+            // A sourceId missing from the dictionary leaves nothing to display, so the refresh
+            // stops here.
+            if (!AssetManager.instance.localAssetsDictionary.TryGetValue(content.sourceId, out asd))
+            {
+                return;
+            }
             Texture2D tex = asd.Texture;
 
             RectTransform rt = assetPicture.rectTransform;
