@@ -355,9 +355,10 @@ namespace PELVOTIX.Editor
             // index 5, before the first online title.
             headerOnlineContent.transform.SetSiblingIndex(nbLocalClusters);
             
-            // A listener is added on every sort and never removed, so repeated sorts make
-            // SelectCorpus run several times for each scroll change.
-            clusterItemsScrollbar.onValueChanged.AddListener((float val) => { SelectCorpus(val); });
+            // The listener is removed before being added, so repeated sorts keep a single
+            // SelectCorpus call for each scroll change.
+            clusterItemsScrollbar.onValueChanged.RemoveListener(SelectCorpus);
+            clusterItemsScrollbar.onValueChanged.AddListener(SelectCorpus);
 
             // Precondition: at least one name survived sorting, otherwise indexing clusterNames[0]
             // throws.
