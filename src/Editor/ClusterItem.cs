@@ -95,6 +95,7 @@ namespace PELVOTIX.Editor
         private void OnDestroy()
         {
             LocalizationManager.OnLanguageChanged -= RefreshName;
+            clusterAssetsPool = new Stack<ClusterAssetItem>(clusterAssetsPool.Where(i => i != null && i.transform.parent != content));
         }
 
         /// <summary>
@@ -116,6 +117,8 @@ namespace PELVOTIX.Editor
             // Reinitialising returns the previous assets to the shared pool first.
             if (clusterAssets == null) clusterAssets = new List<ClusterAssetItem>();
             else ClearAssets();
+            downloadBtn.gameObject.SetActive(false);
+            updateBtn.gameObject.SetActive(false);
 
             cluster = newCluster;
             ClusterName.text = GameManager.Instance.GetSafeTextForKey(cluster.name);
@@ -193,6 +196,8 @@ namespace PELVOTIX.Editor
             if (clusterAssets == null)
                 clusterAssets = new List<ClusterAssetItem>();
             else ClearAssets();
+            downloadBtn.gameObject.SetActive(false);
+            updateBtn.gameObject.SetActive(false);
 
             cluster = newCluster;
             ClusterName.text = GameManager.Instance.GetSafeTextForKey(cluster.name);
