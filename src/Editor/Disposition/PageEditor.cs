@@ -320,6 +320,7 @@ namespace PELVOTIX.Editor.Disposition
         {
             AssetManager.OnProjectInitialized -= callback.Invoke;
             Handle.OnRedrawAsked -= HandleRedraw;
+            PELVOTIX.Navigation.StateManager.OnStepChanged -= HandleStepChanged;
         }
 
         private void HandleRedraw()
