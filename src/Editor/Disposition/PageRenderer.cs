@@ -239,6 +239,7 @@ namespace PELVOTIX.Editor.Disposition {
         /// <summary>Update the referenced graph</summary>
         public void SetGraph(PageGraph newGraph) {
             data.graph = newGraph;
+            graph = newGraph;
         }
 
         /// <summary>Set the gutter width and refresh the layout</summary>
@@ -487,10 +488,13 @@ namespace PELVOTIX.Editor.Disposition {
                 });
 
                 // A panel id with no matching case stops the animation at once; AnimationEnded is
-                // not called and the transform is not restored.
+                // called and the transform is restored.
                 if(prev == null) {
                     Debug.Log("There is a mismatch between ordered id lists and frame lists !");
                     LoadingManager.Instance.SetLoadingStatus(false);
+                    AnimationEnded();
+                    transform.localPosition = origin;
+                    transform.localScale = scale;
                     yield break;
                 }
 
