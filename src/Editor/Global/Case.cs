@@ -29,8 +29,9 @@ namespace PELVOTIX.Editor.Global
             background.color = c;
         }
         public void SetBackgroundImage(Guid imageId){
-            // The sprite uses this case's rect size, not the texture size, with a centred pivot.
-            background.sprite = Sprite.Create(AssetManager.instance.GetLocalAssetTexture(imageId), Rect.rect,new Vector2(0.5f, 0.5f));;
+            // The sprite uses the full texture size, with a centred pivot.
+            Texture2D tex = AssetManager.instance.GetLocalAssetTexture(imageId);
+            background.sprite = Sprite.Create(tex, new UnityEngine.Rect(0, 0, tex.width, tex.height),new Vector2(0.5f, 0.5f));;
             background.color = Color.white;
         }
 
