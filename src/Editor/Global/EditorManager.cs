@@ -44,8 +44,8 @@ namespace PELVOTIX.Editor.Global
             
             // A null focus falls back to the current page.
             if (it == null){ currentItem = currentPage; }
-            // OnTextSelected is invoked without a null check, so it throws if nothing subscribes.
-            if (currentItem is ITextItem){ OnTextSelected.Invoke(currentItem as ITextItem); }
+            // OnTextSelected is raised only when something subscribes.
+            if (currentItem is ITextItem){ OnTextSelected?.Invoke(currentItem as ITextItem); }
         
             OnFocusChanged?.Invoke();
         }
