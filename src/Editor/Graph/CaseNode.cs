@@ -343,7 +343,7 @@ namespace PELVOTIX.Editor.Graph
 
         /// <summary>
         /// Moves only the bottom edge (VERTICAL) or the right edge to the offset bottom-right
-        /// corner. The top edge is levelled first if its ends drifted apart.
+        /// corner. The top (or left) edge is levelled first if its ends drifted apart.
         /// </summary>
         public override void Offset(Vector3 offset, Handle.HandleType type)
         {
@@ -364,11 +364,11 @@ namespace PELVOTIX.Editor.Graph
 
                 return;
             }
-            var left1 = face.up.V1.Position;
-            var left2 = face.up.V2.Position;
+            var left1 = face.left.V1.Position;
+            var left2 = face.left.V2.Position;
             if (left1.x != left2.x)
             {
-                face.up.V2.Position = new Vector3(left1.x, left2.y, left2.z);
+                face.left.V2.Position = new Vector3(left1.x, left2.y, left2.z);
             }
             prev1 = face.right.V1.Position;
             prev2 = face.right.V2.Position;
