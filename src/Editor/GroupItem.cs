@@ -116,8 +116,8 @@ namespace PELVOTIX.Editor
         {
             isSelected=b;
             ItemOutlineManager.SelectItem(this);
-            // Raises the event even when b is false, and throws when no handler is attached.
-            OnGroupSelected(this);
+            // Raises the selected event when b is true and the deselect delegate otherwise.
+            if (b) OnGroupSelected?.Invoke(this); else OnGroupDeselected?.Invoke(this);
         }
         public void Delete()
         {

@@ -289,7 +289,7 @@ namespace PELVOTIX.Utilities
         {
             // Listeners are notified before the group and its outlines are torn down, so they can
             // still reach both.
-            GroupItem.OnGroupDeselected.Invoke(it);
+            GroupItem.OnGroupDeselected?.Invoke(it);
             //DESTROY ALL OUTLINES
             foreach (KeyValuePair<ItemWrapper, ItemOutline> entry in dictionnaryAssetsOutlines)
             {
