@@ -58,6 +58,8 @@ namespace PELVOTIX.Editor.Interfaces
             string exportsThumbnailPath = "Thumbnails";
             string pageThumbnailFile = Path.Combine(projectPath, exportsPath, 
                                                             exportsThumbnailPath, data.id + ".png");
+            this.image = null;
+            this.thumbnail.sprite = null;
             if (File.Exists(pageThumbnailFile))
             {
                 byte[] file = File.ReadAllBytes(pageThumbnailFile);
