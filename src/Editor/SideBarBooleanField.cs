@@ -68,6 +68,12 @@ namespace PELVOTIX.Editor
             ValueChanged(false);
         }
 
+        protected override void OnDestroy()
+        {
+            ProjectManager.OnCloseActiveProject -= Close;
+            base.OnDestroy();
+        }
+
         #endregion
     }
 }

@@ -20,7 +20,7 @@ namespace PELVOTIX.Editor
             PropertiesPanel.OnModeChanged += RefreshSelection;
         }
 
-        protected void OnDestroy()
+        protected virtual void OnDestroy()
         {
             PropertiesPanel.OnModeChanged -= RefreshSelection;
         }
