@@ -37,20 +37,25 @@ namespace PELVOTIX.Editor
             if (s == targetValue) return;
             // Text that does not parse as an integer is ignored and the setting is left as it was.
             if (int.TryParse(s, out int value))
+            {
                 UpdateData(value);
+                targetValue = PropertiesPanel.Instance.GetNumeric(action).ToString();
+            }
         }
 
         public void Increment()
         {
             UpdateData((int)PropertiesPanel.Instance.GetNumeric(action) + 1);
             // Reads the value back after the update so the box shows what was actually stored.
-            text.text = PropertiesPanel.Instance.GetNumeric(action).ToString();
+            targetValue = PropertiesPanel.Instance.GetNumeric(action).ToString();
+            text.text = targetValue;
         }
 
         public void Decrement()
         {
             UpdateData((int)PropertiesPanel.Instance.GetNumeric(action) - 1);
-            text.text = PropertiesPanel.Instance.GetNumeric(action).ToString();
+            targetValue = PropertiesPanel.Instance.GetNumeric(action).ToString();
+            text.text = targetValue;
         }
 
         #endregion
