@@ -134,7 +134,7 @@ namespace PELVOTIX.Editor
 
             // Items with no id get a new Guid, which is also written back into the data object
             // passed in.
-            if (assetContent.itemId == null || assetContent.itemId == null)
+            if (string.IsNullOrEmpty(assetContent.itemId))
             {
                 assetContent.itemId = Guid.NewGuid().ToString();
             }

@@ -206,7 +206,7 @@ namespace PELVOTIX.Editor
             if (content is TextData)
             {
                 var data = content as TextData;
-                if (data.itemId == null || data.itemId == null)
+                if (string.IsNullOrEmpty(data.itemId))
                 {
                     data.itemId = Guid.NewGuid().ToString();
                 }
