@@ -27,6 +27,7 @@ namespace PELVOTIX.Editor
         protected override void OnDestroy()
         {
             ToolbarManager.LockUpdate -= RefreshSelection;
+            base.OnDestroy();
 
         }
 
