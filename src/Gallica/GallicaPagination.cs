@@ -126,6 +126,13 @@ namespace PELVOTIX.Gallica
                 middlePageNumber.text = "3";
                 beforeLastPageNumber.text = "4";
             }
+            else if (maxPage <= 4)
+            {
+                SelectedButton = currentpage == 3 ? middlePage : beforeLastPage;
+                secondPageNumber.text = "2";
+                middlePageNumber.text = "3";
+                beforeLastPageNumber.text = "4";
+            }
             else if (currentpage == maxPage - 1)
             {
                 SelectedButton = beforeLastPage;
