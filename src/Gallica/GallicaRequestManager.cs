@@ -306,8 +306,8 @@ namespace PELVOTIX.Gallica
             
             yield return infoRequest.SendWebRequest();
 
-            // Only network errors stop here; an HTTP error body goes on to JSON parsing.
-            if (infoRequest.isNetworkError)
+            // Network and HTTP errors stop here; only a successful body goes on to JSON parsing.
+            if (infoRequest.isNetworkError || infoRequest.isHttpError)
             {
                 Debug.LogError("image data request failed: " + infoRequest.error);
                 callback(null);
@@ -386,8 +386,8 @@ namespace PELVOTIX.Gallica
                     yield return recordVerification;
                     if (recordVerification)
                     {
-                        // Path.Combine builds the URL, so the separator depends on the platform.
-                        string altPath = Path.Combine(urlTmp, "f1", urlSuffix);
+                        // The URL is built with forward slashes on every platform.
+                        string altPath = urlTmp + "/f1/" + urlSuffix;
                         UnityEngine.Networking.UnityWebRequest imageRequest = UnityEngine.Networking.UnityWebRequestTexture.GetTexture(altPath);
                         string[] altSplit = urlTmp.Split('/');
                         string textureName = altSplit[altSplit.Length - 1];
@@ -405,17 +405,17 @@ namespace PELVOTIX.Gallica
                                 Texture2D texture = ((UnityEngine.Networking.DownloadHandlerTexture)imageRequest.downloadHandler).texture;
                                 // Order expected by receivers: texture, name, title, author, link
                                 // to page f1, ark.
-                                textures.Add(new object[] { texture, textureName, title, comment, Path.Combine(urlTmp, "f1"), ark});
+                                textures.Add(new object[] { texture, textureName, title, comment, urlTmp + "/f1", ark});
                                 
                             }
                         }
                     }
                     yield return null;
                 }
-
-                // The callback is never invoked when the result holds no records.
-                callback(textures, page);
             }
+
+            // The callback also runs with an empty list when the result holds no records.
+            callback(textures, page);
 
         }
         

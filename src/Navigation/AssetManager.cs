@@ -519,7 +519,7 @@ namespace PELVOTIX.Navigation
                     yield return imageRequest.SendWebRequest();
                     if (imageRequest.isNetworkError || imageRequest.isHttpError)
                     {
-                        uri = Path.Combine(AssetArkUrl, "medres");
+                        uri = AssetArkUrl + "/medres";
                         imageRequest = UnityWebRequestTexture.GetTexture(uri);
                         yield return imageRequest.SendWebRequest();
                         if (!(imageRequest.isNetworkError || imageRequest.isHttpError))
