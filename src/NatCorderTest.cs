@@ -14,7 +14,7 @@ public class NatCorderTest : MonoBehaviour
     public string path;
     void Start()
     {
-        // A single recorder is created; after FinishWriting it cannot be reused for another take.
+        // The first recorder is created here; after FinishWriting it cannot be reused for another take.
         recorder = new MP4Recorder(1920, 1080, 60);
         clock = new FixedIntervalClock(60);
         
@@ -36,6 +36,8 @@ public class NatCorderTest : MonoBehaviour
             // Frames must stop before FinishWriting is awaited.
             cameraInput.Dispose();
             GetVideoPath();
+            recorder = new MP4Recorder(1920, 1080, 60);
+            clock = new FixedIntervalClock(60);
         }
            
     }
