@@ -77,12 +77,12 @@ namespace PELVOTIX.Navigation
 
         void OnEnable()
         {
-            // On every enable, the last pooled icon is sent, which is the first one in the layout
-            // because icons are inserted as first sibling.
+            // On every enable, the last visible pooled icon is sent, which is the first visible one
+            // in the layout because icons are inserted as first sibling.
             Refresh();
-            if (characterPool.Count > 0)
+            if (currentProjectCharacters.Count > 0)
             {
-                characterPool[characterPool.Count - 1].SendCharacter();
+                characterPool[currentProjectCharacters.Count - 1].SendCharacter();
                 editor.Activate();
             }
             else
