@@ -102,6 +102,7 @@ namespace PELVOTIX.Navigation
                 isCharacterSelected = false;
             }
             StateManager.OnStepChanged -= HandleStepChange;
+            ProjectManager.OnProjectOpened -= SwitchProject;
         }
         #endregion
 
@@ -305,8 +306,8 @@ namespace PELVOTIX.Navigation
                     if (currentProjectCharacters.Count > 0)
                     {
                         editor.Activate();
-                        SelectCharacter(characterPool[characterPool.Count - 1]);
-                        characterPool[characterPool.Count - 1].SendCharacter();
+                        SelectCharacter(characterPool[currentProjectCharacters.Count - 1]);
+                        characterPool[currentProjectCharacters.Count - 1].SendCharacter();
                     }
                     else
                     {
@@ -355,7 +356,7 @@ namespace PELVOTIX.Navigation
             if (currentProjectCharacters.Count > 0)
             {
                 editor.Activate();
-                characterPool[characterPool.Count - 1].SendCharacter();
+                characterPool[currentProjectCharacters.Count - 1].SendCharacter();
             }
             else
             {
