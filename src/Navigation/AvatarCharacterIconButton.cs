@@ -26,6 +26,23 @@ namespace PELVOTIX.Navigation
 
         private AvatarCharactersDisplay m_display;
 
+        private Sprite m_iconSprite;
+
+        private void ReleaseIcon()
+        {
+            if (m_iconSprite != null)
+            {
+                Destroy(m_iconSprite.texture);
+                Destroy(m_iconSprite);
+                m_iconSprite = null;
+            }
+        }
+
+        private void OnDestroy()
+        {
+            ReleaseIcon();
+        }
+
         public void Highlight(bool On)
         {
             highlight.alpha = On ? 1 : 0;
@@ -43,8 +60,9 @@ namespace PELVOTIX.Navigation
             byte[] fileData = File.ReadAllBytes(path);
             Texture2D texture = new Texture2D(0, 0, TextureFormat.RGBA32, false);
             texture.LoadImage(fileData);
+            ReleaseIcon();
             AvatarIcon.color = Color.white;
-            AvatarIcon.sprite = Sprite.Create(
+            AvatarIcon.sprite = m_iconSprite = Sprite.Create(
                             texture,
                             new Rect(0, 0, texture.width, texture.height),
                             new Vector2(0.5f, 0.5f),
