@@ -51,7 +51,7 @@ namespace PELVOTIX.Navigation
 
             //update panel
             ProjectManager.OnProjectsAvailableUpdated += FillPanel;
-            // These subscriptions are never removed in the code shown.
+            // These subscriptions are removed in OnDestroy.
             AvatarManager.OnPNGSaved += RefreshPNG;
         }
 
@@ -70,6 +70,12 @@ namespace PELVOTIX.Navigation
         private void OnDisable()
         {
             selectedItems.Clear();
+        }
+
+        private void OnDestroy()
+        {
+            ProjectManager.OnProjectsAvailableUpdated -= FillPanel;
+            AvatarManager.OnPNGSaved -= RefreshPNG;
         }
 
         /// <summary>
