@@ -177,15 +177,17 @@ namespace PELVOTIX.Navigation
                     {
                         if (pathToSave != null && Path.GetExtension(pathToSave) == ".pelvotix")
                         {
+                            if (File.Exists(pathToSave))
+                                File.Delete(pathToSave);
                             File.Move(projectPath, pathToSave);
                             callback?.Invoke();
                         }
                     });
 
-                    // Loading is hidden as soon as the dialog is opened, not when it is closed. If
-                    // ZipProject returns null, loading is never hidden.
+                    // Loading is hidden as soon as the dialog is opened, not when it is closed.
                     LoadingManager.Instance.SetLoadingStatus(false, null);
                 }
+                else LoadingManager.Instance.SetLoadingStatus(false, null);
             });
         }
 
