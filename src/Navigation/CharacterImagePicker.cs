@@ -100,12 +100,15 @@ namespace PELVOTIX.Navigation
             // Blocks a second file dialog while one is open, and blocks picking in display mode.
             if (!isInSelection && !isDisplay)
             {
-                isImagePicked = true;
                 isInSelection = true;
 
                 bool mustConstrain = false;
                 LoadingManager.Instance.SetLoadingStatus(true, () => {
                     FileImportManager.instance.ImportImage((Texture2D tex) => {
+                        if (tex != null)
+                        {
+                            isImagePicked = true;
+                        }
                         SetCharacterImage(tex);
                         // The loading screen is cleared only after the image has been applied.
                         LoadingManager.Instance.SetLoadingStatus(false, null);
