@@ -33,6 +33,11 @@ namespace PELVOTIX.Navigation
             HandleTabChanged(StateManager.Instance.GetCurrentTab());
         }
 
+        private void OnDestroy()
+        {
+            StateManager.OnTabChanged -= HandleTabChanged;
+        }
+
         public void OnClick()
         {
             if (StateManager.Instance != null)
