@@ -24,6 +24,11 @@ namespace PELVOTIX.Navigation
             SelectMenu();
         }
 
+        private void OnDisable()
+        {
+            AssetManager.OnLocalAssetUpdated -= this.CloseModal;
+        }
+
         /// <summary>
         /// A null canvas is ignored, which lets the first SelectMenu run while currentCanvas is
         /// still unset.
@@ -60,6 +65,7 @@ namespace PELVOTIX.Navigation
             currentCanvas = corpus;
             // CloseModal removes this handler, so the modal closes on the next local asset update
             // after choosing the corpus.
+            AssetManager.OnLocalAssetUpdated -= this.CloseModal;
             AssetManager.OnLocalAssetUpdated += this.CloseModal;
         }
 
