@@ -40,11 +40,11 @@ namespace PELVOTIX.Navigation
         {
             pm = ProjectManager.Instance;
             // Each of these events rebuilds the title from the project manager's current state.
-            ProjectManager.OnProjectOpened += delegate (ComicData project) { UpdateProjectInfos(); };
+            ProjectManager.OnProjectOpened += HandleProjectOpened;
             ProjectManager.OnPartialProjectCreated += UpdateProjectInfos;
             ProjectManager.OnFormatSelected += UpdateProjectInfos;
             StateManager.OnTabChanged += RefreshProjectInfos;
-            ProjectManager.OnProjectClosed  += delegate (ComicData project) { CloseProjectInfos(); };
+            ProjectManager.OnProjectClosed  += HandleProjectClosed;
 
             LocalizationManager.OnLanguageChanged += UpdateProjectInfos;
 
@@ -58,6 +58,26 @@ namespace PELVOTIX.Navigation
                 placeholder.gameObject.SetActive(true);
             }
                 
+        }
+
+        private void OnDestroy()
+        {
+            ProjectManager.OnProjectOpened -= HandleProjectOpened;
+            ProjectManager.OnPartialProjectCreated -= UpdateProjectInfos;
+            ProjectManager.OnFormatSelected -= UpdateProjectInfos;
+            StateManager.OnTabChanged -= RefreshProjectInfos;
+            ProjectManager.OnProjectClosed -= HandleProjectClosed;
+            LocalizationManager.OnLanguageChanged -= UpdateProjectInfos;
+        }
+
+        private void HandleProjectOpened(ComicData project)
+        {
+            UpdateProjectInfos();
+        }
+
+        private void HandleProjectClosed(ComicData project)
+        {
+            CloseProjectInfos();
         }
 
         // Update is called once per frame
