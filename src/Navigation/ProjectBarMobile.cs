@@ -28,15 +28,35 @@ namespace PELVOTIX.Navigation
         private void Start()
         {
             pm = ProjectManager.Instance;
-            ProjectManager.OnProjectOpened += delegate (ComicData project) { UpdateProjectInfos(); };
+            ProjectManager.OnProjectOpened += HandleProjectOpened;
             ProjectManager.OnPartialProjectCreated += UpdateProjectInfos;
             ProjectManager.OnFormatSelected += UpdateProjectInfos;
             StateManager.OnTabChanged += RefreshProjectInfos;
-            ProjectManager.OnProjectClosed  += delegate (ComicData project) { CloseProjectInfos(); };
+            ProjectManager.OnProjectClosed  += HandleProjectClosed;
 
             LocalizationManager.OnLanguageChanged += UpdateProjectInfos;
 
             // Starts on the project list title until a project event arrives.
+            CloseProjectInfos();
+        }
+
+        private void OnDestroy()
+        {
+            ProjectManager.OnProjectOpened -= HandleProjectOpened;
+            ProjectManager.OnPartialProjectCreated -= UpdateProjectInfos;
+            ProjectManager.OnFormatSelected -= UpdateProjectInfos;
+            StateManager.OnTabChanged -= RefreshProjectInfos;
+            ProjectManager.OnProjectClosed -= HandleProjectClosed;
+            LocalizationManager.OnLanguageChanged -= UpdateProjectInfos;
+        }
+
+        private void HandleProjectOpened(ComicData project)
+        {
+            UpdateProjectInfos();
+        }
+
+        private void HandleProjectClosed(ComicData project)
+        {
             CloseProjectInfos();
         }
 
