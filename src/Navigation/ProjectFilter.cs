@@ -26,8 +26,18 @@ namespace PELVOTIX.Navigation
         void Start()
         {
             // Opening a project clears the filter text and the active flag.
-            ProjectManager.OnProjectOpened += delegate (ComicData project) { UnFilter(); };
+            ProjectManager.OnProjectOpened += HandleProjectOpened;
             isFilterActif = false;
+        }
+
+        void OnDestroy()
+        {
+            ProjectManager.OnProjectOpened -= HandleProjectOpened;
+        }
+
+        private void HandleProjectOpened(ComicData project)
+        {
+            UnFilter();
         }
 
         public void Filter()
