@@ -278,9 +278,8 @@ namespace PELVOTIX.Navigation
             }
             else
             {
-                // This path is built from the project name, while the loader and SaveProfileIcon
-                // use the project id.
-                string path = System.IO.Path.Combine(UserManager.Instance.ActiveUserPath, "Projects", project.name,
+                // This path is built from the project id, like the loader and SaveProfileIcon.
+                string path = System.IO.Path.Combine(UserManager.Instance.ActiveUserPath, "Projects", project.id,
                     project.profileImagePath);
 
                 if (File.Exists(path))
@@ -381,6 +380,7 @@ namespace PELVOTIX.Navigation
                     // loading overlay goes away while the user is still choosing a path.
                     LoadingManager.Instance.SetLoadingStatus(false);
                 }
+                else LoadingManager.Instance.SetLoadingStatus(false);
             });
         }
 
@@ -391,7 +391,7 @@ namespace PELVOTIX.Navigation
             // project id under the export directory. The used characters are then added under
             // "Characters", and the archive is built from that copy rather than from the live
             // project folder. Without characters, the project folder is zipped directly.
-            if (project.charactersId.Count != 0)
+            if (project.charactersId != null && project.charactersId.Count != 0)
             {
                 dir = System.IO.Path.Combine(UserManager.Instance.GetUserExportDirectory(), project.id);
                 // Clears a stale staging copy from an earlier export so old files do not end up in
