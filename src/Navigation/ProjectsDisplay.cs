@@ -47,7 +47,7 @@ namespace PELVOTIX.Navigation {
             Avatarprojectpool = new List<GameObject>();
 
 			// Unity only calls Start once, so these handlers are added once per instance and are
-			// never removed in this class.
+			// removed in OnDestroy.
 			ProjectManager.OnProjectsAvailableUpdated += new ProjectManager.ProjectsUpdateAction(Refresh);
 
 			AvatarManager.OnPNGSaved += RefreshPNGAvatar;
@@ -58,6 +58,13 @@ namespace PELVOTIX.Navigation {
 
 			AssetManager.OnClustersUpdated += displayInfoNewCorpus;
 			LocalizationManager.OnLanguageChanged += displayInfoNewCorpus;
+		}
+
+		void OnDestroy() {
+			ProjectManager.OnProjectsAvailableUpdated -= new ProjectManager.ProjectsUpdateAction(Refresh);
+			AvatarManager.OnPNGSaved -= RefreshPNGAvatar;
+			AssetManager.OnClustersUpdated -= displayInfoNewCorpus;
+			LocalizationManager.OnLanguageChanged -= displayInfoNewCorpus;
 		}
 
 		public void changeDisplayType(string type){
@@ -110,6 +117,7 @@ namespace PELVOTIX.Navigation {
 		public void toogleDisplayImportedProject() {
 			filterByImported = !filterByImported;
 			Refresh();
+			if (searchbar.IsFilterActif){searchbar.Filter();}
 		}
 
 		/// <summary>
@@ -234,7 +242,7 @@ namespace PELVOTIX.Navigation {
 			foreach (var go in Avatarprojectpool)
 			{
 				AvatarProjectItem api = go.GetComponent<AvatarProjectItem>();
-				if (api.Data.id == idRefresh)
+				if (api.Data != null && api.Data.id == idRefresh)
 				{
 					// Assigning the same data back to the item runs the Data setter again, so the
 					// item can reload its image after the PNG is saved.
@@ -316,7 +324,8 @@ namespace PELVOTIX.Navigation {
 							item.SetActive(false);
 						}
 						else if(item.GetComponent<ProjectItem>().project.name.ToUpper().Contains(compare.ToUpper()) 
-							&& ProjectManager.Instance.availableComicProjects.Contains(item.GetComponent<ProjectItem>().project)){
+							&& ProjectManager.Instance.availableComicProjects.Contains(item.GetComponent<ProjectItem>().project)
+							&& (!filterByImported || item.GetComponent<ProjectItem>().project.downloadProject)){
 							item.SetActive(true);
 						}
 					}
@@ -345,7 +354,8 @@ namespace PELVOTIX.Navigation {
 							item.SetActive(false);
 						}
 						else if(item.GetComponent<AvatarProjectItem>().Data.name.ToUpper().Contains(compare.ToUpper()) 
-							&& ProjectManager.Instance.availableAvatarProjects.Contains(item.GetComponent<AvatarProjectItem>().Data)){
+							&& ProjectManager.Instance.availableAvatarProjects.Contains(item.GetComponent<AvatarProjectItem>().Data)
+							&& (!filterByImported || item.GetComponent<AvatarProjectItem>().Data.downloadProject)){
 							item.SetActive(true);
 						}
 					}
