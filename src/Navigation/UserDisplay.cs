@@ -28,6 +28,10 @@ namespace PELVOTIX.Navigation
 
 		private void Update() {
 		}
+
+		private void OnDestroy() {
+			UserManager.OnAvailableUsersUpdated -= new UserManager.AvaibleUsersDelegate(Refresh);
+		}
 		/// <summary>
 		/// Creates one hidden item per known user. Each is moved to sibling index 0, so later items
 		/// appear before earlier ones in the panel.
