@@ -124,11 +124,14 @@ public class UserManager : MonoBehaviour
 
     void Awake()
     {
-        // A second copy removes only this component, yet it still runs the rest of Awake.
+        // A second copy removes only this component and stops there.
         if(instance == null)
             instance = this;
         else
+        {
             DestroyImmediate(this);
+            return;
+        }
 
         UsersPath = Path.Combine(Root, "PELVOTIXProjects", "Users");
 
@@ -242,7 +245,7 @@ public class UserManager : MonoBehaviour
             if(availableUsers.Contains(user))
             {
                 availableUsers.Remove(user);
-                OnAvailableUsersUpdated();
+                OnAvailableUsersUpdated?.Invoke();
             }
             Directory.Delete(Path.Combine(UsersPath, user.name), true);
             return true;
@@ -309,6 +312,8 @@ public class UserManager : MonoBehaviour
                                         Path.Combine(UsersPath, newValue.name));
                         }
 
+                        if(activeUser == oldValue)
+                            ActiveUser = newValue;
                         availableUsers[index] = newValue;
                         if(!(OnAvailableUsersUpdated is null))
                             OnAvailableUsersUpdated();
