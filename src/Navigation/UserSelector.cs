@@ -129,14 +129,14 @@ namespace PELVOTIX.Navigation
 
         /// <summary>
         /// Repeated steps raise nothing. Listeners run before currentStep is updated, so
-        /// GetCurrentStep still returns the old step inside a handler. The event throws when it has
-        /// no subscriber.
+        /// GetCurrentStep still returns the old step inside a handler. Nothing is raised when the event
+        /// has no subscriber.
         /// </summary>
         public void ChangeStep(UserSelectionStep newStep)
         {
             if(currentStep != newStep)
             {
-                OnUserStepChanged(newStep);
+                OnUserStepChanged?.Invoke(newStep);
                 currentStep = newStep;
             }
         }
