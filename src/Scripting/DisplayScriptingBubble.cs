@@ -59,10 +59,13 @@ namespace PELVOTIX.Scripting {
                 // 1.
                 options.Add(new Dropdown.OptionData("Personnage"));
                 for (int i = 0; i < ProjectManager.Instance.activeComicProject.charactersId.Count; ++i) {
-                    // A character id that cannot be found may leave a null entry, which the name
-                    // access just below would throw on.
-                    characters.Add(CharacterManager.Instance.FindCharacterFromId(ProjectManager.Instance.activeComicProject.charactersId[i]));
-                    options.Add(new Dropdown.OptionData((characters[i].name == null) ? "Inconnu" : characters[i].name));
+                    // A character id that cannot be found is skipped, keeping characters and
+                    // options aligned.
+                    CharacterData character = CharacterManager.Instance.FindCharacterFromId(ProjectManager.Instance.activeComicProject.charactersId[i]);
+                    if (character == null)
+                        continue;
+                    characters.Add(character);
+                    options.Add(new Dropdown.OptionData((character.name == null) ? "Inconnu" : character.name));
                 }
 
                 dropdown.ClearOptions();

@@ -58,9 +58,13 @@ namespace PELVOTIX.Scripting
 
                 for (int i = 0; i < ProjectManager.Instance.activeComicProject.charactersId.Count; i++)
                 {
-                    characters.Add(CharacterManager.Instance.FindCharacterFromId(ProjectManager.Instance.activeComicProject.charactersId[i]));
-                    // A character with no name is listed as "Inconnu".
-                    options.Add(new Dropdown.OptionData(characters[i].name == null ? "Inconnu" : characters[i].name));
+                    // A character id that cannot be found is skipped, keeping characters and
+                    // options aligned. A character with no name is listed as "Inconnu".
+                    CharacterData character = CharacterManager.Instance.FindCharacterFromId(ProjectManager.Instance.activeComicProject.charactersId[i]);
+                    if (character == null)
+                        continue;
+                    characters.Add(character);
+                    options.Add(new Dropdown.OptionData(character.name == null ? "Inconnu" : character.name));
                 }
 
                 dropdown.ClearOptions();
