@@ -100,7 +100,7 @@ namespace Tests
             Assert.Equal(pages[0].Skip(2).Select(f => f[3]), pages[1].Skip(2).Select(f => f[3]));
             // The middle frame deleted: the others keep their heights, the last moves up, the strip shortens.
             Assert.Equal(new[] { pages[1][1][3], pages[1][3][3] }, pages[2].Skip(1).Select(f => f[3]));
-            Assert.Equal(pages[1][0][3] - 650, pages[2][0][3]);
+            Assert.Equal(pages[1][0][3] - 666, pages[2][0][3]);
         }
 
         [Fact]

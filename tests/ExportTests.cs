@@ -62,22 +62,22 @@ namespace Tests
             var home = HostRun.NewHome();
             var dir = Path.Combine(home, "out");
             Directory.CreateDirectory(Path.Combine(dir, "pages"));
-            // A vertical strip of 666x650 frames, grown to four frames (666x2600); the page's own export is MEDIUM.
+            // A vertical strip of 650x666 frames, grown to four frames (650x2664); the page's own export is MEDIUM.
             HostRun.Run(home, (string.Format(NewProject, "Lune: episode 1.", "INFINITE_SCROLLER") + "click ADD_CASE\nclick ADD_CASE\nclick ADD_CASE\nwait 1\n" +
                 "call PageEditor PageEditor.Export\nwait 2\n" + Export("PNG", "OUT/pages", 3) + Export("PDF", "OUT/tall.pdf", 4) + "wait 3\nquit\n").Replace("OUT", dir));
 
             var exports = Directory.GetDirectories(Path.Combine(home, "PELVOTIXProjects", "Users", "Alice", "Projects")).Single() + "/Exports";
-            // THUMBNAIL (a quarter), written when the page was generated with its first frame (666x650).
+            // THUMBNAIL (a quarter), written when the page was generated with its first frame (650x666).
             var thumbnail = Png(Directory.GetFiles(exports + "/Thumbnails").Single());
-            Assert.Equal((166, 162), (thumbnail.Width, thumbnail.Height));
+            Assert.Equal((162, 166), (thumbnail.Width, thumbnail.Height));
             var medium = Png(Directory.GetFiles(exports + "/Pages").Single());
-            Assert.Equal((1332, 5200), (medium.Width, medium.Height));
-            // HIGH gives 2664x10400: strips of at most 8000 pixels, numbered from 1, the name's trailing dot replaced.
+            Assert.Equal((1300, 5328), (medium.Width, medium.Height));
+            // HIGH gives 2600x10656: strips of at most 8000 pixels, numbered from 1, the name's trailing dot replaced.
             var strips = Directory.GetFiles(Path.Combine(dir, "pages")).OrderBy(f => f).ToArray();
             Assert.Equal(new[] { "Lune: episode 1__1-1.png", "Lune: episode 1__1-2.png" }, strips.Select(Path.GetFileName));
-            Assert.Equal(new[] { (2664, 8000), (2664, 2400) }, strips.Select(Png).Select(p => (p.Width, p.Height)));
+            Assert.Equal(new[] { (2600, 8000), (2600, 2656) }, strips.Select(Png).Select(p => (p.Width, p.Height)));
             using var pdf = PdfReader.Open(Path.Combine(dir, "tall.pdf"), PdfDocumentOpenMode.Import);
-            Assert.Equal(new[] { (2664.0, 8000.0), (2664.0, 2400.0) }, pdf.Pages.Cast<PdfSharp.Pdf.PdfPage>().Select(p => (p.Width.Point, p.Height.Point)));
+            Assert.Equal(new[] { (2600.0, 8000.0), (2600.0, 2656.0) }, pdf.Pages.Cast<PdfSharp.Pdf.PdfPage>().Select(p => (p.Width.Point, p.Height.Point)));
         }
     }
 }

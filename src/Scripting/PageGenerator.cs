@@ -165,7 +165,7 @@ namespace PELVOTIX.Scripting
 					int caseSize = ProjectManager.Instance.activeComicProject.caseSize;
 					// For infinite scroller each frame is caseSize long along the scroll axis and
 					// w across it.
-					return ProjectManager.Instance.activeComicProject.isOrientationVertical ? new Vector2(caseSize, w) : new Vector2(w, caseSize);
+					return ProjectManager.Instance.activeComicProject.isOrientationVertical ? new Vector2(w, caseSize) : new Vector2(caseSize, w);
 					case ComicData.Format.FREE:
 					float ratio = ProjectManager.Instance.activeComicProject.caseRatio;
 					// FREE keeps the longer side at h: ratio 2 gives 600 by 1200 when h is 1200,
