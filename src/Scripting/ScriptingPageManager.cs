@@ -38,9 +38,7 @@ namespace PELVOTIX.Scripting
 
 		void OnDestroy()
 		{
-			if (ProjectManager.Instance != null) {
-				ProjectManager.OnProjectOpened -= HandleProjectChanged;
-			}
+			ProjectManager.OnProjectOpened -= HandleProjectChanged;
 			StateManager.OnStepChanged -= HandleStepChange;
 		}
 
