@@ -78,8 +78,8 @@ namespace PELVOTIX.Serialization
         }
 
         /// <summary>
-        /// An existing file is deleted first; on a serialization error the log is written and a
-        /// partial or empty file is left.
+        /// An existing file is deleted first; on a serialization error the log is written, the
+        /// partial file is removed and the error is rethrown.
         /// </summary>
         public static void SaveBinary<T>(string path, T source)
         {
@@ -92,6 +92,9 @@ namespace PELVOTIX.Serialization
             }catch(System.Runtime.Serialization.SerializationException)
             {
                 Debug.LogError("Binary Save - Serialisation error");
+                stream.Close();
+                File.Delete(path);
+                throw;
             }
 
 
