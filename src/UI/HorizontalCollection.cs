@@ -62,7 +62,7 @@ namespace PELVOTIX.UI
             i.localOffset = Vector3.right * itemWidth * Count;
 
             i.transform = translated.transform;
-            i.transform.position = i.localOffset;
+            i.transform.localPosition = i.localOffset;
 
             // worldPositionStays is false, so the offset set above becomes the local position
             // under this strip.
