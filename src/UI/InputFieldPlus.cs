@@ -19,7 +19,7 @@ namespace PELVOTIX.UI {
                     focused = true;
                     // Multiplying by this color keeps RGB and sets alpha to 0.
                     placeholder.color = placeholder.color * new Color( 1f, 1f, 1f, 0f );
-                    inputField.text = " ";
+                    if ( string.IsNullOrEmpty( inputField.text ) ) inputField.text = " ";
                 } else if ( focused && !inputField.isFocused ) {
                     focused = false;
                     // Adding alpha 1 brings the alpha back to at least 1; RGB is unchanged.
