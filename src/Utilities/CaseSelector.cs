@@ -389,7 +389,7 @@ namespace PELVOTIX.Utilities
             EventSystem.current.RaycastAll(d, results);
 
             // Searches from the back of the hit list, so the rearmost case found is returned.
-            for (int i = results.Count - 1; i > 0; i--)
+            for (int i = results.Count - 1; i >= 0; i--)
             {
                 WCase c = results[i].gameObject.GetComponent<WCase>();
                 if (c != null)
@@ -410,7 +410,7 @@ namespace PELVOTIX.Utilities
             List<RaycastResult> results = new List<RaycastResult>();
             EventSystem.current.RaycastAll(d, results);
 
-            for (int i = results.Count - 1; i > 0; i--)
+            for (int i = results.Count - 1; i >= 0; i--)
             {
                 WCase c = results[i].gameObject.GetComponent<WCase>();
                 if (c != null)
