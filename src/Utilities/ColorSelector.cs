@@ -75,7 +75,8 @@ namespace PELVOTIX.Utilities
 
                 // This check runs after the hide check, so a click on this element reopens the
                 // picker in the same frame.
-                if (this.gameObject.GetComponent<RectTransform>().rect.Contains(Input.mousePosition))
+                RectTransform selectorTransform = this.gameObject.GetComponent<RectTransform>();
+                if (selectorTransform.rect.Contains(selectorTransform.InverseTransformPoint(Input.mousePosition)))
                 {
                     Debug.Log("Picker not displayed");
                     DisplayPicker();
