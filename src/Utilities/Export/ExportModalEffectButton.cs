@@ -28,6 +28,8 @@ namespace PELVOTIX.Utilities.Export
 
         public void Refresh(PostProcessEffect.Effect selectedEffect, Sprite sprite)
         {
+            preview.sprite = sprite;
+
             // On mobile the selection highlight is never updated.
             if (GameManager.IsMobileVersion)
                 return;
