@@ -119,6 +119,7 @@ namespace PELVOTIX.Utilities {
             if (instance.sideModal == null) {
                 instance.sideModal = Instantiate(instance.sideModalPrefab, instance.transform);
             }
+            instance.sideModal.EndCallBack = fun;
             instance.sideModal.ChangeContent(content, false);
             instance.currentModal.Add(instance.sideModal);
         }
