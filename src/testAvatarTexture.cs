@@ -34,6 +34,7 @@ public class testAvatarTexture : MonoBehaviour
             _finalTextureOutput = CombineTexutes(_finalTextureOutput, objText, imagePosition);
         }
 
+        _finalTextureOutput.Apply();
         Result.texture = _finalTextureOutput;
     }
 
@@ -48,9 +49,9 @@ public class testAvatarTexture : MonoBehaviour
             for (int yIndex = 0; yIndex < _textureB.height; yIndex++)
             {
                 Vector2Int pos = Vector2Int.RoundToInt(imagePosition * 1 + new Vector2(xIndex, yIndex));
-                // Pixels that land at negative coordinates are dropped. Only pixels with non-zero
+                // Pixels that land outside the canvas are dropped. Only pixels with non-zero
                 // alpha are copied, so transparent areas keep what lies beneath.
-                if (pos.x >= 0 && pos.y >= 0)
+                if (pos.x >= 0 && pos.y >= 0 && pos.x < _finalTextureOutput.width && pos.y < _finalTextureOutput.height)
                 {
                     Color colorResult = _textureB.GetPixel(xIndex, yIndex);
                     if (colorResult.a > 0)
