@@ -66,9 +66,12 @@ namespace PELVOTIX.Editor
         {
             //get the texture from database
             AssetSourceData asd;
-            // The result of TryGetValue is not checked; a sourceId missing from the dictionary
-            // leaves asd unset, and the texture read below then fails.
-            AssetManager.instance.localAssetsDictionary.TryGetValue(content.sourceId, out asd);
+            // A sourceId missing from the dictionary leaves nothing to display, so the refresh
+            // stops here.
+            if (!AssetManager.instance.localAssetsDictionary.TryGetValue(content.sourceId, out asd))
+            {
+                return;
+            }
             Texture2D tex = asd.Texture;
 
             RectTransform rt = assetPicture.rectTransform;
@@ -131,7 +134,7 @@ namespace PELVOTIX.Editor
 
             // Items with no id get a new Guid, which is also written back into the data object
             // passed in.
-            if (assetContent.itemId == null || assetContent.itemId == null)
+            if (string.IsNullOrEmpty(assetContent.itemId))
             {
                 assetContent.itemId = Guid.NewGuid().ToString();
             }
