@@ -66,10 +66,12 @@ namespace Tests
         {
             var output = HostRun.Run(HostRun.NewHome(), NewComic("WAFFLE") +
                 "type Gutter 30\nprint Page(Clone)\nclick UNDO\nprint Page(Clone)\nclick REDO\nprint Page(Clone)\n" +
-                "key leftarrow\nwait 0.5\nclick SPLIT_H\nkey esc\nwait 0.5\nprint Page(Clone)\nkey ctrl+z\nprint Page(Clone)\nkey ctrl+y\nprint Page(Clone)\n");
+                "key leftarrow\nwait 0.5\nclick SPLIT_H\nkey esc\nwait 0.5\nprint Page(Clone)\nkey ctrl+z\nprint Page(Clone)\nkey ctrl+y\nprint Page(Clone)\n" +
+                "type Gutter 40\ntype Gutter 30\nprint Page(Clone)\n");
             var gutters = Regex.Matches(output, @"\[PageRenderer\].*?gutterWidth=(\d+)").Select(m => m.Groups[1].Value);
-            Assert.Equal(new[] { "30", "17", "30", "30", "30", "30" }, gutters);
-            Assert.Equal(new[] { 1, 1, 1, 2, 1, 2 }, Pages(output).Select(p => p.Length - 1));
+            // The last value, typed back to the one shown before, is kept too.
+            Assert.Equal(new[] { "30", "17", "30", "30", "30", "30", "30" }, gutters);
+            Assert.Equal(new[] { 1, 1, 1, 2, 1, 2, 2 }, Pages(output).Select(p => p.Length - 1));
         }
 
         [Fact]

@@ -28,10 +28,15 @@ namespace Tests
             var file = Path.Combine(home, "histoire.pelvotix");
             var backup = Path.Combine(home, "backup.pelvotix");
             var open = $"{Import}dialog {file}\nclick QuestionModal(Clone)/Button2\nwait 1\n";
-            var output = HostRun.Run(home, Histoire + $"dialog {file}\n" + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button2") + string.Format(NewUser, "ClasseB")
+            var bob = $"dialog {Path.Combine(home, "bob.pelvotix")}\n" + string.Format(Export, "AvatarItem(Clone)[Bob]/ExportAvatar", "Button2");
+            var output = HostRun.Run(home, Histoire + $"dialog {file}\n" + string.Format(Export, "ProjectItem(Clone)[Histoire]/ExportButton", "Button2")
+                + Avatar + bob + bob + "click ProjectTypeFilter/History\n" + string.Format(NewUser, "ClasseB")
                 + open + open + "print Grid\nclick ProjectItem(Clone)[Histoire]/OpenButton\nwait 2\nprint PageProjectViewItem(Clone)\n" + $"dialog {backup}\nclick BACKUP\nwait 2\n");
             Assert.True(File.Exists(backup));
-            var a = Path.GetFileName(Directory.GetDirectories(Projects(home, "ClasseA")).Single());
+            // The avatar's second export replaces the first file: both archives left the export folder.
+            Assert.True(File.Exists(Path.Combine(home, "bob.pelvotix")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(home, "PELVOTIXProjects", "Users", "ClasseA", "Export"), "*.pelvotix"));
+            var a = Path.GetFileName(Directory.GetDirectories(Projects(home, "ClasseA")).Single(d => File.Exists(Path.Combine(d, "project.xml"))));
             var b = Directory.GetDirectories(Projects(home, "ClasseB")).Select(Path.GetFileName).OrderBy(d => d != a).ToList();
             Assert.Equal(2, b.Count);
             Assert.Equal(a, b[0]);

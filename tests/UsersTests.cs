@@ -78,7 +78,8 @@ namespace Tests
                 + "click Footer/Next/Button\nwait 1\n" + Home + "print Grid\nclick ProjectTypeDisplay/List\nprint List\nclick ProjectTypeDisplay/Grid\nclick ImportedFilter\nprint Grid\nclick ImportedFilter\n"
                 + "click ProjectTypeFilter/Avatar\nprint ComicsPanel\nclick ProjectTypeFilter/History\n"
                 + "type SearchInput lon\nprint Grid\ntype SearchInput \nclick ProjectItem(Clone)[Court]/OpenButton\nwait 2\ntype TitleInput Court2\n" + Home
-                + "dialog " + Picture() + "\nclick ProjectItem(Clone)[Court2]/EditButton\nclick ProjectItem(Clone)[Court2]/EditPanel/ThumbnailButton\nwait 1\n");
+                + "dialog " + Picture() + "\nclick ProjectItem(Clone)[Court2]/EditButton\nclick ProjectItem(Clone)[Court2]/EditPanel/ThumbnailButton\nwait 1\n"
+                + "click ProjectItem(Clone)[Court2]/EditButton\nclick ProjectItem(Clone)[Court2]/EditPanel/CancelButton\nprint ProjectItem(Clone)[Court2]/projectProfile\n");
             string Printed(string what, int n = 1) => output.Split("> print " + what)[n].Split("\n> ")[0];
             Assert.Contains("m_text=\"Court\"", Printed("Grid"));
             Assert.Contains("m_text=\"Long\"", Printed("Grid"));
@@ -92,6 +93,8 @@ namespace Tests
             var id = court.Split("<id>")[1].Split('<')[0];
             Assert.Contains("<profileImagePath>" + id + ".png<", court);
             Assert.Equal(6, File.ReadAllBytes(UsersDir(home, "ClasseA", "Projects", id, id + ".png"))[19]);
+            // An edit given up shows the saved icon again.
+            Assert.Contains("m_Color=RGBA(1.000, 1.000, 1.000, 1.000)", Printed("ProjectItem(Clone)[Court2]/projectProfile"));
 
             output = HostRun.Run(home, "wait 2\nclick UserItem(Clone)[ClasseA]\nwait 1\nclick ProjectItem(Clone)[Court2]/DeleteButton\nclick ContinueButton\nwait 3\n"
                 + "click ProjectItem(Clone)[Long]/OpenButton\nwait 2\nprint StateManager\n");
