@@ -482,10 +482,10 @@ namespace PELVOTIX.Avatar
             int heightText = (int)System.Math.Round(rectEditor.sizeDelta.y * rectEditor.localScale.y * AvatarManager.instance.FacteurExport);
 
             textForMerge = new Texture2D(widthText, heightText);
-            for (int xxx = 0; xxx < textForMerge.width; xxx++)
-                for (int yyy = 0; yyy < textForMerge.height; yyy++)
+            for (int x = 0; x < textForMerge.width; x++)
+                for (int y = 0; y < textForMerge.height; y++)
                 {
-                    textForMerge.SetPixel(xxx, yyy, new Color(0, 0, 0, 0));
+                    textForMerge.SetPixel(x, y, new Color(0, 0, 0, 0));
                 }
 
             // Insertion order is the draw order, and later parts overwrite earlier ones. The order
@@ -505,9 +505,9 @@ namespace PELVOTIX.Avatar
             maxCoorToCrop = new Vector2Int(-1, -1);
 
             // Parcour des éléments de l'avatar pour les merger en Texture2D
-            for (int mmmm = 0; mmmm < anatomiOrderToExport.Count; mmmm++)
+            for (int i = 0; i < anatomiOrderToExport.Count; i++)
             {
-                var item = anatomiOrderToExport.ElementAt(mmmm);
+                var item = anatomiOrderToExport.ElementAt(i);
                 Vector3 globalScale = rectEditor.localScale;
 
                 // Head-layer parts sit inside the head canvas, so that canvas's scale multiplies
@@ -709,11 +709,9 @@ namespace PELVOTIX.Avatar
                     // Progress runs from 0.6 by 0.1 per pose. Example: the third pose reports 0.8.
                     LoadingManager.Instance.SetLoadingProgress(0.6f + i / 10f);
 
-                    var tgcText = textForMerge;
-
                     // GetAvatarData runs after SwitchBodyActif, so each key records that pose's
                     // mode and a fresh id.
-                    dictPosition.Add(GetAvatarData(), tgcText);
+                    dictPosition.Add(GetAvatarData(), textForMerge);
                 };
 
                 // Waits for each merge to finish before switching to the next pose, because all
