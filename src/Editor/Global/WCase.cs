@@ -425,15 +425,15 @@ namespace PELVOTIX.Editor.Global
                 var sortedByDepth = copiedItems.OrderBy(item => item.GetDepth()).ToList();
                 for (int i = 0; i < sortedByDepth.Count; i++)
                 {
-                    if (sortedByDepth[i] is AssetItem ass)
+                    if (sortedByDepth[i] is AssetItem assetItem)
                     {
-                        ass.transform.SetSiblingIndex(indexSiblingOrigin + i);
-                        MultipleSelection.Instance.dictionnaryAssetsDepth.Add(ass, indexSiblingOrigin + i);
+                        assetItem.transform.SetSiblingIndex(indexSiblingOrigin + i);
+                        MultipleSelection.Instance.dictionnaryAssetsDepth.Add(assetItem, indexSiblingOrigin + i);
                     }
-                    else if (sortedByDepth[i] is TextItem toms)
+                    else if (sortedByDepth[i] is TextItem textItem)
                     {
-                        toms.transform.SetSiblingIndex(indexSiblingOrigin + i);
-                        MultipleSelection.Instance.dictionnaryAssetsDepth.Add(toms, indexSiblingOrigin + i);
+                        textItem.transform.SetSiblingIndex(indexSiblingOrigin + i);
+                        MultipleSelection.Instance.dictionnaryAssetsDepth.Add(textItem, indexSiblingOrigin + i);
                     }
                 }
                 foreach (ItemWrapper item in groupItem.GetItemsContent())
