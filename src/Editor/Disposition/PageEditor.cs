@@ -132,9 +132,6 @@ namespace PELVOTIX.Editor.Disposition
 
         public CaseNode InsertNew(PageGraph graph)
         {
-            Vector3 down = Vector3.down;
-            float minY = graph.root.GetTopLeft().Position.y, maxY = graph.root.GetBottomRight().Position.y;
-            Vector3 offset = down * Mathf.Abs(maxY - minY);
             Vector2 cellSize = PageGenerator.GetDefaultSizeFromFormat(ComicData.Format.INFINITE_SCROLLER);
 
             Vertice botRight = graph.root.GetBottomRight();
@@ -142,17 +139,17 @@ namespace PELVOTIX.Editor.Disposition
 
             // The new cell hangs below the current bottom edge of the root and is one default cell
             // height tall.
-            Vertice AA = new Vertice(botRight.Position + (Vector3.down * cellSize.y));
-            Vertice BB = new Vertice(botLeft.Position + (Vector3.down * cellSize.y));
+            Vertice newBottomRight = new Vertice(botRight.Position + (Vector3.down * cellSize.y));
+            Vertice newBottomLeft = new Vertice(botLeft.Position + (Vector3.down * cellSize.y));
 
-            Segment bot = new Segment(botLeft, botRight);
-            Segment left = new Segment(botLeft, BB);
-            Segment bottomLeft = new Segment(BB, AA);
-            Segment right = new Segment(botRight, AA);
+            Segment top = new Segment(botLeft, botRight);
+            Segment left = new Segment(botLeft, newBottomLeft);
+            Segment bottom = new Segment(newBottomLeft, newBottomRight);
+            Segment right = new Segment(botRight, newBottomRight);
 
             // The new face reuses the existing bottom-edge vertices, so it shares that edge with
             // the graph above.
-            CaseNode res = new CaseNode(new Face(bot, left, bottomLeft, right));
+            CaseNode res = new CaseNode(new Face(top, left, bottom, right));
             graph.Insert(res);
 
             return res;
@@ -707,13 +704,12 @@ namespace PELVOTIX.Editor.Disposition
             Vertice C = new Vertice(Vector3.down * size.y + Vector3.right * size.x / 2 + offset);
             Vertice D = new Vertice(Vector3.down * size.y + Vector3.left * size.x / 2 + offset);
 
-            Segment left = new Segment(B, A);
-            Segment bot = new Segment(B, D);
-            Segment right = new Segment(D, C);
-            Segment top = new Segment(A, C);
+            Segment top = new Segment(B, A);
+            Segment left = new Segment(B, D);
+            Segment bottom = new Segment(D, C);
+            Segment right = new Segment(A, C);
 
-            CaseNode caseNode = new CaseNode(new Face(left, bot, right, top));
-            return caseNode;
+            return new CaseNode(new Face(top, left, bottom, right));
         }
 
         public void PreviousCase()
@@ -721,11 +717,11 @@ namespace PELVOTIX.Editor.Disposition
             List<Guid> order = currentPage.graph.GetOrderedCase();
             // With no current case, navigation starts from index 0. A current case not found in
             // the order (index -1) falls to the else branch and jumps to the first case.
-            int nextCase = EditorManager.Instance.GetCurrentCase() == null ? 0 : order.IndexOf(((WCase)EditorManager.Instance.GetCurrentCase()).id);
-            if (nextCase >= 0)
+            int currentIndex = EditorManager.Instance.GetCurrentCase() == null ? 0 : order.IndexOf(((WCase)EditorManager.Instance.GetCurrentCase()).id);
+            if (currentIndex >= 0)
             {
                 // Clamped at the first case, so going back from the first one stays on it.
-                WCase wCase = PageRenderer.Cases.Find(frame => frame.id == order[Mathf.Max(0, nextCase - 1)]);
+                WCase wCase = PageRenderer.Cases.Find(frame => frame.id == order[Mathf.Max(0, currentIndex - 1)]);
                 CaseSelector.Instance.FocusItem(wCase, false);
             }
             else
@@ -739,11 +735,11 @@ namespace PELVOTIX.Editor.Disposition
         public void NextCase()
         {
             List<Guid> order = currentPage.graph.GetOrderedCase();
-            int nextCase = EditorManager.Instance.GetCurrentCase() == null ? 0 : order.IndexOf(((WCase)EditorManager.Instance.GetCurrentCase()).id);
-            if (nextCase >= 0)
+            int currentIndex = EditorManager.Instance.GetCurrentCase() == null ? 0 : order.IndexOf(((WCase)EditorManager.Instance.GetCurrentCase()).id);
+            if (currentIndex >= 0)
             {
                 // Clamped at the last case, so going forward from the last one stays on it.
-                WCase wCase = PageRenderer.Cases.Find(frame => frame.id == order[Mathf.Min(order.Count - 1, nextCase + 1)]);
+                WCase wCase = PageRenderer.Cases.Find(frame => frame.id == order[Mathf.Min(order.Count - 1, currentIndex + 1)]);
                 CaseSelector.Instance.FocusItem(wCase, false);
             }
             else
