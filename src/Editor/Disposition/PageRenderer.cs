@@ -213,8 +213,6 @@ namespace PELVOTIX.Editor.Disposition {
             float Top = -gutterWidth / 2f + MarginTop;
             float Bot = -gutterWidth / 2f + MarginBottom;
 
-            Vertice tr = graph.root.GetTopLeft();
-
             // The vertices that we want to change ...
             Vertice TopRight = new Vertice(Vector3.up * -Top / 2 + Vector3.right * (Width - Right) / 2);
             Vertice TopLeft = new Vertice(Vector3.up * -Top / 2 + Vector3.left * (Width - Left) / 2);
@@ -483,13 +481,13 @@ namespace PELVOTIX.Editor.Disposition {
 
             
             for (int i = 0; i < orderedId.Count; i++) {
-                WCase prev = cases.Find( delegate(WCase frame) {
+                WCase currentCase = cases.Find( delegate(WCase frame) {
                     return frame.id == orderedId[i];
                 });
 
                 // A panel id with no matching case stops the animation at once; AnimationEnded is
                 // called and the transform is restored.
-                if(prev == null) {
+                if(currentCase == null) {
                     Debug.Log("There is a mismatch between ordered id lists and frame lists !");
                     LoadingManager.Instance.SetLoadingStatus(false);
                     AnimationEnded();
@@ -498,18 +496,18 @@ namespace PELVOTIX.Editor.Disposition {
                     yield break;
                 }
 
-                float x = 1 / (prev.Rect.sizeDelta.x / pr.sizeDelta.x);
-                float y = 1 / (prev.Rect.sizeDelta.y / pr.sizeDelta.y);
+                float x = 1 / (currentCase.Rect.sizeDelta.x / pr.sizeDelta.x);
+                float y = 1 / (currentCase.Rect.sizeDelta.y / pr.sizeDelta.y);
 
                 float newScale = Mathf.Min(x, y);
                 Vector3 finalScale = newScale * scale;
-                Vector3 finalPosition = -Vector3.Scale(newScale * scale, prev.transform.localPosition);
+                Vector3 finalPosition = -Vector3.Scale(newScale * scale, currentCase.transform.localPosition);
 
                 Vector3 initialScale = transform.localScale, initialPosition = transform.localPosition;
                 while(t < animationDuration) {
                     // Opacity reaches full in the first half of the transition because t is
                     // doubled.
-                    prev.SetOpacity(Mathf.SmoothStep(0f, 1f, t * 2 / animationDuration));
+                    currentCase.SetOpacity(Mathf.SmoothStep(0f, 1f, t * 2 / animationDuration));
                     // The first panel jumps straight to its framing, with no transition from the
                     // full page.
                     if(i == 0) {
@@ -524,7 +522,7 @@ namespace PELVOTIX.Editor.Disposition {
                     yield return null;
                 }
 
-                prev.SetOpacity(1);
+                currentCase.SetOpacity(1);
                 t = 0;
                 transform.localScale = finalScale;
                 transform.localPosition = finalPosition;
