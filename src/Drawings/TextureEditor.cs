@@ -81,12 +81,12 @@ namespace PELVOTIX.Drawings
 
             // Width and height of the asset texture in pixels. Every layer and the undo snapshots
             // use this size, so pixel indices line up one to one across layers.
-            Vector2 pos = new Vector2(AssetSprite.texture.width, AssetSprite.texture.height);
+            Vector2 size = new Vector2(AssetSprite.texture.width, AssetSprite.texture.height);
 
             properties = DrawProperties.Instance;
 
             Target.sprite = AssetSprite;
-            Target.rectTransform.sizeDelta = pos;
+            Target.rectTransform.sizeDelta = size;
 
             // The asset pixels are copied into a new ARGB32 texture, and all editing happens on
             // this copy. The asset only changes when SaveChanges is called. GetPixels requires the
@@ -100,12 +100,12 @@ namespace PELVOTIX.Drawings
             sourceTexture.Apply();
 
 
-            drawLayer.sprite = Sprite.Create(new Texture2D((int)pos.x, (int)pos.y, TextureFormat.ARGB32, false),
-                new Rect(0, 0, (int)pos.x, (int)pos.y),
+            drawLayer.sprite = Sprite.Create(new Texture2D((int)size.x, (int)size.y, TextureFormat.ARGB32, false),
+                new Rect(0, 0, (int)size.x, (int)size.y),
                 Vector2.zero);
             drawTexture = drawLayer.sprite.texture;
             // One array of width*height entries is reused to fill both overlays.
-            Color[] resetTextureArray = new Color[(int)pos.x * (int)pos.y];
+            Color[] resetTextureArray = new Color[(int)size.x * (int)size.y];
 
             for (int i = resetTextureArray.Length - 1; i >= 0; i--)
             {
@@ -117,8 +117,8 @@ namespace PELVOTIX.Drawings
             drawTexture.SetPixels(resetTextureArray);
             drawTexture.Apply();
 
-            magicWandLayer.sprite = Sprite.Create(new Texture2D((int)pos.x, (int)pos.y, TextureFormat.ARGB32, false),
-                new Rect(0, 0, (int)pos.x, (int)pos.y),
+            magicWandLayer.sprite = Sprite.Create(new Texture2D((int)size.x, (int)size.y, TextureFormat.ARGB32, false),
+                new Rect(0, 0, (int)size.x, (int)size.y),
                 Vector2.zero);
             magicWandTexture = magicWandLayer.sprite.texture;
             for (int i = resetTextureArray.Length - 1; i >= 0; i--)
