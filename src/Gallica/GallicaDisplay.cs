@@ -113,8 +113,8 @@ namespace PELVOTIX.Gallica
                 return;
             }
             result = SortResults(result);
-            // Each request asks for 10 records (GallicaRequestManager.requestSize); a partial last page counts.
-            pagination.Initialise(Mathf.CeilToInt(result.numberOfRecords / 10f));
+            // Each request asks for RequestSize records; a partial last page counts.
+            pagination.Initialise(Mathf.CeilToInt(result.numberOfRecords / (float)GallicaRequestManager.Instance.RequestSize));
             receiveSRU(result, page);
         }
 

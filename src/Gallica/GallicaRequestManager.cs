@@ -120,6 +120,7 @@ namespace PELVOTIX.Gallica
         public static GallicaRequestManager Instance { get; private set; }
 
         [SerializeField] private int requestSize = 10;
+        public int RequestSize => requestSize;
         [SerializeField] private string catalogueUrl = "http://catalogue.bnf.fr/api/SRU";
         [SerializeField] private string iiifUrl = "https://gallica.bnf.fr/iiif/";
         
@@ -145,9 +146,8 @@ namespace PELVOTIX.Gallica
         public static void SendRequest(string Request, Action<SRUResult, int> callback, int page = 1)
         {
 
-            string request = Request;
             // The escaped term is wrapped in encoded quotes so it is searched as one phrase.
-            request = "%22" + WWW.EscapeURL(request) + "%22";
+            string request = "%22" + WWW.EscapeURL(Request) + "%22";
 
             // SRU startRecord is 1-based; with 10 records per page, page 3 starts at record 21.
             int startRecord = Instance.requestSize * (page - 1) + 1;
@@ -299,9 +299,9 @@ namespace PELVOTIX.Gallica
             int width = 0;
             string infoUrlSuffix = ark + "/f1/info.json";
             
-            string gallicaUrlSuffix = Instance.iiifUrl;
+            string iiifBaseUrl = Instance.iiifUrl;
            
-            string infoUrl =  gallicaUrlSuffix + infoUrlSuffix;
+            string infoUrl =  iiifBaseUrl + infoUrlSuffix;
             UnityEngine.Networking.UnityWebRequest infoRequest = UnityEngine.Networking.UnityWebRequest.Get(infoUrl);
             
             yield return infoRequest.SendWebRequest();
@@ -320,7 +320,7 @@ namespace PELVOTIX.Gallica
             width = data.width;
 
             // Requests the whole first page region at its native size as reported by info.json.
-            string imageUrl = gallicaUrlSuffix + ark + "/f1/0,0," + width + "," + height + "/full/0/native.jpg";
+            string imageUrl = iiifBaseUrl + ark + "/f1/0,0," + width + "," + height + "/full/0/native.jpg";
 
 
 
@@ -376,11 +376,11 @@ namespace PELVOTIX.Gallica
                 foreach (SRURecord record in result.records)
                 {
                     string urlTmp = "";
-                    string comment = "";
+                    string author = "";
                     string title = "";
                     string ark = "";
                     bool recordVerification = false;
-                    recordVerification = GetRecordArkId(record, out urlTmp, out comment, out title, out ark);
+                    recordVerification = GetRecordArkId(record, out urlTmp, out author, out title, out ark);
 
                     // Yielding a bool only waits one frame.
                     yield return recordVerification;
@@ -405,7 +405,7 @@ namespace PELVOTIX.Gallica
                                 Texture2D texture = ((UnityEngine.Networking.DownloadHandlerTexture)imageRequest.downloadHandler).texture;
                                 // Order expected by receivers: texture, name, title, author, link
                                 // to page f1, ark.
-                                textures.Add(new object[] { texture, textureName, title, comment, urlTmp + "/f1", ark});
+                                textures.Add(new object[] { texture, textureName, title, author, urlTmp + "/f1", ark});
                                 
                             }
                         }
