@@ -304,14 +304,14 @@ namespace PELVOTIX.Editor
 
         public override void MirrorX()
         {
-            Vector3 newScale = transform.localScale;
-            transform.localScale = Vector3.Scale(new Vector3(-1, 1, 1), newScale);
+            Vector3 actualScale = transform.localScale;
+            transform.localScale = Vector3.Scale(new Vector3(-1, 1, 1), actualScale);
         }
 
         public override void MirrorY()
         {
-            Vector3 newScale = transform.localScale;
-            transform.localScale = Vector3.Scale(new Vector3(1, -1, 1), newScale);
+            Vector3 actualScale = transform.localScale;
+            transform.localScale = Vector3.Scale(new Vector3(1, -1, 1), actualScale);
         }
 
         public override void RotateLeft()
@@ -419,32 +419,32 @@ namespace PELVOTIX.Editor
                     float imageDataAssetRatioY = (textRect.rect.height * 100f) / assetRect.rect.height;
                     // This is the picture's top-left corner in local space, the origin for the
                     // percentages.
-                    Vector3 savedCenter = new Vector2(assetRect.localPosition.x - assetRect.rect.width * 0.5f, assetRect.localPosition.y + assetRect.rect.height * 0.5f);
+                    Vector3 assetTopLeft = new Vector2(assetRect.localPosition.x - assetRect.rect.width * 0.5f, assetRect.localPosition.y + assetRect.rect.height * 0.5f);
                     // The rotation is undone first, so the percentages are measured in the
                     // picture's unrotated frame.
-                    Vector3 NewRot = RotateAround(textRect.localPosition, assetRect.localPosition, Quaternion.Inverse(assetRotation));
+                    Vector3 unrotatedPosition = RotateAround(textRect.localPosition, assetRect.localPosition, Quaternion.Inverse(assetRotation));
 
                     // A mirrored picture flips the point across its centre, so the stored factors
                     // stay in unmirrored terms.
                     if (item.transform.localScale.x < 0)
                     {
-                        NewRot.x += (assetRect.localPosition.x - NewRot.x) * 2;
+                        unrotatedPosition.x += (assetRect.localPosition.x - unrotatedPosition.x) * 2;
                     }
                     if (item.transform.localScale.y < 0)
                     {
-                        NewRot.y += (assetRect.localPosition.y - NewRot.y) * 2;
+                        unrotatedPosition.y += (assetRect.localPosition.y - unrotatedPosition.y) * 2;
                     }
 
-                    Vector3 sizeTextInAssetTemplate = new Vector3((NewRot.x - savedCenter.x) * 100f / assetRect.rect.width, (savedCenter.y - NewRot.y) * 100f / assetRect.rect.height);
+                    Vector3 textCenterPercent = new Vector3((unrotatedPosition.x - assetTopLeft.x) * 100f / assetRect.rect.width, (assetTopLeft.y - unrotatedPosition.y) * 100f / assetRect.rect.height);
                     // posX and posY are the top-left of the box in percent: the centre minus half
                     // the size.
-                    Vector3 newPosText = new Vector3(sizeTextInAssetTemplate.x - imageDataAssetRatioX / 2.0f, sizeTextInAssetTemplate.y - imageDataAssetRatioY / 2.0f);
+                    Vector3 newPosText = new Vector3(textCenterPercent.x - imageDataAssetRatioX / 2.0f, textCenterPercent.y - imageDataAssetRatioY / 2.0f);
 
 
                     content.area.width = imageDataAssetRatioX;
                     content.area.height = imageDataAssetRatioY;
-                    content.centerX = sizeTextInAssetTemplate.x;
-                    content.centerY = sizeTextInAssetTemplate.y;
+                    content.centerX = textCenterPercent.x;
+                    content.centerY = textCenterPercent.y;
                     content.area.posX = newPosText.x;
                     content.area.posY = newPosText.y;
 
@@ -537,9 +537,8 @@ namespace PELVOTIX.Editor
 
         public void ToggleBold(bool on)
         {
-            var isOn = on;
-            content.bold = isOn;
-            if (!isOn)
+            content.bold = on;
+            if (!on)
             {
                 textSlot.fontStyle &= ~FontStyles.Bold;
                 arabicTextSlot.fontStyle &= ~FontStyles.Bold;
@@ -557,9 +556,8 @@ namespace PELVOTIX.Editor
 
         public void ToggleEmphasized(bool on)
         {
-            var isOn = on;
-            content.emphasized = isOn;
-            if (!isOn)
+            content.emphasized = on;
+            if (!on)
             {
                 textSlot.fontStyle &= ~FontStyles.SmallCaps;
                 arabicTextSlot.fontStyle &= ~FontStyles.SmallCaps;
@@ -575,9 +573,8 @@ namespace PELVOTIX.Editor
 
         public void ToggleItalic(bool on)
         {
-            var isOn = on;
-            content.italic = isOn;
-            if (!isOn)
+            content.italic = on;
+            if (!on)
             {
                 textSlot.fontStyle &= ~FontStyles.Italic;
                 arabicTextSlot.fontStyle &= ~FontStyles.Italic;
@@ -710,8 +707,7 @@ namespace PELVOTIX.Editor
         }
         public int GetAlignement()
         {
-            var result = content.textAlign;
-            return result;
+            return content.textAlign;
         }
         public int GetFontSize()
         {
