@@ -443,16 +443,16 @@ namespace PELVOTIX.Editor
             {
                 if (PreviousTransforms.ContainsKey(item.ItemId))
                 {
-                    TransformCopy iwPt = PreviousTransforms[item.ItemId];
+                    TransformCopy previousTransform = PreviousTransforms[item.ItemId];
 
                     Transform t = iw.GetTransform();
 
                     // Applies the linked item's change since the last recorded state. Position and
                     // scale change by difference, rotation by relative quaternion. The stored
                     // state is then updated so the same change is not applied twice.
-                    Vector3 deltaPosition = t.position - iwPt.position;
-                    Quaternion deltaRotation = t.rotation * Quaternion.Inverse(iwPt.rotation);
-                    Vector3 deltaScale = t.localScale - iwPt.localScale;
+                    Vector3 deltaPosition = t.position - previousTransform.position;
+                    Quaternion deltaRotation = t.rotation * Quaternion.Inverse(previousTransform.rotation);
+                    Vector3 deltaScale = t.localScale - previousTransform.localScale;
 
                     transform.position += deltaPosition;
                     transform.rotation *= deltaRotation;

@@ -46,18 +46,15 @@ namespace PELVOTIX.Editor
 
             #region Case2023
 
-            // The local is named transform, so the preview's own transform is reached through
-            // this.transform here and in the next lines.
-            TransformData transform = new TransformData(this.transform);
+            TransformData transformData = new TransformData(this.transform);
 
             AssetItem assetItem = ItemWrapperFactory.GetAssetItem();
 
             // The same data object is used rather than a copy, so a second drop from this preview
             // shares it with the first item.
-            AssetData ad = asset;
-            ad.transform = transform;
+            asset.transform = transformData;
 
-            assetItem.SetContent(ad);
+            assetItem.SetContent(asset);
 
             receiver.receiveAsset(assetItem);
             // World position is set before reparenting, and SetParent keeps it, so the item

@@ -309,9 +309,9 @@ namespace PELVOTIX.Editor
         {
             // An empty translation falls back to the raw key, so the caller never gets a blank
             // label.
-            string key = GameManager.Instance.GetTextForKey(input);
-            if (key =="") return input;
-            return key;
+            string localized = GameManager.Instance.GetTextForKey(input);
+            if (localized =="") return input;
+            return localized;
         }
 
         /// <summary>
@@ -635,8 +635,7 @@ namespace PELVOTIX.Editor
             // Uses the top right corner, so the returned offset is the distance of the item's top
             // from the content origin.
             Vector2 itemCornerPoint = new Vector2(item.rect.xMax, item.rect.yMax);
-            Vector2 cornerPoint = itemCornerPoint;
-            return -content.InverseTransformPoint(item.transform.TransformPoint(cornerPoint)).y;
+            return -content.InverseTransformPoint(item.transform.TransformPoint(itemCornerPoint)).y;
         }
 
         /// <summary>

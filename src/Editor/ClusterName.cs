@@ -140,10 +140,10 @@ namespace PELVOTIX.Editor
 
         public string GetLocalizedName()
         {
-            string key = GameManager.Instance.GetTextForKey(Name);
+            string localized = GameManager.Instance.GetTextForKey(Name);
             // An empty translation falls back to the raw cluster name.
-            if (key == "") return Name;
-            return key;
+            if (localized == "") return Name;
+            return localized;
         }
     }
 }
