@@ -175,7 +175,7 @@ namespace PELVOTIX.Avatar
         /// </summary>
         private void initAvatarEditor()
          {
-            GameObject avatarModalInstance = Instantiate(AvatarModalPrefab) as GameObject;
+            GameObject avatarModalInstance = Instantiate(AvatarModalPrefab);
 
             ModalManager.ShowModal(avatarModalInstance);
             avatarEditor = avatarModalInstance.GetComponentInChildren<AvatarEditor>();

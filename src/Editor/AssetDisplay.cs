@@ -152,7 +152,7 @@ namespace PELVOTIX.Editor
                 {
                     if (assetPanel is GridLayoutGroup gl)
                     {
-                        assetPool[activeItem].displayConstraint = ((GridLayoutGroup)assetPanel).cellSize.x;
+                        assetPool[activeItem].displayConstraint = gl.cellSize.x;
                     }
                     if (File.Exists(Path.Combine(AssetManager.instance.LocalPath, em.Value.sourceAdress)))
                     {

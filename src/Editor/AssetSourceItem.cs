@@ -50,8 +50,7 @@ namespace PELVOTIX.Editor
                 // between drags.
                 if (preview == null)
                 {
-                    GameObject tob = GameObject.Instantiate(assetPreviewPrefab) as GameObject;
-                    preview = tob.GetComponent<AssetPreview>();
+                    preview = GameObject.Instantiate(assetPreviewPrefab).GetComponent<AssetPreview>();
                 }
 
                 preview.gameObject.SetActive(true);

@@ -96,7 +96,7 @@ namespace PELVOTIX.Editor
             if (AssetList.Contains(asset))
             {
                 // Return in the pool and not destroy
-                ItemWrapperFactory.ReturnItem((AssetItem)asset);
+                ItemWrapperFactory.ReturnItem(asset);
                 AssetList.Remove(asset);
             }
         }
@@ -106,7 +106,7 @@ namespace PELVOTIX.Editor
             if (TextList.Contains(text))
             {
                 // Return in the pool and not destroy
-                ItemWrapperFactory.ReturnItem((TextItem)text);
+                ItemWrapperFactory.ReturnItem(text);
                 TextList.Remove(text);
             }
         }
