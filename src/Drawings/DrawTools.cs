@@ -656,14 +656,12 @@ namespace PELVOTIX.Drawings
                     // and y. intersection is not read after this in the loop.
                     if (tempVec.x != 0)
                     {
-                        float yr = tempPos.x * (tempVec.y / tempVec.x) + (pointA.y - (pointA.x * (tempVec.y / tempVec.x)));
-                        intersection.y=yr;
+                        intersection.y = tempPos.x * (tempVec.y / tempVec.x) + (pointA.y - (pointA.x * (tempVec.y / tempVec.x)));
                     }
 
                     if (tempVec.y != 0)
                     {
-                        float xr = pointA.x + (tempPos.y - pointA.y) * (tempVec.x / tempVec.y);
-                        intersection.x = xr;
+                        intersection.x = pointA.x + (tempPos.y - pointA.y) * (tempVec.x / tempVec.y);
                     }
 
 

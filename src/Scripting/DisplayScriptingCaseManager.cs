@@ -98,10 +98,10 @@ namespace PELVOTIX.Scripting
         {
             // Numbers come from sibling order under this transform plus one, so the first child
             // shows 1 whatever its old number was.
-            foreach (var pg in cases)
+            foreach (var scriptingCase in cases)
             {
 
-                pg.OnUpdateId(pg.gameObject.transform.GetSiblingIndex() + 1);
+                scriptingCase.OnUpdateId(scriptingCase.gameObject.transform.GetSiblingIndex() + 1);
             }
         }
 

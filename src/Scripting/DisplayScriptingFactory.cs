@@ -84,8 +84,7 @@ namespace PELVOTIX.Scripting
         {
             if (DisplayScriptingFactory.Instance.bubbles.Count > 0)
             {
-                var b = DisplayScriptingFactory.Instance.bubbles.Pop();
-                return b;
+                return DisplayScriptingFactory.Instance.bubbles.Pop();
             }
             return Instantiate(DisplayScriptingFactory.Instance.bubblePrefab);
         }

@@ -206,7 +206,7 @@ namespace PELVOTIX.Scripting
 
 		private static PageData GetPageData(Vector2 size)
 		{
-			PageData pageData = new PageData
+			return new PageData
 			{
 				frames = new List<FrameData>(),
 				gutterWidth = PageEditor.instance.DefaultSettings.gutterWidth,
@@ -220,7 +220,6 @@ namespace PELVOTIX.Scripting
 				id = Guid.NewGuid(),
 				graph = new PageGraph()
 			};
-			return pageData;
 		}
 
 		/// <summary>

@@ -86,11 +86,11 @@ namespace PELVOTIX.Scripting
 
         public void RefreshIds()
         {
-            foreach(var pg in cases)
+            foreach(var scriptingCase in cases)
             {
 
                 // Numbers frames by sibling order plus one.
-                pg.OnUpdateId(pg.gameObject.transform.GetSiblingIndex()+1);
+                scriptingCase.OnUpdateId(scriptingCase.gameObject.transform.GetSiblingIndex()+1);
             }
         }
 

@@ -14,8 +14,7 @@ namespace PELVOTIX.Editor.Disposition{
             if (PageEditor.instance != null)
             {
                 PageEditor.OnEditorStyleChanged += HandleStepChanged;
-                var curState = PageEditor.instance.CurrentStyle;
-                HandleStepChanged(curState);
+                HandleStepChanged(PageEditor.instance.CurrentStyle);
             }
         }
 
@@ -36,8 +35,7 @@ namespace PELVOTIX.Editor.Disposition{
             if (PageEditor.instance != null)
             {
                 PageEditor.OnNewEditorState += HandleStepChanged;
-                var curState = PageEditor.instance.CurrentState;
-                HandleStepChanged(curState);
+                HandleStepChanged(PageEditor.instance.CurrentState);
             }
         }
 
