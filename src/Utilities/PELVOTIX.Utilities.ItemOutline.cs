@@ -192,7 +192,7 @@ namespace PELVOTIX.Utilities
         {
             // Each start flips isRunning; an older loop sees the mismatch and exits, so only the
             // newest animation keeps going.
-            bool isRunning2 = !isRunning;
+            bool runId = !isRunning;
             isRunning = !isRunning;
             followItem = false;
             float timePassed = 0;
@@ -201,7 +201,7 @@ namespace PELVOTIX.Utilities
             Vector3 initialSize = rectTransform.sizeDelta;
             while (timePassed < animationDuration)
             {
-                if (isRunning2 != isRunning)
+                if (runId != isRunning)
                 {
                     yield break;
                 }

@@ -253,7 +253,7 @@ namespace PELVOTIX.Utilities
             groupRect.sizeDelta = Vector2.zero;
             groupRect.anchoredPosition = Vector2.zero;
 
-            Rect r = Utils.Instance.SetGroupRectTransform(assetsSelected);
+            Rect r = Utils.Instance.GetGroupRect(assetsSelected);
             // The group is placed at the centre of the items' combined rect and takes that rect's
             // size.
             groupRect.transform.localPosition = r.center;

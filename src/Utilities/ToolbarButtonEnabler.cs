@@ -25,15 +25,15 @@ namespace PELVOTIX.Utilities {
         }
 
         private void Refresh() {
-            bool tmp = Navigation.ProjectManager.Instance != null
+            bool isEnabled = Navigation.ProjectManager.Instance != null
                     && Navigation.ProjectManager.Instance.activeComicProject != null
                     && mask.Contains(Navigation.ProjectManager.Instance.activeComicProject.format);
-            if (tmp && Navigation.ProjectManager.Instance.activeComicProject.format == Serialization.ComicData.Format.BD_STRIP) {
+            if (isEnabled && Navigation.ProjectManager.Instance.activeComicProject.format == Serialization.ComicData.Format.BD_STRIP) {
                 // With landscapeOnly set the strip must not be vertical. With it cleared the strip
                 // must be vertical.
-                tmp &= Navigation.ProjectManager.Instance.activeComicProject.isOrientationVertical == !landscapeOnly;
+                isEnabled &= Navigation.ProjectManager.Instance.activeComicProject.isOrientationVertical == !landscapeOnly;
             }
-            button.interactable = tmp;
+            button.interactable = isEnabled;
         }
     }
 }

@@ -61,7 +61,7 @@ namespace PELVOTIX.Utilities
 		/// This function give the Rect of the group of items by calculating the bouding box of the item.
 		/// </summary>
 		/// <param name="list"> the list of item to calculate the bouding box from</param>
-		public Rect SetGroupRectTransform(List<ItemWrapper> list)
+		public Rect GetGroupRect(List<ItemWrapper> list)
 		{
 			// An empty list leaves these arrays empty, and Mathf.Min and Mathf.Max then return 0,
 			// giving a zero-sized rect at the origin.
@@ -78,14 +78,10 @@ namespace PELVOTIX.Utilities
 				float half_Width = rectTransform.sizeDelta.x / 2;
 				float half_height = rectTransform.sizeDelta.y / 2;
 				// Example: an item at x 100 with width 40 spans 80 to 120.
-				float minX_value = list[i].GetTransform().localPosition.x - half_Width;
-				float maxX_value = list[i].GetTransform().localPosition.x + half_Width;
-				MinX[i] = minX_value;
-				MaxX[i] = maxX_value;
-				float minY_value = list[i].GetTransform().localPosition.y - half_height;
-				float maxY_value = list[i].GetTransform().localPosition.y + half_height;
-				MinY[i] = minY_value;
-				MaxY[i] = maxY_value;
+				MinX[i] = list[i].GetTransform().localPosition.x - half_Width;
+				MaxX[i] = list[i].GetTransform().localPosition.x + half_Width;
+				MinY[i] = list[i].GetTransform().localPosition.y - half_height;
+				MaxY[i] = list[i].GetTransform().localPosition.y + half_height;
 			}
 
 			float minX = Mathf.Min(MinX);
@@ -139,19 +135,19 @@ namespace PELVOTIX.Utilities
 		/// <returns> the Rect built from the world corners of rt</returns>
 		public static Rect GetWorldRect(RectTransform rt)
 		{
-			// Convert the rectangle to world corners and grab the top left
+			// Convert the rectangle to world corners and grab the bottom left
 			Vector3[] corners = new Vector3[4];
 			rt.GetWorldCorners(corners);
 			// Corner 0 is bottom left and corner 2 is top right, so their difference gives the
 			// width and height in world units.
-			Vector2 tl = corners[0];
+			Vector2 bottomLeft = corners[0];
 
 			// Rescale the size appropriately based on the current Canvas scale
 			Vector2 scaledSize = corners[2] - corners[0];
 
 			// This rect only matches the element when it has no rotation, since the corners are
 			// taken as axis aligned.
-			return new Rect(tl, scaledSize);
+			return new Rect(bottomLeft, scaledSize);
 		}
 
 		/// <summary>
