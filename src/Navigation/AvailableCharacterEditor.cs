@@ -216,8 +216,7 @@ namespace PELVOTIX.Navigation
                 item = itemToRemove;
             }
             CharacterData newCharacter = new CharacterData();
-            var id = Guid.NewGuid();
-            newCharacter.id = id;
+            newCharacter.id = Guid.NewGuid();
             if (isCharacterSelected && selectedCharacterItem != null)
             {
                 selectedCharacterItem.Unselect();

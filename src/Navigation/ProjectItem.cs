@@ -229,7 +229,7 @@ namespace PELVOTIX.Navigation
                 // 200x100. A wider image grows in width at constant height; otherwise the height
                 // changes to keep the ratio.
                 float textureRatio = (float)newIcon.width / (float)newIcon.height;
-                float rectRatio = (float)projectProfile.rectTransform.sizeDelta.x / (float)projectProfile.rectTransform.sizeDelta.y;
+                float rectRatio = projectProfile.rectTransform.sizeDelta.x / projectProfile.rectTransform.sizeDelta.y;
                 if(textureRatio > rectRatio)
                 {
                     projectProfile.rectTransform.sizeDelta = new Vector2(projectProfile.rectTransform.rect.height * textureRatio, projectProfile.rectTransform.rect.height);

@@ -188,8 +188,7 @@ namespace PELVOTIX.Navigation
         /// </summary>
         public void NextCreationStep()
         {
-            ProjectCreationStep step = creation.Next();
-            DisplayCreationStep(step);
+            DisplayCreationStep(creation.Next());
             // Advancing creation also switches to the create-project tab; going back does not.
             DisplayTab(NavBarTabState.CREATE_PROJECT);
         }

@@ -71,7 +71,7 @@ namespace PELVOTIX.Serialization
             }
             foreach (AssetData asset in assets)
             {
-                ((IItemData)asset).IsInGroup();
+                asset.IsInGroup();
             }
         }
 

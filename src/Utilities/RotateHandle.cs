@@ -19,7 +19,7 @@ namespace PELVOTIX.Utilities
         {
             // The start direction comes from the handle, not the pointer. The angle is then
             // measured from where the handle sits.
-            initialDirection = (transform.position - (Vector3) outline.GetItemPosition()).normalized;
+            initialDirection = (transform.position - outline.GetItemPosition()).normalized;
             itemPosition = outline.GetItemPosition();
             initialZAngle = outline.GetItemRotation().z;
             if(GameManager.IsMobileVersion)

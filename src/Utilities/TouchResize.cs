@@ -46,7 +46,7 @@ namespace PELVOTIX.Utilities
             // render zoom 1 doubles the size.
             float ratio = (magnitude / magnitudeInitial) / PageEditor.PageRenderZoom;
 
-            outline.UpdateItemPositionAndScale(pos, (Vector2)(initialItemSize * ratio));
+            outline.UpdateItemPositionAndScale(pos, initialItemSize * ratio);
             outline.UpdateItemRotation((angle + initialZAngle));
         }
     }
