@@ -48,11 +48,11 @@ namespace PELVOTIX.Navigation
             // folder does not exist.
             DirectoryInfo avatarProjectDirectory = new DirectoryInfo(Path.Combine(
             UserManager.Instance.ActiveUserPath, "Projects", Data.id, "Exports"));
-            FileInfo[] listOfBmpFiles = avatarProjectDirectory.GetFiles("*.png");
+            FileInfo[] listOfPngFiles = avatarProjectDirectory.GetFiles("*.png");
 
-            if (listOfBmpFiles.Length > 0)
+            if (listOfPngFiles.Length > 0)
             {
-                byte[] fileData = File.ReadAllBytes(listOfBmpFiles[0].ToString());
+                byte[] fileData = File.ReadAllBytes(listOfPngFiles[0].ToString());
                 Texture2D texture = new Texture2D(0, 0, TextureFormat.RGBA32, false);
                 texture.LoadImage(fileData);
                 AvatarIcon.color = Color.white;
@@ -91,14 +91,14 @@ namespace PELVOTIX.Navigation
 
                 foreach (DirectoryInfo avatarPose in avatarPoses)
                 {
-                    FileInfo[] listOfBmpFiles = avatarPose.GetDirectories("Exports", SearchOption.TopDirectoryOnly)[0].GetFiles("*.png");
+                    FileInfo[] listOfPngFiles = avatarPose.GetDirectories("Exports", SearchOption.TopDirectoryOnly)[0].GetFiles("*.png");
 
-                    if (listOfBmpFiles.Length > 0)
+                    if (listOfPngFiles.Length > 0)
                     {
                         var iconButton = Instantiate(PosePrefab);
                         iconButton.transform.SetParent(Content, false);
                         iconButton.transform.SetAsFirstSibling();
-                        iconButton.LoadImageAndPath(listOfBmpFiles[0].ToString(), m_display);
+                        iconButton.LoadImageAndPath(listOfPngFiles[0].ToString(), m_display);
                         posePool.Add(iconButton);
                     }
                 }

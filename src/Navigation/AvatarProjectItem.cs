@@ -34,12 +34,12 @@ namespace PELVOTIX.Navigation
 
                 var projectPngPath = Path.Combine(UserManager.Instance.ActiveUserPath, "Projects", Data.id, "Exports");
                 DirectoryInfo comicDataDirectory = new DirectoryInfo(projectPngPath);
-                FileInfo[] listOfBmpFiles = comicDataDirectory.GetFiles("*.png");
+                FileInfo[] listOfPngFiles = comicDataDirectory.GetFiles("*.png");
 
-                if (listOfBmpFiles.Length > 0)
+                if (listOfPngFiles.Length > 0)
                 {
 
-                    byte[] fileData = File.ReadAllBytes(listOfBmpFiles[0].ToString());
+                    byte[] fileData = File.ReadAllBytes(listOfPngFiles[0].ToString());
                     Texture2D texture = new Texture2D(0, 0, TextureFormat.RGBA32, false);
                     texture.LoadImage(fileData);
                     AvatarIcon.color = Color.white;
