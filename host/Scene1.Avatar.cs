@@ -8,7 +8,7 @@ using UnityEngine.UI.ProceduralImage;
 namespace Host
 {
     /// <summary>
-    /// Scene 1's avatar objects (J17): AvatarManager's colour palette, the avatar editor modal prefab
+    /// Scene 1's avatar objects: AvatarManager's colour palette, the avatar editor modal prefab
     /// shared by every ShowAvatarModal, the "create an avatar" card, the avatar characters panel (poses
     /// as project images), the project list's avatar items and the profile picture's avatar editor.
     /// </summary>

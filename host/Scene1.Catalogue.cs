@@ -7,7 +7,7 @@ using UnityEngine.UI.ProceduralImage;
 namespace Host
 {
     /// <summary>
-    /// The catalogue (J18): its addresses pointed at the host's catalogue server, the search panel
+    /// The catalogue: its addresses pointed at the host's catalogue server, the search panel
     /// (GallicaDisplay: query, results grid, pager, import, link to the catalogue's site) and the
     /// credits modal (GallicaNoticeDisplay) listing the imported catalogue images.
     /// </summary>

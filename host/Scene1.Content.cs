@@ -17,7 +17,7 @@ namespace Host
     public static partial class Scenes
     {
         /// <summary>
-        /// Frame content (J11): the item prefabs of ItemWrapperFactory (an image, a text bubble), the
+        /// Frame content: the item prefabs of ItemWrapperFactory (an image, a text bubble), the
         /// selection outline with its handles and the frames of a multiple selection, text mode, the
         /// 12 placeholder fonts, and the toolbar's item and text fields (a row at the bottom, each
         /// group shown in its toolbar modes).

@@ -9,7 +9,7 @@ using Tool = PELVOTIX.Drawings.DrawProperties.DrawTool;
 namespace Host
 {
     /// <summary>
-    /// The drawing editor (J13): the editor screen held by AssetEditorManager (tool bar on the left,
+    /// The drawing editor: the editor screen held by AssetEditorManager (tool bar on the left,
     /// drawing surface in the middle, options on the right), the tool preview, the colour picker and
     /// the modal that creates a blank image at a chosen size.
     /// </summary>

@@ -22,7 +22,7 @@ namespace Host
     public static partial class Scenes
     {
         /// <summary>
-        /// The page layout editor (J10, J12): the page view (a scroll view holding PageEditor, its
+        /// The page layout editor: the page view (a scroll view holding PageEditor, its
         /// page, case and handle factories), the project view of pages, the page side bar, the
         /// toolbar, the properties panel, the navigation buttons, the pre-cut dialog and the
         /// export renderer that writes the thumbnails.

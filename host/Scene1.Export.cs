@@ -16,7 +16,7 @@ namespace Host
     public static partial class Scenes
     {
         /// <summary>
-        /// J19 comic export: ExportManager's camera, page renderer, effects, watermarks and video
+        /// Comic export: ExportManager's camera, page renderer, effects, watermarks and video
         /// capture; the export dialog (ExportModal prefab) and the toolbar buttons that open it;
         /// the project-code dialog of the share path.
         /// </summary>

@@ -10,7 +10,7 @@ using Step = PELVOTIX.Navigation.StateManager.ProjectCreationStep;
 namespace Host
 {
     /// <summary>
-    /// Scene 1's image library (J8) and project images (J9): the built-in corpora, the project's
+    /// Scene 1's image library and project images: the built-in corpora, the project's
     /// image list (AssetSideBar/AssetDisplay) and the new-image modal (NewAssetOptions) whose
     /// corpus panel holds the library (ClusterDisplay, ClusterFilter).
     /// </summary>

@@ -16,7 +16,7 @@ using Tab = PELVOTIX.Navigation.StateManager.NavBarTabState;
 namespace Host
 {
     /// <summary>
-    /// The mobile variant (J20), built only with the host's mobile switch: the project creation
+    /// The mobile variant, built only with the host's mobile switch: the project creation
     /// carousel (name, format tiles, step markers), the mobile title bar, the page editor's edit
     /// bar (anchors, buttons, panels), the image sheet and the pinch handle on the item outlines.
     /// The mobile pop-up is ModalManager's inform modal (built with the modals).

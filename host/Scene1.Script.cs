@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace Host
 {
     /// <summary>
-    /// Scene 1, Script area (J14-J16): the scripting step (ScriptingPageManager and its prefabs), the
+    /// Scene 1, Script area: the scripting step (ScriptingPageManager and its prefabs), the
     /// page editor's script panel (the DisplayScripting family), the characters
     /// step (AvailableCharacterEditor, CharacterEditor, CharacterImagePicker, CharacterCreationPanel)
     /// and the page editor's character sheets (AvailableCharacterDisplay, CharacterRecord).

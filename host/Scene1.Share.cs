@@ -9,7 +9,7 @@ namespace Host
     public static partial class Scenes
     {
         /// <summary>
-        /// J6/J7: the download-by-code dialog with its error text, the project list's import entry
+        /// The download-by-code dialog with its error text, the project list's import entry
         /// (ImportProject) and the editor toolbar's backup button. The list items' export entries
         /// are the users' and avatars' areas, the share-code dialog the export area's.
         /// </summary>

@@ -17,7 +17,7 @@ using Format = PELVOTIX.Serialization.ComicData.Format;
 namespace Host
 {
     /// <summary>
-    /// Users and comic projects (J2, J3, J4, J5, J21): the profile screens, the navigation bar and
+    /// Users and comic projects: the profile screens, the navigation bar and
     /// its tabs, the project list, the creation modal and the steps of each project workflow.
     /// </summary>
     public static partial class Scenes

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J17: avatars, through the host's scene 1 (the avatar modal, the avatar characters panel).</summary>
+    /// <summary>Avatars, through the host's scene 1 (the avatar modal, the avatar characters panel).</summary>
     public class AvatarTests
     {
         const string User = "wait 6\ntype UserCreator/InputName Ann\nclick UserCreator/CGU\n{0}click UserCreator/CreateButton\nwait 1\nclick ProjectsTab\nclick ProjectTypeFilter/Avatar\n";

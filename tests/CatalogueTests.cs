@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J18: the catalogue search and import, through the host's scenes and the local server.</summary>
+    /// <summary>The catalogue search and import, through the host's scenes and the local server.</summary>
     public class CatalogueTests
     {
         const string Open = "click CatalogueButton\n";
@@ -25,7 +25,7 @@ namespace Tests
         static int Shown(string print) => Regex.Matches(print, @"GallicaItem\(Clone\) rect").Count;
 
         [Fact]
-        public void J18_SearchPagesImportsTwoImagesAndListsTheirCredits()
+        public void SearchPagesImportsTwoImagesAndListsTheirCredits()
         {
             var home = HostRun.NewHome();
             var output = Run(home, Open + Search("chat") + "click GallicaLink/Button\nclick NextButton\nwait 5\nprint Results\nclick 50 1030\nclick 150 1030\nclick ImportButton\nwait 5\n"

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J11 frame content (images, text bubbles, selection, arrangement) and the rules it rests on.</summary>
+    /// <summary>Frame content (images, text bubbles, selection, arrangement) and the rules it rests on.</summary>
     public class ContentTests
     {
         /// <summary>A user, a long comic project, its first page cut in two frames, the top frame focused (zoomed in).</summary>
@@ -48,7 +48,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_FrameContentIsEditedArrangedCopiedAndKeptAfterReopening()
+        public void FrameContentIsEditedArrangedCopiedAndKeptAfterReopening()
         {
             var home = HostRun.NewHome();
             var output = HostRun.Run(home, "wait 6\n" + Frames + "click LibraryTab\nclick AddImage\nclick Library\ntype FilterInput bulle\n" +

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J13: the drawing editor, through the host's scene 1 (pixels read back from the saved PNGs).</summary>
+    /// <summary>The drawing editor, through the host's scene 1 (pixels read back from the saved PNGs).</summary>
     public class DrawingTests
     {
         // After the first start's corpus install, a comic's first frame is drawn over (DRAW), then a

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J10 page layout, J12 undo/redo and shortcuts, and the layout rules they rest on.</summary>
+    /// <summary>Page layout, undo/redo and shortcuts, and the layout rules they rest on.</summary>
     public class EditorTests
     {
         /// <summary>A user, a long comic project of the given format, its first page opened (frames selected with the arrow keys).</summary>
@@ -36,7 +36,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_PageLayoutIsCutEditedSavedAndReopened()
+        public void PageLayoutIsCutEditedSavedAndReopened()
         {
             var home = HostRun.NewHome();
             var output = HostRun.Run(home, NewComic("WAFFLE") +
@@ -62,7 +62,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_EditsUndoAndRedoFromToolbarAndKeys()
+        public void EditsUndoAndRedoFromToolbarAndKeys()
         {
             var output = HostRun.Run(HostRun.NewHome(), NewComic("WAFFLE") +
                 "type Gutter 30\nprint Page(Clone)\nclick UNDO\nprint Page(Clone)\nclick REDO\nprint Page(Clone)\n" +

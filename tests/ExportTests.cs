@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J19: comic export through the export dialog.</summary>
+    /// <summary>Comic export through the export dialog.</summary>
     public class ExportTests
     {
         // A user and a long comic project (BD strip, portrait: pages of 266x800) whose first page comes from the script.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J8 image library and J9 project images, through the host's scene 1.</summary>
+    /// <summary>The image library and project images, through the host's scene 1.</summary>
     public class LibraryTests
     {
         const string Offline = "http://127.0.0.1:9/";

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J20: the mobile variant (host switch --mobile), through the host's scenes.</summary>
+    /// <summary>The mobile variant (host switch --mobile), through the host's scenes.</summary>
     public class MobileTests
     {
         static string Run(string home, string commands) => HostRun.Run(home, "wait 6\n" + commands, "--mobile");
@@ -16,7 +16,7 @@ namespace Tests
         static string Printed(string output, string what) => output.Split("> print " + what)[1].Split("\n> ")[0];
 
         [Fact]
-        public void J20_AProjectFromTheCarouselIsEditedFromTheBar()
+        public void AProjectFromTheCarouselIsEditedFromTheBar()
         {
             var home = HostRun.NewHome();
             var output = Run(home, "click ContinueButton\ntype NameInput A/B\nclick ValidateButton\nwait 1\ntype NameInput Strip\nclick NextFormat\nclick ValidateButton\nwait 3\n"
@@ -36,7 +36,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J20_OnTheFocusedFrameTheBarAddsATextTheSheetAnImageAndTwoFingersResizeIt()
+        public void OnTheFocusedFrameTheBarAddsATextTheSheetAnImageAndTwoFingersResizeIt()
         {
             var home = HostRun.NewHome();
             // YON_KOMA, frame 2 focused; the image dragged from the opened sheet, box-selected,

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J14-J16: story script, pages generated from it, story characters, through the host's scene 1.</summary>
+    /// <summary>Story script, pages generated from it, story characters, through the host's scene 1.</summary>
     public class ScriptTests
     {
         const string User = "type UserCreator/InputName ClasseA\nclick UserCreator/CGU\nclick UserCreator/CreateButton\nwait 2\n";

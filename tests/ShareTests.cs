@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J6 project files and J7 online share, through the host's scenes and the local server.</summary>
+    /// <summary>Project files and online share, through the host's scenes and the local server.</summary>
     public class ShareTests
     {
         /// <summary>ClasseA's long comic project Histoire: a character, a described frame, the generated page, saved; then the project list.</summary>

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J1: the start, through the host's scene 0.</summary>
+    /// <summary>The start, through the host's scene 0.</summary>
     public class StartTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J2, J3, J4, J5, J21: users and comic projects, through the host's scenes.</summary>
+    /// <summary>Users and comic projects, through the host's scenes.</summary>
     public class UsersTests
     {
         /// <summary>Creates user {0} from the profile screen (first creation, or after NewUserButton).</summary>
@@ -30,7 +30,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_UsersAreCreatedPickedRenamedAndDeleted()
+        public void UsersAreCreatedPickedRenamedAndDeleted()
         {
             var home = HostRun.NewHome();
             var output = HostRun.Run(home, "dialog " + Picture() + "\nclick UserCreator/Icon\n" + U(User, "ClasseA") + ChangeUser
@@ -51,7 +51,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_EachProjectTypeIsCreatedAndItsWorkflowMovesOn()
+        public void EachProjectTypeIsCreatedAndItsWorkflowMovesOn()
         {
             var home = HostRun.NewHome();
             var output = HostRun.Run(home, U(User, "ClasseA") + U(Project, "Court", "Short") + "click COMIC_STRIP\nwait 1\nclick Paysage\nclick FormatModal_COMIC_STRIP(Clone)/ChooseButton\nwait 1\nprint StateManager\n" + Home
@@ -71,7 +71,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_ProjectListOpensRenamesGivesAThumbnailDeletesAndReopensAtTheSavedStep()
+        public void ProjectListOpensRenamesGivesAThumbnailDeletesAndReopensAtTheSavedStep()
         {
             var home = HostRun.NewHome();
             var output = HostRun.Run(home, U(User, "ClasseA") + U(Project, "Court", "Short") + Home + U(Project, "Long", "Long") + U(Format, "BD_STRIP")
@@ -103,7 +103,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_TheLanguageButtonsSwitchTheShownTexts()
+        public void TheLanguageButtonsSwitchTheShownTexts()
         {
             var output = HostRun.Run(HostRun.NewHome(), U(User, "ClasseA") + "print ProjectsTab/Label\nclick UserDropdown/Button\nclick LanguageFR/Button\nwait 1\nprint ProjectsTab/Label\nprint SectionTitle\nclick LanguageEN/Button\nwait 1\nprint SectionTitle\n");
             var texts = output.Split("ext=\"").Skip(1).Select(s => s.Split('"')[0]).ToArray();
@@ -111,7 +111,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J21_FullScreenTooltipsLinksAndQuitWithConfirmation()
+        public void FullScreenTooltipsLinksAndQuitWithConfirmation()
         {
             var home = HostRun.NewHome();
             var output = HostRun.Run(home, U(User, "ClasseA") + "click UserDropdown/Button\nclick FullScreenButton\nclick ToolTipButton\nwait 1\nclick PedagoLink/Button\nclick MailTo/Button\n"
