@@ -47,15 +47,13 @@ namespace PELVOTIX.Editor
         {
             UpdateData((int)PropertiesPanel.Instance.GetNumeric(action) + 1);
             // Reads the value back after the update so the box shows what was actually stored.
-            targetValue = PropertiesPanel.Instance.GetNumeric(action).ToString();
-            text.text = targetValue;
+            RefreshSelection(mode);
         }
 
         public void Decrement()
         {
             UpdateData((int)PropertiesPanel.Instance.GetNumeric(action) - 1);
-            targetValue = PropertiesPanel.Instance.GetNumeric(action).ToString();
-            text.text = targetValue;
+            RefreshSelection(mode);
         }
 
         #endregion
