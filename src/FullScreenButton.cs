@@ -14,6 +14,7 @@ public class FullScreenButton : ToggleButton
 
     private void Start()
     {
+        UserManager.OnFirstUserChosen += HandleUserOpen;
         UserManager.OnUserChanged += HandleUserOpen;
     }
 

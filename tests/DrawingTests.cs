@@ -67,10 +67,10 @@ drag Drawing 30 -60 90 -60
 drag Drawing 80 -70 80 -10
 drag Drawing 90 -20 30 -20
 drag Drawing 40 -10 40 -70
-# A filled in blue, B cut, a line erased, the red picked, two strokes undone
-call DrawColorPicker ColorPicker.set_CurrentColor #0000FF
+# A filled (its red preview turned blue), B cut, a line erased, the red picked, two strokes undone
 click BucketTool
 drag Drawing -60 -40 -60 -40
+call DrawColorPicker ColorPicker.set_CurrentColor #0000FF
 click ConfirmWandButton
 click WandTool
 drag Drawing 60 -40 60 -40

@@ -1,9 +1,11 @@
 using System;
 using System.Buffers.Binary;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
+using PELVOTIX.Serialization;
 using Xunit;
 
 namespace Tests
@@ -131,15 +133,23 @@ namespace Tests
             var home = HostRun.NewHome();
             foreach (var name in new[] { "ciel.png", "foret.jpg" })
                 using (Stream from = CoreFile("Decors", "Highres/" + name), to = File.Create(Path.Combine(home, name))) from.CopyTo(to);
+            var photos = LooseZip(home, "Photos", "Highres/photo.jpg");
             var output = HostRun.Run(home, $"wait 6\n{OpenWithPages}dialog {home}/ciel.png|{home}/foret.jpg\nclick ImportImages\nwait 2\n"
-                + "click AddImage\nclick Library\ntype FilterInput plaine\nclick Images/ClusterAssetItem(Clone)\ntype FilterInput bulle\n"
-                + "click Images/ClusterAssetItem(Clone)\ntype FilterInput\nclick UseSelection\nwait 4\n"
+                + $"click AddImage\nclick Library\ndialog {photos}\nclick ImportCorpus\nwait 4\ntype FilterInput plaine\nclick Images/ClusterAssetItem(Clone)\ntype FilterInput bulle\n"
+                + "click Images/ClusterAssetItem(Clone)\ntype FilterInput\nclick UseSelection\nwait 4\nclick LocalAssets/AssetSourceItem(Clone)#3\nprint SelectedTitle\n"
                 + "click AddImage\nclick Draw\ntype DimensionSelector(Clone)/Width 64\ntype DimensionSelector(Clone)/Height 48\nclick DimensionSelector(Clone)/Confirm\nwait 1\n"
                 + "click LocalAssets/AssetSourceItem(Clone)/Delete\nwait 1\nclick SAVE\nclick HomeButton/Button\nwait 1\n"
                 + "click ProjectItem(Clone)[BD1]/OpenButton\nwait 3\nprint LocalAssets\nquit\n", "--api", Offline);
             var local = Directory.GetDirectories(Path.Combine(home, "PELVOTIXProjects", "Users", "ClasseA", "Projects")).Single();
             local = Path.Combine(local, "LocalAssets");
             Assert.True(File.Exists(Path.Combine(local, "LocalAssets.bin")));
+            // A library image clicked in the list is shown selected with its title and author.
+            Assert.Contains("m_Text=\"Plaine - PELVOTIX\"", output.Split("> print SelectedTitle")[1].Split("> click")[0]);
+            // A corpus JPEG already in Highres becomes a PNG, listed with a thumbnail that is on disk.
+            SerialisationManager.LoadBinary(Global(home, "GlobalAssets.bin"), out Dictionary<Guid, AssetSourceData> library);
+            var photo = library.Values.Single(a => a.sourceAdress.Contains("photo"));
+            Assert.Equal(Path.Combine("Photos", "Highres", "photo.png"), photo.sourceAdress);
+            Assert.True(File.Exists(Global(home, photo.thumbnailAdress)));
             var files = Directory.GetFiles(local, "*.png").Select(Path.GetFileName).OrderBy(f => f).ToArray();
             Assert.Equal(4, files.Length);
             var listed = Regex.Matches(output, @"AssetSourceItem\(Clone\) rect.*\n.*\n.*spriteToDisplay=Sprite\(([^)]*)\)");

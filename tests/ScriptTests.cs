@@ -59,10 +59,15 @@ namespace Tests
             Assert.Contains("Page 2\n\n        Case : 1\n            Description : \n", text);
             Assert.Contains("Case : 3\n            Description : \n            -Narrateur : \"The end\"", text);
 
+            // A description of two lines is exported on one line, and saved afterwards with both.
+            var script = Path.Combine(ProjectPath(home, "Story"), "Script.xml");
+            File.WriteAllText(script, File.ReadAllText(script).Replace("A dark forest", "A dark\nforest"));
             var reopened = HostRun.Run(home, "click UserItem(Clone)[ClasseA]\nwait 2\nclick ProjectItem(Clone)[Story]/OpenButton\nwait 2\nclick ProjectBar/ScriptButton/Button\n"
-                + $"print {Case}1/bubbles/ScriptingBubble(Clone)#2\n");
+                + $"print {Case}1/bubbles/ScriptingBubble(Clone)#2\ndialog {txt}\nclick ScriptPanel/ExportScript\n" + Next);
             Assert.Contains("m_Text=\"Who goes there?\"", reopened);
             Assert.Contains("m_Text=\"Alice\"", reopened);
+            Assert.Contains("Description : A dark forest\n", File.ReadAllText(txt));
+            Assert.Contains("A dark\nforest", File.ReadAllText(script));
         }
 
         /// <summary>The rects (x, y, w, h) of the objects of that name in the output.</summary>

@@ -76,8 +76,8 @@ namespace PELVOTIX.Drawings
         public void Initialise(Sprite AssetSprite)
         {
             DrawProperties.OnSensibilityChanged += UpdateWand;
-            DrawProperties.OnColorChanged += UpdateWand;
             DrawProperties.OnColorChanged += ResetDrawLayer;
+            DrawProperties.OnColorChanged += UpdateWand;
 
             // Width and height of the asset texture in pixels. Every layer and the undo snapshots
             // use this size, so pixel indices line up one to one across layers.

@@ -135,14 +135,14 @@ namespace PELVOTIX.Editor
         }
 
 
-        public void Select()
+        public virtual void Select()
         {
             isSelected = true;
             DisplaySelection(isSelected);
 
             OnAssetSelected?.Invoke(this);
         }
-        public void UnSelect()
+        public virtual void UnSelect()
         {
             isSelected = false;
             DisplaySelection(isSelected);

@@ -106,14 +106,14 @@ namespace PELVOTIX.Editor
         // AssetSourceItem
         // --- unity and list callbacks
 
-        public void Select()
+        public override void Select()
         {
             base.Select();
 
             OnAssetSelected?.Invoke(this);
         }
 
-        public void UnSelect()
+        public override void UnSelect()
         {
             base.UnSelect();
 

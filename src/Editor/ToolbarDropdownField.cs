@@ -27,10 +27,11 @@ namespace PELVOTIX.Editor
                 }
                 else
                 {
-                    // Finds the option whose label is the number. If no label matches, -1 is
-                    // assigned.
+                    // Finds the option whose label is the number. If no label matches, the
+                    // dropdown keeps its value, so nothing is written back to the text.
                     value = dropdown.options.FindIndex(i => i.text == value.ToString());
-                    dropdown.value = value;
+                    if (value >= 0)
+                        dropdown.value = value;
 
                 }
 

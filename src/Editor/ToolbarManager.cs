@@ -168,9 +168,10 @@ namespace PELVOTIX.Editor
 
         private void OnDestroy()
         {
-            // Only the focus subscription is removed here; the input and text-selection
-            // subscriptions stay registered.
+            // The focus and text-selection subscriptions are removed here; the input shortcuts
+            // stay on InputManager's stacks, which pop only their top callback.
             EditorManager.OnFocusChanged -= RefreshBarStatus;
+            EditorManager.OnTextSelected -= UpdateCurrentItem;
         }
 
         private void  RefreshBarStatus()

@@ -60,14 +60,15 @@ namespace PELVOTIX.Gallica
             ResetSelectedImage();
             if (requestInput.text.Trim() != string.Empty)
             {
+                // A new query clears the cache, so pages from the previous search are never
+                // reused, and replies to the previous search, which hold the old cache, are
+                // dropped.
+                var pages = loadedPages = new Dictionary<int, List<object[]>>();
                 // The page number is set after sending, so a callback that arrives synchronously
                 // would see the old currentPage.
-                GallicaRequestManager.SendRequest(requestInput.text, receiveNewSRU, 1);
+                GallicaRequestManager.SendRequest(requestInput.text, (result, page) => { if (pages == loadedPages) receiveNewSRU(result, page); }, 1);
                 currentPage = 1;
                 Hide();
-                // A new query clears the cache, so pages from the previous search are never
-                // reused.
-                loadedPages = new Dictionary<int, List<object[]>>();
 
                 if (!isLoading)
                 {
@@ -91,7 +92,8 @@ namespace PELVOTIX.Gallica
                     receiveTextures(textures, page);
                     return;
                 }
-                GallicaRequestManager.SendRequest(requestInput.text, receiveSRU, page);
+                var pages = loadedPages;
+                GallicaRequestManager.SendRequest(requestInput.text, (result, p) => { if (pages == loadedPages) receiveSRU(result, p); }, page);
                 Hide();
 
                 if (!isLoading)
@@ -132,7 +134,8 @@ namespace PELVOTIX.Gallica
             }
 
             localResult = result;
-            GallicaRequestManager.FindGallicaThumbnail(localResult, receiveTextures, page);
+            var pages = loadedPages;
+            GallicaRequestManager.FindGallicaThumbnail(localResult, (textures, p) => { if (pages == loadedPages) receiveTextures(textures, p); }, page);
         }
 
         /// <summary>

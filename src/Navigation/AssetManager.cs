@@ -168,10 +168,12 @@ namespace PELVOTIX.Navigation
 
         /// <summary>
         /// Both catalogues are written when the component is destroyed. The local catalogue is
-        /// written only while a user and a project are active.
+        /// written only while a user and a project are active. A duplicate destroyed in Awake
+        /// writes nothing.
         /// </summary>
         void OnDestroy()
         {
+            if (instance != this) return;
             SaveGlobalAssets();
             if (IsProjectActive())
             {
@@ -288,8 +290,8 @@ namespace PELVOTIX.Navigation
                     }
                 }
                 // Core clusters are placed first, in coreClusters order. A core cluster that is
-                // not found on disk leaves a null entry in its slot.
-                clustersList.InsertRange(0, tempSort);
+                // not found on disk is left out.
+                clustersList.InsertRange(0, tempSort.Where(cluster => cluster != null));
                 OnClustersUpdated?.Invoke();
             };
 
@@ -1083,13 +1085,12 @@ namespace PELVOTIX.Navigation
 
                         newGlobalAsset.sourceAdress = Path.Combine(ClusterInfos.Name, "Highres", Path.GetFileNameWithoutExtension(file.FullName) + ".png");
                         File.WriteAllBytes(Path.Combine(GlobalPath, newGlobalAsset.sourceAdress), bytes);
-                        File.WriteAllBytes(newGlobalAsset.sourceAdress, bytes);
 
                         // The thumbnail is scaled so its longer side becomes maxThumbnailSize. For
                         // example, 1024x512 with 160 gives 0.15625, so the thumbnail is 160x80.
                         ResizeFactor = ((float)maxThumbnailSize) / Mathf.Max(buffer.width, buffer.height);
                         buffertmp = DrawTools.ResizeTexture(buffer, DrawTools.ImageFilterMode.Biliner, ResizeFactor);
-                        File.WriteAllBytes(Path.Combine(thumbnailsPath, newGlobalAsset.sourceAdress), buffertmp.EncodeToPNG());
+                        File.WriteAllBytes(Path.Combine(thumbnailsPath, Path.GetFileName(newGlobalAsset.sourceAdress)), buffertmp.EncodeToPNG());
                         Destroy(buffer);
                         Destroy(buffertmp);
 
@@ -1180,8 +1181,7 @@ namespace PELVOTIX.Navigation
             }
 
 
-            // This branch needs data.assets to be non-null once data is present.
-            if (data != null && data.assets.Count > 0)
+            if (data != null && data.assets != null && data.assets.Count > 0)
             {
                 var corpusName = data.name;
                 var ListOfNewAssets = data.assets;
@@ -1237,7 +1237,7 @@ namespace PELVOTIX.Navigation
 
                                 if (tmpFile.Extension == ".png" || tmpFile.Extension == ".jpeg" || tmpFile.Extension == ".jpg")
                                 {
-                                    newGlobalAsset.thumbnailAdress = Path.Combine(ClusterInfos.Name, "Thumbnails", Path.GetFileNameWithoutExtension(file.FullName) + ".png");
+                                    newGlobalAsset.thumbnailAdress = Path.Combine(ClusterInfos.Name, "Thumbnails", tmpFile.Name);
                                 }
                             }
 
@@ -1324,7 +1324,7 @@ namespace PELVOTIX.Navigation
                             newGlobalAsset.id = Guid.NewGuid();
                             if (File.Exists(Path.Combine(thumbnailsPath, file.Name)))
                             {
-                                newGlobalAsset.thumbnailAdress = Path.Combine(ClusterInfos.Name, "Thumbnails", Path.GetFileNameWithoutExtension(file.FullName) + ".png");
+                                newGlobalAsset.thumbnailAdress = Path.Combine(ClusterInfos.Name, "Thumbnails", file.Name);
                             }
 
                             newGlobalAsset.title = Path.GetFileNameWithoutExtension(file.Name);

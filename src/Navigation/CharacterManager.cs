@@ -72,6 +72,7 @@ namespace PELVOTIX.Navigation
         void Start()
         {
             um = UserManager.Instance;
+            UserManager.OnFirstUserChosen += ChangeUser;
             UserManager.OnUserChanged += ChangeUser;
         }
 

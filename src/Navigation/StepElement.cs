@@ -33,13 +33,10 @@ namespace PELVOTIX.Navigation
 
         public override void UnSubscribe()
         {
-            if (StateManager.Instance != null)
-            {
-                // Removes from both events, since removing a handler that was never added does
-                // nothing.
-                StateManager.OnStepChanged -= HandleStepChanged;
-                StateManager.OnCreationStepChanged -= HandleStepChanged;
-            }
+            // Removes from both events, since removing a handler that was never added does
+            // nothing.
+            StateManager.OnStepChanged -= HandleStepChanged;
+            StateManager.OnCreationStepChanged -= HandleStepChanged;
         }
     }
 }

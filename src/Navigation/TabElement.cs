@@ -19,10 +19,7 @@ namespace PELVOTIX.Navigation
 
         public override void UnSubscribe()
         {
-            if (StateManager.Instance != null)
-            {
-                StateManager.OnTabChanged -= HandleStepChanged;
-            }
+            StateManager.OnTabChanged -= HandleStepChanged;
         }
     }
 }

@@ -21,14 +21,11 @@ namespace PELVOTIX.Navigation
         }
 
         /// <summary>
-        /// Only detaches while the selector instance exists.
+        /// Detaches from the static event even when the selector is already destroyed.
         /// </summary>
         public override void UnSubscribe()
         {
-            if (UserSelector.Instance != null)
-            {
-                UserSelector.OnUserStepChanged -= HandleStepChanged;
-            }
+            UserSelector.OnUserStepChanged -= HandleStepChanged;
         }
 
     }

@@ -35,8 +35,7 @@ public class UserManager : MonoBehaviour
     /// <param name="user">The new avtive user's., After onUserClosed</param>
     public delegate void UserDelegate(UserData user);
     /// <summary>
-    /// Per the SelectUser code, this is raised for the first user chosen, while OnFirstUserChosen
-    /// is raised on later changes.
+    /// Event for when another user is chosen while one is open, called after onUserClosed
     /// </summary>
     public static UserDelegate OnUserChanged;
     
@@ -408,16 +407,16 @@ public class UserManager : MonoBehaviour
             
             if(!isFirstValue)
             {
-                if(OnFirstUserChosen != null)
+                if(OnUserChanged != null)
                 {
-                    OnFirstUserChosen(ActiveUser);
+                    OnUserChanged(ActiveUser);
                 }
             }
             else
             {
-                if(OnUserChanged != null)
+                if(OnFirstUserChosen != null)
                 {
-                    OnUserChanged(ActiveUser);
+                    OnFirstUserChosen(ActiveUser);
                 }
             }
         }

@@ -104,7 +104,8 @@ namespace PELVOTIX.Serialization
         public static void LoadBinary<T>(string path, out T target)
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            // The binder limits deserialized types to this assembly and the core library.
+            // The binder limits deserialized types to this assembly and the core library's
+            // primitives, strings, Guids, arrays and generic collections.
             formatter.Binder = new RestrictedBinder();
             FileStream stream = new FileStream(path, FileMode.Open);
             target = (T)formatter.Deserialize(stream);
@@ -115,12 +116,14 @@ namespace PELVOTIX.Serialization
         private sealed class RestrictedBinder : System.Runtime.Serialization.SerializationBinder
         {
             /// <summary>
-            /// Unknown types and types from any other assembly throw instead of being created.
+            /// Unknown types, other core library types and types from any other assembly throw
+            /// instead of being created.
             /// </summary>
             public override System.Type BindToType(string assemblyName, string typeName)
             {
                 System.Type type = System.Type.GetType(typeName + ", " + assemblyName, false);
-                if (type == null || (type.Assembly != typeof(SerialisationManager).Assembly && type.Assembly != typeof(object).Assembly))
+                if (type == null || (type.Assembly != typeof(SerialisationManager).Assembly && (type.Assembly != typeof(object).Assembly
+                    || !(type.IsPrimitive || type.IsArray || type == typeof(string) || type == typeof(System.Guid) || type.Namespace == "System.Collections.Generic"))))
                     throw new System.Runtime.Serialization.SerializationException("Type not allowed: " + typeName);
                 return type;
             }

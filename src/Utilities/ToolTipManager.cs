@@ -61,6 +61,7 @@ namespace PELVOTIX.Utilities
 
 		private void Start()
 		{
+			UserManager.OnFirstUserChosen += HandleUserOpen;
 			UserManager.OnUserChanged += HandleUserOpen;
 		}
 

@@ -219,6 +219,7 @@ namespace PELVOTIX.Utilities.Export
                 c.targetTexture = null;
                 c.enabled = false;
                 RenderTexture.active = null;
+                Destroy(renderTexture);
                 
                 // Watermark only last page
                 if (justOne || i == n - 1)
@@ -334,6 +335,8 @@ namespace PELVOTIX.Utilities.Export
             div_tex.ReadPixels(new Rect(0, 0, r_size_int_x, r_size_int_y), 0, 0);
             c.targetTexture = null;
             c.enabled = false;
+            RenderTexture.active = null;
+            Destroy(renderTexture);
 
             // Restores the full page display after the render, for later exports.
             pageRenderer.ClearCaseFilter();
@@ -396,6 +399,7 @@ namespace PELVOTIX.Utilities.Export
                 c.targetTexture = null;
                 c.enabled = false;
                 RenderTexture.active = null;
+                Destroy(renderTexture);
 
                 {
                     float tmpFactor = 1f;
@@ -462,6 +466,7 @@ namespace PELVOTIX.Utilities.Export
                 c.targetTexture = null;
                 c.enabled = false;
                 RenderTexture.active = null;
+                Destroy(renderTexture);
 
                 if (!Directory.Exists(Path.Combine(ProjectManager.Instance.ActiveProjectPath, "Exports", "Pages")))
                     Directory.CreateDirectory(Path.Combine(ProjectManager.Instance.ActiveProjectPath, "Exports", "Pages"));
@@ -579,12 +584,15 @@ namespace PELVOTIX.Utilities.Export
                 div_tex.ReadPixels(new Rect(0, 0, r_size_int_x, r_size_int_y), 0, 0);
                 c.targetTexture = null;
                 c.enabled = false;
+                RenderTexture.active = null;
+                Destroy(renderTexture);
 
                 // Files are numbered from 1 in reading order, and an earlier export with the same
                 // names is overwritten.
                 string pagetmpPath = Path.Combine(ProjectManager.Instance.ActiveProjectPath, "Exports", "Pages", "Case-" +( i+1)+ ".png");
 
                 var pngTex = div_tex.EncodeToPNG();
+                Destroy(div_tex);
 
                 Thread kernel = new Thread(() =>
                {
@@ -880,20 +888,18 @@ namespace PELVOTIX.Utilities.Export
                 {
                     structure += "        Case : " + f.number + "\n";
                     // Newlines are flattened to spaces so each description and each line of
-                    // dialogue stays on one line. This also changes the script data passed in.
-                    f.description = f.description.Replace("\n", " ");
-                    structure += "            Description : " + f.description + "\n";
+                    // dialogue stays on one line; the script data itself keeps them.
+                    structure += "            Description : " + f.description.Replace("\n", " ") + "\n";
                     foreach (BubbleScript b in f.bubbleScripts)
                     {
                         CharacterData character = new CharacterData();
                         // Bubbles whose character id is not found are written as narrator lines.
                         // TryGetValue sets the variable to null when the key is missing.
                         CharacterManager.Instance.GetAvailableCharacters().TryGetValue(b.idCharacter, out character);
-                        b.text = b.text.Replace("\n", " ");
                         if (character != null)
-                            structure += "            -" + character.name + " : \"" + b.text + "\"\n";
+                            structure += "            -" + character.name + " : \"" + b.text.Replace("\n", " ") + "\"\n";
                         else
-                            structure += "            -Narrateur : \"" + b.text + "\"\n";
+                            structure += "            -Narrateur : \"" + b.text.Replace("\n", " ") + "\"\n";
                     }
                     structure += "\n";
                 }
