@@ -896,10 +896,11 @@ namespace PELVOTIX.Utilities.Export
                         // Bubbles whose character id is not found are written as narrator lines.
                         // TryGetValue sets the variable to null when the key is missing.
                         CharacterManager.Instance.GetAvailableCharacters().TryGetValue(b.idCharacter, out character);
+                        string text = b.text.Replace("\n", " ");
                         if (character != null)
-                            structure += "            -" + character.name + " : \"" + b.text.Replace("\n", " ") + "\"\n";
+                            structure += "            -" + character.name + " : \"" + text + "\"\n";
                         else
-                            structure += "            -Narrateur : \"" + b.text.Replace("\n", " ") + "\"\n";
+                            structure += "            -Narrateur : \"" + text + "\"\n";
                     }
                     structure += "\n";
                 }
